@@ -1,0 +1,726 @@
+#pragma warning disable 1591
+
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Controls;
+using System.Windows.Navigation;
+using ECalendar.Common;
+
+namespace ECalendar.View.Schedule {
+    
+    
+    /// <summary>
+    /// EditView
+    /// </summary>
+    public partial class EditView : Microsoft.Phone.Controls.PhoneApplicationPage {
+        
+        #region Fields
+        private int currentId;
+        private ECalendarClassLibrary.Model.ContentItem editScheduleModel;
+        private ECalendarClassLibrary.Model.ContentItem scheduleModelOld;
+        private ECalendarClassLibrary.Model.UserDataContext udContext;
+        private ECalendar.Common.CalendarDateItem cdis;
+        private ECalendar.Common.CalendarDateItem cdie;
+        private EtouchFun.CnNongLiManager cnlm;
+        private string[] nlCycleSource;
+        private string[] glCycleSource;
+        private System.Collections.Generic.List<ECalendar.Common.Person> persons;
+        private ECalendar.Common.NotificationHelper notification;
+        private string currentColor;
+        private string dateStr;
+        // 重复周期
+        private int cycle;
+        // 重复周期设置
+        private int cycleWeek;
+        internal System.Windows.Media.Animation.Storyboard ShowWeekDaysSB;
+        internal System.Windows.Media.Animation.Storyboard HideWeekDaysSB;
+        internal System.Windows.Controls.TextBox txt_Content;
+        internal System.Windows.Controls.TextBlock txt_contentHint;
+        internal ECalendar.Common.DateButton datePickerStart;
+        internal Microsoft.Phone.Controls.TimePicker timePickerStart;
+        internal ECalendar.Common.DateButton datePickerEnd;
+        internal Microsoft.Phone.Controls.TimePicker timePickerEnd;
+        internal Microsoft.Phone.Controls.ListPicker lp_Reminder;
+        internal System.Windows.Controls.TextBlock tb_Cycle;
+        internal Microsoft.Phone.Controls.PhoneTextBox ptb_Address;
+        internal System.Windows.Controls.TextBlock txt_peoples;
+        internal System.Windows.Controls.Image img_colorCheck;
+        internal Microsoft.Phone.Controls.ListPicker lp_Cycle;
+        internal System.Windows.Controls.Primitives.Popup popup_WeekDays;
+        internal Microsoft.Phone.Controls.ToggleSwitch toggle_all;
+        internal System.Windows.Controls.CheckBox cb1;
+        internal System.Windows.Controls.CheckBox cb2;
+        internal System.Windows.Controls.CheckBox cb3;
+        internal System.Windows.Controls.CheckBox cb4;
+        internal System.Windows.Controls.CheckBox cb5;
+        internal System.Windows.Controls.CheckBox cb6;
+        internal System.Windows.Controls.CheckBox cb7;
+        private bool _contentLoaded;
+        #endregion
+        
+        #region 页面控制
+        protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
+        {
+            base.OnNavigatedTo(e);
+            UmengSDK.UmengAnalytics.onPageStart("ECalendar.View.Schedule.EditView");
+
+            if (e.NavigationMode == System.Windows.Navigation.NavigationMode.New)
+            {
+                if (this.NavigationContext.QueryString.TryGetValue("date", out dateStr))
+                {
+                    var dateArray = dateStr.Split('-');
+                    DateTime dt = new DateTime(Convert.ToInt32(dateArray[0]), Convert.ToInt32(dateArray[1]),
+                        Convert.ToInt32(dateArray[2]), DateTime.Now.Hour, DateTime.Now.Minute, 0);
+                    this.datePickerStart.CalendarDate.DateTime = dt.AddMinutes(5.0);
+                    this.datePickerEnd.CalendarDate.DateTime = dt.AddMinutes(65.0);
+                    this.datePickerStart.Content = this.datePickerStart.CalendarDate.ValueString;
+                    this.datePickerEnd.Content = this.datePickerEnd.CalendarDate.ValueString;
+                }
+            }
+
+            if (editScheduleModel == null)
+            {
+                string sId;
+                if (this.NavigationContext.QueryString.TryGetValue("id", out sId))
+                {
+                    currentId = Convert.ToInt32(sId);
+                }
+                InitPage();
+            }
+        }
+        protected override void OnNavigatedFrom(System.Windows.Navigation.NavigationEventArgs e)
+        {
+            base.OnNavigatedFrom(e);
+            UmengSDK.UmengAnalytics.onPageEnd("ECalendar.View.Schedule.EditView");
+        }
+        #endregion
+
+        #region  初始化
+        private void InitPage()
+        {
+            if (currentId != 0)
+            {
+                this.editScheduleModel = (from s in udContext.Contents where s.id == currentId select s).First<ECalendarClassLibrary.Model.ContentItem>();
+                this.scheduleModelOld = new ECalendarClassLibrary.Model.ContentItem()
+                {
+                    title = this.editScheduleModel.title,
+                    isRing = this.editScheduleModel.isRing,
+                    isNormal = this.editScheduleModel.isNormal,
+                    syear = this.editScheduleModel.syear,
+                    smonth = this.editScheduleModel.smonth,
+                    sdate = this.editScheduleModel.sdate,
+                    shour = this.editScheduleModel.shour,
+                    sminute = this.editScheduleModel.sminute,
+                    advance = this.editScheduleModel.advance,
+                    cycle = this.editScheduleModel.cycle,
+                    cycleWeek = this.editScheduleModel.cycleWeek,
+                    data = this.editScheduleModel.data
+                };
+            }
+            {
+                if (currentId == 0 || editScheduleModel == null)
+                {
+                    DateTime dt = DateTime.Now;
+                    DateTime ds = dt.AddMinutes(5.0);
+                    DateTime de = ds.AddHours(1.0);
+                    editScheduleModel = new ECalendarClassLibrary.Model.ContentItem()
+                    {
+                        catId = 1000,
+                        cycle = 1,
+                        flag = 5,
+                        isNormal = 1,
+                        lineType = 3,
+                        isRing = 1,
+                        syear = ds.Year,
+                        sdate = ds.Day,
+                        smonth = ds.Month,
+                        shour = ds.Hour,
+                        sminute = ds.Minute,
+                        data = ECalendarClassLibrary.Helper.Tools.ObjectToJson<ECalendarClassLibrary.Model.ScheduleData>(
+                            new ECalendarClassLibrary.Model.ScheduleData()
+                            {
+                                color = currentColor,
+                                nDate = new ECalendarClassLibrary.Model.NDate()
+                                {
+                                    year = de.Year,
+                                    month = de.Month,
+                                    date = de.Day,
+                                    hour = de.Hour,
+                                    minute = de.Minute
+                                }
+                            })
+                    };
+                }
+                this.cycle = (this.editScheduleModel.cycle != 3 ? this.editScheduleModel.cycle : 4);
+                this.cycleWeek = this.editScheduleModel.cycleWeek;
+                this.txt_Content.Text = this.editScheduleModel.title;
+                if (string.IsNullOrEmpty(this.txt_Content.Text))
+                {
+                    this.txt_contentHint.Visibility = System.Windows.Visibility.Visible;
+                }
+                else
+                {
+                    this.txt_contentHint.Visibility = System.Windows.Visibility.Collapsed;
+                }
+                ECalendarClassLibrary.Model.ScheduleData sd = ECalendarClassLibrary.Helper.Tools.JsonToObject<ECalendarClassLibrary.Model.ScheduleData>(this.editScheduleModel.data);
+                {
+                    if (string.IsNullOrEmpty(dateStr))
+                    {
+                        if (editScheduleModel.isNormal == 0)
+                        {
+                            lp_Cycle.ItemsSource = nlCycleSource;
+                            cdie = new CalendarDateItem(true);
+                            int[] result = cnlm.nongliToGongli(sd.nDate.year, sd.nDate.month,
+                                sd.nDate.date, cnlm.leapMonth(sd.nDate.year) == sd.nDate.month);
+                            cdie.DateTime = new DateTime(result[0], result[1], result[2], sd.nDate.hour, sd.nDate.minute, 0);
+                            cdis = new CalendarDateItem(true);
+                            result = cnlm.nongliToGongli(this.editScheduleModel.syear, this.editScheduleModel.smonth,
+                                this.editScheduleModel.sdate, cnlm.leapMonth(this.editScheduleModel.syear) == this.editScheduleModel.smonth);
+                            cdis.DateTime = new DateTime(result[0], result[1], result[2], this.editScheduleModel.shour, this.editScheduleModel.sminute, 0);
+                        }
+                        else if (editScheduleModel.isNormal == 1)
+                        {
+                            lp_Cycle.ItemsSource = glCycleSource;
+                            cdie = new ECalendar.Common.CalendarDateItem(false);
+                            cdis = new ECalendar.Common.CalendarDateItem(false);
+                            cdis.DateTime = new DateTime(
+                                this.editScheduleModel.syear, this.editScheduleModel.smonth,
+                                this.editScheduleModel.sdate, this.editScheduleModel.shour,
+                                this.editScheduleModel.sminute, 0);
+                            cdie.DateTime = new DateTime(
+                                sd.nDate.year, sd.nDate.month, sd.nDate.date,
+                                sd.nDate.hour, sd.nDate.minute, 0);
+                        }
+
+                        this.datePickerStart.CalendarDate = cdis;
+                        this.datePickerEnd.CalendarDate = cdie;
+
+                        this.tb_Cycle.Text = ECalendarClassLibrary.Helper.Tools.GetCycleName(
+                            this.editScheduleModel.cycle, cdis.isNongli, this.editScheduleModel.cycleWeek);
+                    }
+
+                    this.timePickerStart.Value = datePickerStart.CalendarDate.DateTime;
+                    this.timePickerEnd.Value = datePickerEnd.CalendarDate.DateTime;
+
+                    this.SetLPReminderSelectIndex();
+
+                    ECalendarClassLibrary.Model.ScheduleData sdb = ECalendarClassLibrary.Helper.Tools.JsonToObject<ECalendarClassLibrary.Model.ScheduleData>(this.editScheduleModel.data);
+                    {
+                        if (sdb != null)
+                        {
+                            if (sdb.peoples != null)
+                            {
+                                this.txt_peoples.Text = "";
+                                persons = new List<ECalendar.Common.Person>();
+                                for (int i = 0; i < sdb.peoples.Count; i++)
+                                {
+                                    ECalendar.Common.Person person = new ECalendar.Common.Person(
+                                        sdb.peoples[i].name, new DateTime(), "", null);   
+                                    persons.Add(person);
+                                    this.txt_peoples.Text += sdb.peoples[i].name;
+                                    if (i < sdb.peoples.Count - 1)
+                                    {
+                                        this.txt_peoples.Text += "，";
+                                    }
+                                }
+                            }
+                            else
+                            {
+                                this.txt_peoples.Text = "点击添加联系人";
+                            }
+                            if (sdb.place != null)
+                            {
+                                this.ptb_Address.Text = sdb.place.address;
+                            }
+                            if (!string.IsNullOrEmpty(sdb.color))
+                            {
+                                currentColor = sdb.color;
+                            }
+                        }
+                        else
+                        {
+                            this.txt_peoples.Text = "点击添加联系人";
+                        }
+                        SetColorCheck();
+                    }
+                }
+            }
+        }
+        private void SetColorCheck()
+        {
+            switch (currentColor)
+            {
+                case "#5484ed":
+                    Grid.SetColumn(img_colorCheck, 0);
+                    break;
+                case "#46d6db":
+                    Grid.SetColumn(img_colorCheck, 2);
+                    break;
+                case "#51b749":
+                    Grid.SetColumn(img_colorCheck, 4);
+                    break;
+                case "#ffb878":
+                    Grid.SetColumn(img_colorCheck, 6);
+                    break;
+                case "#dc2127":
+                    Grid.SetColumn(img_colorCheck, 8);
+                    break;
+            }
+        }
+
+        #region  初始化对话框
+        private void SetLPReminderSelectIndex()
+        {
+            int index = 0;
+            if (this.editScheduleModel.isRing == 1)
+            {
+                switch (this.editScheduleModel.advance)
+                {
+                    case 0:
+                        index = 1;
+                        break;
+                    case 300:
+                        index = 2;
+                        break;
+                    case 600:
+                        index = 3;
+                        break;
+                    case 1800:
+                        index = 4;
+                        break;
+                    case 3600:
+                        index = 5;
+                        break;
+                    case 86400:
+                        index = 6;
+                        break;
+                    case 86400 * 3:
+                        index = 7;
+                        break;
+                }
+            }
+            this.lp_Reminder.SelectedIndex = index;
+        }
+        #endregion
+
+        #endregion
+
+        #region 响应处理
+        private void SetIsRingAdvance()
+        {
+            this.editScheduleModel.isRing = 1;
+            int index = this.lp_Reminder.SelectedIndex;
+            switch (index)
+            {
+                case 0:
+                    this.editScheduleModel.isRing = this.editScheduleModel.advance = 0;
+                    break;
+                case 1:
+                    this.editScheduleModel.advance = 0;
+                    break;
+                case 2:
+                    this.editScheduleModel.advance = 300;
+                    break;
+                case 3:
+                    this.editScheduleModel.advance = 600;
+                    break;
+                case 4:
+                    this.editScheduleModel.advance = 1800;
+                    break;
+                case 5:
+                    this.editScheduleModel.advance = 3600;
+                    break;
+                case 6:
+                    this.editScheduleModel.advance = 86400;
+                    break;
+                case 7:
+                    this.editScheduleModel.advance = 86400 * 3;
+                    break;
+            }
+        }
+        private void SetPopUpCycleDays(int cycleWeek)
+        {
+            if (cycleWeek == 127)
+            {
+                this.toggle_all.IsChecked = true;
+            }
+            else
+            {
+                string cweek = Convert.ToString(cycleWeek, 2);
+                while (cweek.Length < 7)
+                {
+                    cweek = "0" + cweek;
+                }
+                char[] chs = cweek.ToCharArray();
+                this.cb1.IsChecked = chs[0] == '1';
+                this.cb2.IsChecked = chs[1] == '1';
+                this.cb3.IsChecked = chs[2] == '1';
+                this.cb4.IsChecked = chs[3] == '1';
+                this.cb5.IsChecked = chs[4] == '1';
+                this.cb6.IsChecked = chs[5] == '1';
+                this.cb7.IsChecked = chs[6] == '1';
+            }
+        }
+        private int SetDateCycleWeek(bool isSetCycleName = true)
+        {
+            int dow = (int)datePickerStart.CalendarDate.DateTime.DayOfWeek;
+            if (dow == 0)
+            {
+                dow = 6;
+            }
+            else
+            {
+                dow--;
+            }
+            if (isSetCycleName)
+            {
+                this.tb_Cycle.Text = ECalendarClassLibrary.Helper.ConstBase.WEEKDAYSCYCLE[dow];
+            }
+            return (int)Math.Pow(2, 6 - dow);
+        }
+        private void Save()
+        {
+            this.editScheduleModel.cycle = (cycle != 4 ? cycle : 3);
+            this.editScheduleModel.cycleWeek = (editScheduleModel.cycle == 3 ? cycleWeek : 0);
+            this.editScheduleModel.title = this.txt_Content.Text;
+            if (datePickerStart.CalendarDate.isNongli)
+            {
+                editScheduleModel.isNormal = 0;
+                editScheduleModel.syear = datePickerStart.CalendarDate.CnYear;
+                editScheduleModel.smonth = datePickerStart.CalendarDate.CnMonth;
+                editScheduleModel.sdate = datePickerStart.CalendarDate.CnDay;
+                editScheduleModel.nyear = datePickerEnd.CalendarDate.CnYear;
+                editScheduleModel.nmonth = datePickerEnd.CalendarDate.CnMonth;
+                editScheduleModel.ndate = datePickerEnd.CalendarDate.CnDay;
+            }
+            else
+            {
+                editScheduleModel.isNormal = 1;
+                this.editScheduleModel.syear = datePickerStart.CalendarDate.DateTime.Year;
+                this.editScheduleModel.smonth = datePickerStart.CalendarDate.DateTime.Month;
+                this.editScheduleModel.sdate = datePickerStart.CalendarDate.DateTime.Day;
+            }
+            this.editScheduleModel.shour = (int)this.timePickerStart.Value.Value.Hour;
+            this.editScheduleModel.sminute = (int)this.timePickerStart.Value.Value.Minute;
+            
+            SetIsRingAdvance();
+            ECalendarClassLibrary.Model.ScheduleData sd = new ECalendarClassLibrary.Model.ScheduleData()
+            {
+                color = currentColor,
+                place = new ECalendarClassLibrary.Model.Place()
+                {
+                    address = this.ptb_Address.Text,
+                    mapPicPath = ""
+                },
+                nDate = new ECalendarClassLibrary.Model.NDate()
+                {
+                    year = datePickerEnd.CalendarDate.isNongli ? datePickerEnd.CalendarDate.CnYear : datePickerEnd.CalendarDate.DateTime.Year,
+                    month = datePickerEnd.CalendarDate.isNongli ? datePickerEnd.CalendarDate.CnMonth : datePickerEnd.CalendarDate.DateTime.Month,
+                    date = datePickerEnd.CalendarDate.isNongli ? datePickerEnd.CalendarDate.CnDay : datePickerEnd.CalendarDate.DateTime.Day,
+                    hour = this.timePickerEnd.Value.Value.Hour,
+                    minute = this.timePickerEnd.Value.Value.Minute
+                }
+            };
+            if (persons != null && persons.Count > 0)
+            {
+                sd.peoples = new List<ECalendarClassLibrary.Model.People>();
+                for (int i = 0; i < persons.Count; i++)
+                {
+                    sd.peoples.Add(new ECalendarClassLibrary.Model.People()
+                    {
+                        name = persons[i].DisplayName
+                    });
+                }
+            }
+            editScheduleModel.data = ECalendarClassLibrary.Helper.Tools.ObjectToJson<ECalendarClassLibrary.Model.ScheduleData>(sd);
+            // 判断数据是否发生变化
+            if (scheduleModelOld != null && editScheduleModel.title == scheduleModelOld.title 
+                && editScheduleModel.isRing == scheduleModelOld.isRing 
+                && editScheduleModel.isNormal == scheduleModelOld.isNormal
+                && editScheduleModel.syear == scheduleModelOld.syear 
+                && editScheduleModel.smonth == scheduleModelOld.smonth
+                && editScheduleModel.sdate == scheduleModelOld.sdate 
+                && editScheduleModel.shour == scheduleModelOld.shour 
+                && editScheduleModel.sminute == scheduleModelOld.sminute 
+                && editScheduleModel.advance == scheduleModelOld.advance
+                && editScheduleModel.cycle == scheduleModelOld.cycle 
+                && editScheduleModel.cycleWeek == scheduleModelOld.cycleWeek
+                && editScheduleModel.data == scheduleModelOld.data)
+            {
+                return;
+            }
+            if (editScheduleModel.id == 0)  // 添加操作
+            {
+                editScheduleModel.time = EtouchFun.EtouchTools.ConverDateTimeToJavaMilliSecond(DateTime.Now);
+                udContext.Contents.InsertOnSubmit(editScheduleModel);
+            }
+            else
+            {
+                if (editScheduleModel.sid != 0)
+                {
+                    editScheduleModel.flag = 6;
+                    editScheduleModel.isSyn = 0;
+                }
+            }
+            udContext.SubmitChanges();
+            {
+                // 提醒服务
+                if (editScheduleModel.isRing == 1)
+                {
+                    ECalendarClassLibrary.Helper.TimerHelper th = new ECalendarClassLibrary.Helper.TimerHelper(new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day));
+                    ECalendar.Common.ReminderHelper rh = new ECalendar.Common.ReminderHelper();
+                    rh.AddSingleReminder(th.CaculateReachTime(editScheduleModel), "", editScheduleModel.isNormal, editScheduleModel.shour, editScheduleModel.sminute);
+                }
+            }
+        }
+        #endregion
+
+        #region 事件处理
+        private void lp_Cycle_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        {
+            if (lp_Cycle.SelectedIndex != 0)
+            {
+                cycle = lp_Cycle.SelectedIndex - 1;
+                if (cycle < 3)
+                {
+                    this.tb_Cycle.Text = ECalendarClassLibrary.Helper.Tools.GetCycleName(cycle, datePickerStart.CalendarDate.isNongli, 0);
+                }
+                else if (cycle == 3)
+                {
+                    cycleWeek = this.SetDateCycleWeek();
+                }
+                else
+                {
+                    if (cycleWeek == 0)
+                    {
+                        cycleWeek = this.SetDateCycleWeek(false);
+                    }
+                    SetPopUpCycleDays(cycleWeek);
+                    this.TogglePopup();
+                }
+                lp_Cycle.SelectedIndex = 0;
+            }
+        }
+        private void AppBarAdd_Click(object sender, EventArgs e)
+        {
+            if (String.IsNullOrEmpty(this.txt_Content.Text))
+            {
+                notification = new ECalendar.Common.NotificationHelper();
+                notification.CreateToast("还没有输入活动内容哦！", "");
+                return;
+            }
+            DateTime dts = new DateTime(this.datePickerStart.CalendarDate.DateTime.Year,
+                this.datePickerStart.CalendarDate.DateTime.Month,
+                this.datePickerStart.CalendarDate.DateTime.Day,
+                this.timePickerStart.Value.Value.Hour,
+                this.timePickerStart.Value.Value.Minute, 0);
+            DateTime dte = new DateTime(this.datePickerEnd.CalendarDate.DateTime.Year,
+                this.datePickerEnd.CalendarDate.DateTime.Month,
+                this.datePickerEnd.CalendarDate.DateTime.Day,
+                this.timePickerEnd.Value.Value.Hour,
+                this.timePickerEnd.Value.Value.Minute, 0);
+            if (dts > dte)
+            {
+                notification = new NotificationHelper();
+                notification.CreateToast("开始时间不可以晚于结束时间", "");
+                return;
+            }
+            this.Save();
+            txt_Content.Text = "";
+            this.NavigationService.GoBack();
+        }
+        private void AppBarCancel_Click(object sender, EventArgs e)
+        {
+            txt_Content.Text = "";
+            this.NavigationService.GoBack();
+        }
+        private void CycleChanged(object sender, System.Windows.Input.GestureEventArgs e)
+        {
+            lp_Cycle.Open();
+        }
+        private void datePickerStart_ValueChanged(object sender, ECalendar.Common.CalendarDateValueChangedEventArgs e)
+        {
+            this.datePickerEnd.CalendarDate = e.NewDate;
+            this.lp_Cycle.ItemsSource = e.NewDate.isNongli ? nlCycleSource : glCycleSource;
+            if (e.NewDate.isNongli && editScheduleModel.cycle > 2)
+            {
+                cycle = 0;
+            }
+            tb_Cycle.Text = ECalendarClassLibrary.Helper.Tools.GetCycleName(cycle, e.NewDate.isNongli, cycleWeek);
+            if (cycle == 3)
+            {
+                cycleWeek = this.SetDateCycleWeek();
+            }
+        }
+        private void timePickerStart_ValueChanged(object sender, Microsoft.Phone.Controls.DateTimeValueChangedEventArgs e)
+        {
+            timePickerEnd.Value = e.NewDateTime.Value.AddHours(1);
+            if (e.NewDateTime.Value.Hour == 23)
+            {
+                this.datePickerEnd.CalendarDate.DateTime = this.datePickerEnd.CalendarDate.DateTime.AddDays(1);
+                this.datePickerEnd.Content = datePickerEnd.CalendarDate.ValueString;
+            }
+        }
+        private void datePickerEnd_ValueChanged(object sender, ECalendar.Common.CalendarDateValueChangedEventArgs e)
+        {
+            this.datePickerStart.CalendarDate.isNongli = e.NewDate.isNongli;
+            this.datePickerStart.Content = datePickerStart.CalendarDate.ValueString;
+            this.lp_Cycle.ItemsSource = e.NewDate.isNongli ? nlCycleSource : glCycleSource;
+            if (e.NewDate.isNongli && editScheduleModel.cycle > 2)
+            {
+                cycle = 0;
+            }
+            tb_Cycle.Text = ECalendarClassLibrary.Helper.Tools.GetCycleName(cycle, e.NewDate.isNongli, cycleWeek);
+        }
+        private void ToggleSwitch_Toggle(object sender, System.Windows.RoutedEventArgs e)
+        {
+            bool b = Convert.ToBoolean((sender as Microsoft.Phone.Controls.ToggleSwitch).IsChecked);
+            this.cb1.IsChecked = this.cb2.IsChecked = this.cb3.IsChecked = this.cb4.IsChecked = this.cb5.IsChecked = this.cb6.IsChecked = this.cb7.IsChecked = b;
+        }
+        private void AppBar_Click_OK(object sender, EventArgs e)
+        {
+            this.TogglePopup();
+            List<string> list = new List<string>();
+            cycleWeek = 0;
+            if (Convert.ToBoolean(cb1.IsChecked))
+            {
+                list.Add(ECalendarClassLibrary.Helper.ConstBase.WEEKDAYSCYCLE[0]);
+                cycleWeek += 64;
+            }
+            if (Convert.ToBoolean(cb2.IsChecked))
+            {
+                list.Add(ECalendarClassLibrary.Helper.ConstBase.WEEKDAYSCYCLE[1]);
+                cycleWeek += 32;
+            }
+            if (Convert.ToBoolean(cb3.IsChecked))
+            {
+                list.Add(ECalendarClassLibrary.Helper.ConstBase.WEEKDAYSCYCLE[2]);
+                cycleWeek += 16;
+            }
+            if (Convert.ToBoolean(cb4.IsChecked))
+            {
+                list.Add(ECalendarClassLibrary.Helper.ConstBase.WEEKDAYSCYCLE[3]);
+                cycleWeek += 8;
+            }
+            if (Convert.ToBoolean(cb5.IsChecked))
+            {
+                list.Add(ECalendarClassLibrary.Helper.ConstBase.WEEKDAYSCYCLE[4]);
+                cycleWeek += 4;
+            }
+            if (Convert.ToBoolean(cb6.IsChecked))
+            {
+                list.Add(ECalendarClassLibrary.Helper.ConstBase.WEEKDAYSCYCLE[5]);
+                cycleWeek += 2;
+            }
+            if (Convert.ToBoolean(cb7.IsChecked))
+            {
+                list.Add(ECalendarClassLibrary.Helper.ConstBase.WEEKDAYSCYCLE[6]);
+                cycleWeek += 1;
+            }
+            if (cycleWeek == 0)
+            {
+                tb_Cycle.Text = "不重复";
+                cycle = 0;
+                return;
+            }
+            if (cycleWeek == 127)
+            {
+                tb_Cycle.Text = "每天";
+                return;
+            }
+            tb_Cycle.Text = String.Join(",", list);
+        }
+        private void AppBar_Click_Cancel(object sender, EventArgs e)
+        {
+            this.TogglePopup();
+        }
+
+        private void AddContacts_Tap(object sender, System.Windows.Input.GestureEventArgs e)
+        {
+            // 在导航之前，将自身的响应事件先取消
+            var OnNavigatedToHandler = new NavigatedEventHandler(NavigationService_Navigated);
+            {
+                NavigationService.Navigated -= OnNavigatedToHandler;
+                NavigationService.Navigated += OnNavigatedToHandler;
+            }
+            this.NavigationService.Navigate(new Uri("/View/More/ContactsChooseView.xaml?mode=multiple", UriKind.Relative));
+        }
+        private void NavigationService_Navigated(object sender, System.Windows.Navigation.NavigationEventArgs e)
+        {
+            ECalendar.View.More.ContactsChooseView contacts = e.Content as ECalendar.View.More.ContactsChooseView;
+            if (contacts != null)
+            {
+                contacts.DataBack += new EventHandler<ECalendar.View.More.ContactsChooseEventArgs>(contacts_DataBack);
+            }
+        }
+        private void contacts_DataBack(object sender, ECalendar.View.More.ContactsChooseEventArgs e)
+        {
+            persons = e.list;
+            if (e.list.Count > 0)
+            {
+                List<string> list = new List<string>();
+                for (int i = 0; i < e.list.Count; i++)
+                    list.Add(e.list[i].DisplayName);
+                this.txt_peoples.Text = String.Join(",", list);
+            }
+        }
+        private void ListBoxItem_Tap_1(object sender, System.Windows.Input.GestureEventArgs e)
+        {
+            ListBoxItem item = sender as ListBoxItem;
+            currentColor = item.Tag.ToString();
+            this.SetColorCheck();
+        }
+        private void ptb_Content_GotFocus(object sender, System.Windows.RoutedEventArgs e)
+        {
+            txt_contentHint.Visibility = System.Windows.Visibility.Collapsed;
+        }
+
+        private void ptb_Content_LostFocus(object sender, System.Windows.RoutedEventArgs e)
+        {
+            if (String.IsNullOrEmpty(txt_Content.Text))
+            {
+                txt_contentHint.Visibility = System.Windows.Visibility.Visible;
+            }
+        }
+        #endregion
+
+        /// <summary>
+        /// InitializeComponent
+        /// </summary>
+        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Windows.Markup.XamlParser.PhoneClassGenerator", "5.0.0.0")]
+        public void InitializeComponent() {
+            if (_contentLoaded) {
+                return;
+            }
+            _contentLoaded = true;
+            System.Windows.Application.LoadComponent(this, new System.Uri("/ECalendar;component/View/Schedule/EditView.xaml", System.UriKind.Relative));
+            this.ShowWeekDaysSB = ((System.Windows.Media.Animation.Storyboard)(this.FindName("ShowWeekDaysSB")));
+            this.HideWeekDaysSB = ((System.Windows.Media.Animation.Storyboard)(this.FindName("HideWeekDaysSB")));
+            this.txt_Content = ((System.Windows.Controls.TextBox)(this.FindName("txt_Content")));
+            this.txt_contentHint = ((System.Windows.Controls.TextBlock)(this.FindName("txt_contentHint")));
+            this.datePickerStart = ((ECalendar.Common.DateButton)(this.FindName("datePickerStart")));
+            this.timePickerStart = ((Microsoft.Phone.Controls.TimePicker)(this.FindName("timePickerStart")));
+            this.datePickerEnd = ((ECalendar.Common.DateButton)(this.FindName("datePickerEnd")));
+            this.timePickerEnd = ((Microsoft.Phone.Controls.TimePicker)(this.FindName("timePickerEnd")));
+            this.lp_Reminder = ((Microsoft.Phone.Controls.ListPicker)(this.FindName("lp_Reminder")));
+            this.tb_Cycle = ((System.Windows.Controls.TextBlock)(this.FindName("tb_Cycle")));
+            this.ptb_Address = ((Microsoft.Phone.Controls.PhoneTextBox)(this.FindName("ptb_Address")));
+            this.txt_peoples = ((System.Windows.Controls.TextBlock)(this.FindName("txt_peoples")));
+            this.img_colorCheck = ((System.Windows.Controls.Image)(this.FindName("img_colorCheck")));
+            this.lp_Cycle = ((Microsoft.Phone.Controls.ListPicker)(this.FindName("lp_Cycle")));
+            this.popup_WeekDays = ((System.Windows.Controls.Primitives.Popup)(this.FindName("popup_WeekDays")));
+            this.toggle_all = ((Microsoft.Phone.Controls.ToggleSwitch)(this.FindName("toggle_all")));
+            this.cb1 = ((System.Windows.Controls.CheckBox)(this.FindName("cb1")));
+            this.cb2 = ((System.Windows.Controls.CheckBox)(this.FindName("cb2")));
+            this.cb3 = ((System.Windows.Controls.CheckBox)(this.FindName("cb3")));
+            this.cb4 = ((System.Windows.Controls.CheckBox)(this.FindName("cb4")));
+            this.cb5 = ((System.Windows.Controls.CheckBox)(this.FindName("cb5")));
+            this.cb6 = ((System.Windows.Controls.CheckBox)(this.FindName("cb6")));
+            this.cb7 = ((System.Windows.Controls.CheckBox)(this.FindName("cb7")));
+        }
+    }
+}
+
+#pragma warning restore 1591
