@@ -7,8 +7,6 @@ using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using ECalendar.Common;
 using Microsoft.Phone.Controls.Primitives;
-using ECalendar.UserCtrl;
-using ECalendar.Helpers;
 
 namespace ECalendar.Common
 {

@@ -81,5 +81,21 @@ namespace ECalendar.Common
        
     }
 
+    /// <summary>
+    /// One item of the hour and minute wheels.
+    /// </summary>
+    public class TimeStr
+    {
+        public TimeStr(int hour, int minute)
+        {
+            Hour = hour;
+            Minute = minute;
+        }
+
+        public int Hour { get; private set; }
+
+        public int Minute { get; private set; }
+    }
+
 
 }

@@ -2,17 +2,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
-using ECalendar.FenbedorWeb;
 using ECalendar.Common;
 using Microsoft.Phone.Shell;
-using Sina;
 using Microsoft.Phone.Controls;
 using System.IO.IsolatedStorage;
-using FS.Share.QQ;
-using Renren.Oauth2;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography;
-using Baidu;
 
 namespace ECalendar.View
 {

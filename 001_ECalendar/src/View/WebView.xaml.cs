@@ -111,12 +111,6 @@ namespace ECalendar.View
             }
         }
 
-        protected override void OnBackKeyPress(System.ComponentModel.CancelEventArgs e)
-        {
-            base.OnBackKeyPress(e);
-            webBrowser = null;
-        }
-
         #region WebView事件
 
         /// <summary>

@@ -10,12 +10,12 @@ namespace ECalendarClassLibrary.Helper
         /// One shared context per database for the whole process, handed out lazily.
         /// </summary>
         private static UserDataContext userContext;
-        private static EtouchDataContext etouchContext;
-        public static EtouchDataContext GetEtouchDataContext()
+        private static FenbedorDataContext etouchContext;
+        public static FenbedorDataContext GetFenbedorDataContext()
         {
             if (etouchContext == null)
             {
-                etouchContext = new EtouchDataContext(EtouchDataContext.DBConnectionString);
+                etouchContext = new FenbedorDataContext(FenbedorDataContext.DBConnectionString);
                 // If the database file is missing, the bundled copy is placed there; the context
                 // is created before the copy and then reused.
                 if (!etouchContext.DatabaseExists())

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ECalendarClassLibrary.Models;
+using ECalendarClassLibrary.Model;
 
 namespace ECalendarClassLibrary.Helper
 {

@@ -51,7 +51,7 @@ namespace ECalendarClassLibrary.Model
         /// The database file lives in isolated storage under this name, so renaming it means the
         /// existing data is no longer opened.
         /// </summary>
-        public static string DBConnectionString = "Data Source=isostore:/fenbedor_ecalendar.sdf";
+        public static string DBConnectionString = "Data Source=isostore:/etouch_ecalendar.sdf";
         public FenbedorDataContext(string connectionString)
             : base(connectionString)
         {

@@ -9,7 +9,7 @@ namespace ECalendarClassLibrary.Model
     public class UserDataContext : DataContext
     {
         /// <summary>
-        /// A separate file from fenbedor_ecalendar.sdf, so user data and reference tables are stored
+        /// A separate file from etouch_ecalendar.sdf, so user data and reference tables are stored
         /// apart.
         /// </summary>
         public static string DBConnectionString = "Data Source=isostore:/userDB.sdf";

@@ -102,6 +102,17 @@ namespace ECalendar.View.Account
         }
 
 
+        /// <summary>
+        /// 同步后刷新云端数据统计：登录后才查询，未登录时云端数保持为0
+        /// </summary>
+        private void HandleSyncData()
+        {
+            if (!String.IsNullOrEmpty(accountH.UserUID))
+            {
+                GetCloudData();
+            }
+        }
+
         #region  云端数据
         /// <summary>
         /// 访问网络，获取云端有多少条记事和日程
@@ -263,13 +274,13 @@ namespace ECalendar.View.Account
                     UmengSDK.UmengAnalytics.onEvent("Change_account", "Change_account");
 
                     progress.Visibility = Visibility.Visible;
-                    // Local login settings are cleared first. ZLogout is given no callback, so the
-                    // local wipe below goes ahead without waiting for the server.
-                    accountH.LogoutSetAppSetting();
-
+                    // ZLogout reads the uid when it is called, so it runs before the local login
+                    // settings are cleared. It is given no callback, so the local wipe below goes
+                    // ahead without waiting for the server.
                     //注销
                     HttpService service = new HttpService(true);
                     service.ZLogout();
+                    accountH.LogoutSetAppSetting();
 
 
 

@@ -10,7 +10,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Navigation;
 using System.Threading;
 using System.Windows.Threading;
-using ECalendarClassLibrary.Common;
 using ECalendarClassLibrary;
 using ECalendarClassLibrary.Model;
 using System.Data.Linq;
@@ -66,9 +65,9 @@ namespace ECalendar.View.Festival
         {
             isUpdateLeftTimeSync = false;
 
-            // Compares the toggles against the flags, which stay false; the entry is saved when
-            // either switch is on, and isTop was already written to currentFestival by the toggle
-            // handler.
+            // Compares the toggles against their values at load (InitPage); the entry is saved
+            // only when a switch moved, and isTop was already written to currentFestival by the
+            // toggle handler.
             if (toggle_Remind.IsChecked != isRemindChanged || toggle_SetTop.IsChecked != isTopChanged)
             {
                 // Built-in computed festivals (catId 999) and entries never synced (sid 0) are not
@@ -106,6 +105,52 @@ namespace ECalendar.View.Festival
             UmengSDK.UmengAnalytics.onPageEnd("ECalendar.View.Festival.DetailView");
         }
                 
+
+        private void InitPage()
+        {
+            InitCurrentFestival();
+
+            // The values at load: OnNavigatedFrom compares the switches with them.
+            isRing_old = currentFestival.isRing;
+            isRemindChanged = currentFestival.isRing == 1;
+            isTopChanged = currentFestival.isTop;
+            // The lead-time label follows the entry's list: countdowns use the schedule names.
+            txtRemind_old = currentFestival.catId >= ConstBase.CatIdCountdown
+                ? Enum.GetName(typeof(ConstBase.RemindeAdvanceC), currentFestival.advance)
+                : Enum.GetName(typeof(ConstBase.RemindeAdvanceAB), currentFestival.advance);
+
+            switch (currentFestival.catId)
+            {
+                case ConstBase.CatIdBirthday:
+                    topTitle.ContentTitle = "生日";
+                    break;
+                case ConstBase.CatIdAnniversary:
+                    topTitle.ContentTitle = "纪念日";
+                    break;
+                case ConstBase.CatIdCountdown:
+                    topTitle.ContentTitle = "倒数日";
+                    break;
+                default:
+                    topTitle.ContentTitle = "节日";
+                    break;
+            }
+            txt_title.Text = currentFestival.title;
+            txt_note.Text = currentFestival.note ?? "";
+
+            CaculateReachTime();
+
+            // Setting IsChecked runs the toggle handlers, so the labels are set after it.
+            toggle_Remind.IsChecked = currentFestival.isRing == 1;
+            toggle_Remind.Content = currentFestival.isRing == 1 ? txtRemind_old : "不提醒";
+            toggle_SetTop.IsChecked = currentFestival.isTop;
+            toggle_SetTop.Content = currentFestival.isTop ? "已置顶" : "未置顶";
+
+            // Built-in festivals (catId 999/998 and the floating ones) are neither edited nor
+            // deleted, as in FestivalView's context menu.
+            bool isUserItem = currentFestival.catId > 999;
+            (ApplicationBar.Buttons[0] as Microsoft.Phone.Shell.ApplicationBarIconButton).IsEnabled = isUserItem;
+            (ApplicationBar.Buttons[1] as Microsoft.Phone.Shell.ApplicationBarIconButton).IsEnabled = isUserItem;
+        }
 
         /// <summary>
         /// 初始化当前节日/生日/纪念日/倒计时信息
@@ -401,11 +446,17 @@ namespace ECalendar.View.Festival
                 udContext.SubmitChanges();
 
                 // 根据用户、日历、倒计时的ID，删除相应的系统提醒
-                if (currentFestival.isRing == 1)
+                // The reminder goes if it was on at load or is on now. The load values then take
+                // the current ones, so OnNavigatedFrom neither flags the deleted entry 6 nor sets
+                // its reminder again.
+                if (currentFestival.isRing == 1 || isRing_old == 1)
                 {
                     ReminderHelper rHelper = new ReminderHelper();
                     rHelper.RemoveReminders(currentFestival.id);
                 }
+                isRing_old = currentFestival.isRing;
+                isRemindChanged = toggle_Remind.IsChecked == true;
+                isTopChanged = toggle_SetTop.IsChecked == true;
 
                 NavigationService.GoBack();
             }

@@ -45,6 +45,36 @@ namespace ECalendar.View.Festival
         {
             InitializeComponent();
         }
+        protected override void OnNavigatedTo(NavigationEventArgs e)
+        {
+            base.OnNavigatedTo(e);
+            UmengSDK.UmengAnalytics.onPageStart(this.GetType().ToString());
+            // As in EditBirthdayView: the "date" value is applied only on a fresh navigation, and
+            // InitPage runs once, so the picks made in the contact chooser are kept.
+            if (e.NavigationMode == NavigationMode.New)
+            {
+                if (this.NavigationContext.QueryString.TryGetValue("date", out dateStr))
+                {
+                    // "year-month-day"; the time is 10:00, as for a new entry.
+                    string[] ds = dateStr.Split('-');
+                    datePicker.CalendarDate.DateTime = new DateTime(Convert.ToInt32(ds[0]), Convert.ToInt32(ds[1]), Convert.ToInt32(ds[2]), 10, 0, 0);
+                    datePicker.Content = datePicker.CalendarDate.ValueString;
+                    // InitPage skips the stored date and repeat for a given day; the day is a new
+                    // solar anniversary with the default yearly repeat (cycle 1).
+                    lp_Cycle.ItemsSource = glCycleSource;
+                    tb_Cycle.Text = Tools.GetCycleName(1, false, 0);
+                }
+            }
+            if (editFestModel == null)
+            {
+                string id;
+                if (this.NavigationContext.QueryString.TryGetValue("id", out id))
+                {
+                    currentId = Convert.ToInt32(id);
+                }
+                InitPage();
+            }
+        }
         protected override void OnNavigatedFrom(NavigationEventArgs e)
         {
             base.OnNavigatedFrom(e);
@@ -525,6 +555,25 @@ namespace ECalendar.View.Festival
         private void AppBar_Click_Cancel(object sender, EventArgs e)
         {
             TogglePopup();
+        }
+
+        void TogglePopup()
+        {
+            // The weekday popup brings its own app bar (OK, cancel); closing it gives the editor's
+            // back. HideWeekDaysSB fades the days out and ends by closing the popup, so it is
+            // stopped before the popup opens again.
+            if (popup_WeekDays.IsOpen)
+            {
+                HideWeekDaysSB.Begin();
+                ApplicationBar = (Microsoft.Phone.Shell.IApplicationBar)Resources["EditAppBar"];
+            }
+            else
+            {
+                HideWeekDaysSB.Stop();
+                popup_WeekDays.IsOpen = true;
+                ShowWeekDaysSB.Begin();
+                ApplicationBar = (Microsoft.Phone.Shell.IApplicationBar)Resources["WeekDaysAppBar"];
+            }
         }
         #endregion
 

@@ -45,6 +45,35 @@ namespace ECalendar.View.Festival
         {
             InitializeComponent();
         }
+        protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
+        {
+            base.OnNavigatedTo(e);
+            UmengSDK.UmengAnalytics.onPageStart("ECalendar.View.Festival.EditCountdown");
+            // As in EditBirthdayView: the "date" value is applied only on a fresh navigation, and
+            // InitPage runs once, so a kept page keeps the user's edits.
+            if (e.NavigationMode == System.Windows.Navigation.NavigationMode.New)
+            {
+                if (this.NavigationContext.QueryString.TryGetValue("date", out dateStr))
+                {
+                    string[] ds = dateStr.Split('-');
+                    this.datePicker.CalendarDate.DateTime = new DateTime(Convert.ToInt32(ds[0]), Convert.ToInt32(ds[1]), Convert.ToInt32(ds[2]));
+                    this.datePicker.Content = this.datePicker.CalendarDate.ValueString;
+                    // InitPage skips the stored date and repeat for a given day; the day is a new
+                    // solar countdown with the default yearly repeat (cycle 1).
+                    this.lp_Cycle.ItemsSource = glCycleSource;
+                    this.tb_Cycle.Text = Tools.GetCycleName(1, false, 0);
+                }
+            }
+            if (editFestModel == null)
+            {
+                string id;
+                if (this.NavigationContext.QueryString.TryGetValue("id", out id))
+                {
+                    currentId = Convert.ToInt32(id);
+                }
+                InitPage();
+            }
+        }
         protected override void OnNavigatedFrom(System.Windows.Navigation.NavigationEventArgs e)
         {
             base.OnNavigatedFrom(e);
@@ -102,6 +131,8 @@ namespace ECalendar.View.Festival
             // maps it back.
             this.cycle = editFestModel.cycle == 3 ? 4 : editFestModel.cycle;
             this.cycleWeek = editFestModel.cycleWeek;
+            // Save removes the reminder only when ringing was on here and is switched off.
+            this.isRing_old = editFestModel.isRing;
 
             this.txt_Content.Text = editFestModel.title + (string.IsNullOrEmpty(editFestModel.note) ? "" : " " + editFestModel.note);
             if (string.IsNullOrEmpty(this.txt_Content.Text))
@@ -368,8 +399,8 @@ namespace ECalendar.View.Festival
             }
             else
             {
-                // The reminder is removed only when ringing is turned off here. isRing_old is
-                // never assigned in this class, so it stays at its default of 0.
+                // The reminder is removed only when ringing is turned off here; isRing_old is the
+                // state InitPage loaded.
                 if (isRing_old == 1)
                 {
                     ReminderHelper reminder = new ReminderHelper();
@@ -512,6 +543,25 @@ namespace ECalendar.View.Festival
         private void AppBar_Click_Cancel(object sender, EventArgs e)
         {
             TogglePopup();
+        }
+
+        private void TogglePopup()
+        {
+            // The weekday popup brings its own app bar (OK, cancel); closing it gives the editor's
+            // back. HideWeekDaysSB fades the days out and ends by closing the popup, so it is
+            // stopped before the popup opens again.
+            if (popup_WeekDays.IsOpen)
+            {
+                HideWeekDaysSB.Begin();
+                ApplicationBar = (Microsoft.Phone.Shell.IApplicationBar)Resources["EditAppBar"];
+            }
+            else
+            {
+                HideWeekDaysSB.Stop();
+                popup_WeekDays.IsOpen = true;
+                ShowWeekDaysSB.Begin();
+                ApplicationBar = (Microsoft.Phone.Shell.IApplicationBar)Resources["WeekDaysAppBar"];
+            }
         }
 
         private void datePicker_ValueChanged(object sender, CalendarDateValueChangedEventArgs e)

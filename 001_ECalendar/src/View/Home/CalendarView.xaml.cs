@@ -226,6 +226,14 @@ namespace ECalendar.View.Home
             InitWeather();
         }
 
+        private void HandleAccount()
+        {
+            // Signed out, the menu offers login; signed in, it offers the account page.
+            bool hasUser = !string.IsNullOrEmpty(accountH.UserName);
+            (ApplicationBar.MenuItems[0] as ApplicationBarMenuItem).IsEnabled = !hasUser;
+            (ApplicationBar.MenuItems[1] as ApplicationBarMenuItem).IsEnabled = hasUser;
+        }
+
         private void InitDataNum()
         {
             var context_user = InstanceHelper.GetUserDataContext();
@@ -286,6 +294,37 @@ namespace ECalendar.View.Home
             }
         }
 
+        private void InitWeatherWithCath()
+        {
+            noCity = false;
+            // The cached XML is shown at once. An empty cache is fetched; so is one older than 30
+            // minutes while "AutoRefreshWeather" is on or unset, as WeatherView does.
+            if (string.IsNullOrEmpty(currentCity.WeatherXMLContent))
+            {
+                RequestWeather();
+                return;
+            }
+            WeatherViewModel weatherViewModel = new XMLParser().ParserWeatherXMLForHome(currentCity.WeatherXMLContent);
+            if (weatherViewModel != null)
+            {
+                UpdateWeatherView(weatherViewModel);
+            }
+            string autoUpdate;
+            IsolatedStorageSettings.ApplicationSettings.TryGetValue<string>("AutoRefreshWeather", out autoUpdate);
+            if ((string.IsNullOrEmpty(autoUpdate) || autoUpdate == "On") && (DateTime.Now - currentCity.UpdateTime).TotalMinutes >= 30)
+            {
+                RequestWeather();
+            }
+        }
+
+        private void InitWeatherNull()
+        {
+            // No city yet: the strip asks for one, and tapping it opens the city picker.
+            noCity = true;
+            progress_weather.Visibility = Visibility.Collapsed;
+            txt_type.Text = "点击添加城市";
+        }
+
         private void RequestWeather()
         {
             progress_weather.Visibility = Visibility.Visible;
@@ -336,7 +375,8 @@ namespace ECalendar.View.Home
                         catch (Exception)
                         {
                         }
-
+                        // A reply that does not parse updates no view, so the spinner stops here too.
+                        progress_weather.Visibility = Visibility.Collapsed;
                     }
                     else
                     {
@@ -669,13 +709,15 @@ namespace ECalendar.View.Home
             var easterDay = etouchTools.GetEasterDay(currentDate.Year, currentDate.Month);
             var thanksDay = etouchTools.GetThanksgiving(currentDate.Year, currentDate.Month);
             // The helper results are treated as a day of month, and only values above 0 add an
-            // entry. The negative ids -1 to -4 keep these built-in entries apart from stored ones,
-            // and lineType 2 lets SetOneDayView pick them as the day's title.
+            // entry. The negative ids -1 to -4 keep these built-in entries apart from stored ones
+            // (-1 Easter, -2 Mother's Day, -3 Father's Day, -4 Thanksgiving, as ReminderHelper and
+            // Festival/DetailView number them), and lineType 2 lets SetOneDayView pick them as the
+            // day's title.
             if (motherDay > 0)
             {
                 ContentViewModel mothers = new ContentViewModel()
                 {
-                    id = -1,
+                    id = -2,
                     catId = 999L,
                     lineType = 2,
                     leftDaysCompare = motherDay,
@@ -689,7 +731,7 @@ namespace ECalendar.View.Home
             {
                 ContentViewModel fathers = new ContentViewModel()
                 {
-                    id = -2,
+                    id = -3,
                     catId = 999L,
                     title = "父亲节",
                     lineType = 2,
@@ -703,7 +745,7 @@ namespace ECalendar.View.Home
             {
                 ContentViewModel easter = new ContentViewModel()
                 {
-                    id = -3,
+                    id = -1,
                     catId = 999L,
                     title = "复活节",
                     lineType = 2,

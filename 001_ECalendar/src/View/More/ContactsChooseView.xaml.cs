@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using ECalendar.Common;
 using System.Windows.Media;
-using ECalendar.Data_center;
 using System.Windows.Media.Animation;
 using System.Windows.Input;
 using System.Collections.Generic;

@@ -35,10 +35,9 @@ namespace ECalendar.View.More
         /// </summary>
         private void DateDuring()
         {
-            // Adds one second before subtracting so that an end that is exactly a whole number of
-            // days later still counts fully. For example, the 1st to the 3rd gives 2 days. An end
-            // before the start gives a negative count.
-            TimeSpan ts = date_End.CalendarDate.DateTime.AddSeconds(1) - date_Start.CalendarDate.DateTime;
+            // Whole days between the two dates, the time of day dropped on both sides. For example,
+            // the 1st to the 3rd gives 2 days, and the 3rd to the 1st gives -2.
+            TimeSpan ts = date_End.CalendarDate.DateTime.Date - date_Start.CalendarDate.DateTime.Date;
             tb_Result.Text = ts.Days.ToString();
             if (txt_Result.Visibility == Visibility.Collapsed)
             {
@@ -111,7 +110,7 @@ namespace ECalendar.View.More
             // handlers serve both.
             if (pivot_Date.SelectedIndex == 1)
             {
-                txt_content.Text = "向前";
+                txt_content.Text = "向后";
             }
             else if (pivot_Date.SelectedIndex == 2)
             {
@@ -126,7 +125,7 @@ namespace ECalendar.View.More
         {
             if (pivot_Date.SelectedIndex == 1)
             {
-                txt_content.Text = "向后";
+                txt_content.Text = "向前";
             }
             else if (pivot_Date.SelectedIndex == 2)
             {

@@ -105,9 +105,9 @@ namespace ECalendar.View.More
             #endregion
 
             #region 宜忌
-            // Picks the almanac row for this day within its month. The % operator keeps the sign
-            // in C#, so a negative gzday - (hour - 2) % 12 gives a negative jx.
-            int jx = (gzday - (hour - 2) % 12) % 12;
+            // Picks the almanac row for this day within its month. C#'s % keeps the sign, so 12 is
+            // added before the last % to keep jx within 0..11.
+            int jx = ((gzday - (hour - 2) % 12) % 12 + 12) % 12;
 
             // gz is compared modulo 60. With no matching row, both texts fall back to the "no
             // data" message below.
@@ -252,13 +252,12 @@ namespace ECalendar.View.More
         {
             //回到今天
             DateTime oldDate = currentDate;
-            // Drops the time of day so the comparison with a day already showing today works.
+            // Both sides drop the time of day, so a page already showing today does nothing.
             currentDate = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day);
-            if (oldDate != currentDate)
+            if (oldDate.Date != currentDate)
             {
+                Init_Hide();
                 Init();
-                // The animation runs without Init_Hide, so the hidden copy still holds whatever
-                // the last swipe put there.
                 if (oldDate > currentDate)
                 {
                     ShowPreDayStory.Begin();

@@ -14,7 +14,6 @@ using Microsoft.Phone.Tasks;
 using System.Windows.Media.Imaging;
 using System;
 using ECalendarClassLibrary.Service;
-using ECalendarClassLibrary.Service.HttpService;
 using System.Windows.Media;
 
 namespace ECalendar.View.More
@@ -188,7 +187,9 @@ namespace ECalendar.View.More
                     currentSkin.messBack = "Gray";
                     currentListBoxItem.DataContext = currentSkin;
                     WebClient client = new WebClient();
-                    client.OpenReadAsync(new Uri(currentSkin.background, UriKind.Absolute));
+                    // The theme goes along as the user state, so the completion writes into this
+                    // theme even if another one is tapped meanwhile.
+                    client.OpenReadAsync(new Uri(currentSkin.background, UriKind.Absolute), currentSkin);
                     client.OpenReadCompleted += new OpenReadCompletedEventHandler(WebClient_OpenReadCompleted);
                 }
                 else
@@ -198,7 +199,7 @@ namespace ECalendar.View.More
             }
         }
 
-        private void RequestThemeCallBack(HttpCallBackEventArgs e)
+        private void RequestThemeCallBack(HttpService.HttpCallBackEventArgs e)
         {
             this.progress.Visibility = Visibility.Collapsed;
             if (e.IsSuccess)
@@ -232,6 +233,7 @@ namespace ECalendar.View.More
 
         private void WebClient_OpenReadCompleted(object sender, OpenReadCompletedEventArgs e)
         {
+            ThemeViewModel skin = e.UserState as ThemeViewModel;
             if (e.Error == null)
             {
                 // The completion may arrive off the UI thread, so the bound item and the
@@ -240,25 +242,25 @@ namespace ECalendar.View.More
                 {
                     if (!e.Result.Equals(null))
                     {
-                        currentSkin.icon = "Shared/ShellContent/skins/download/" + currentSkin.themid + ".jpg";
-                        currentSkin.message = "已下载";
-                        currentSkin.messBack = "Gray";
-                        currentSkin.download = 1;
+                        skin.icon = "Shared/ShellContent/skins/download/" + skin.themid + ".jpg";
+                        skin.message = "已下载";
+                        skin.messBack = "Gray";
+                        skin.download = 1;
                         // A network theme joins the saved store only once its image has
                         // downloaded.
-                        this.listSkin_store.Add(currentSkin);
+                        this.listSkin_store.Add(skin);
                         BitmapImage image = new BitmapImage();
                         image.SetSource(e.Result);
-                        ISHelper.StorageImageToIS("Shared/ShellContent/skins/download", currentSkin.icon, image,"Large");
+                        ISHelper.StorageImageToIS("Shared/ShellContent/skins/download", skin.icon, image,"Large");
                     }
                 });
             }
             else
             {
                 // Resetting download to 0 lets a later tap offer the download again.
-                currentSkin.download = 0;
-                currentSkin.message = "下载";
-                currentSkin.messBack = "Green";
+                skin.download = 0;
+                skin.message = "下载";
+                skin.messBack = "Green";
                 this.ToastNotification("下载图片失败...");
             }
         }
@@ -407,8 +409,9 @@ namespace ECalendar.View.More
             this.currentListBoxItem = sender as ListBoxItem;
             this.currentSkin = this.currentListBoxItem.DataContext as ThemeViewModel;
             // Built-in themes and network themes not yet downloaded have no local file, so they
-            // cannot be deleted.
-            if (this.currentSkin.type == 0 || (this.currentSkin.type == 1 && this.currentSkin.download == 0))
+            // cannot be deleted; nor can a theme whose download still runs (-1), which its
+            // completion would add back to the store.
+            if (this.currentSkin.type == 0 || (this.currentSkin.type == 1 && this.currentSkin.download != 1))
             {
                 return;
             }
@@ -472,6 +475,21 @@ namespace ECalendar.View.More
         private void Pivot_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             HandleAppbar();
+        }
+
+        /// <summary>
+        /// The add and network buttons act on the theme list, so the bar shows only on that item
+        /// and hides on the opacity item.
+        /// </summary>
+        private void HandleAppbar()
+        {
+            // SelectionChanged can fire while InitializeComponent is still building the XAML,
+            // before the named pivot is assigned.
+            if (pivot == null)
+            {
+                return;
+            }
+            ApplicationBar.IsVisible = pivot.SelectedIndex == 0;
         }
     }
 }

@@ -311,4 +311,26 @@ namespace ECalendar.View.Note
         }
         #endregion
     }
+
+    /// <summary>
+    /// Turns a notebook's ImageUri into the cover: a path under "Shared" is read from isolated
+    /// storage, any other value (the packaged placeholder) is loaded by its uri.
+    /// </summary>
+    public class CategoryImageConverter : System.Windows.Data.IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            string uri = value as string;
+            if (String.IsNullOrEmpty(uri))
+                return null;
+            if (uri.StartsWith("Shared"))
+                return ISHelper.GetBitmapImage(uri);
+            return new BitmapImage(new Uri(uri, UriKind.RelativeOrAbsolute));
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return null;
+        }
+    }
 }

@@ -60,7 +60,8 @@ namespace ECalendar.View.Note
 
         private void InitPage()
         {
-            currentNote = udContext.Contents.First(c => c.id == currentId);
+            // A tile may outlive its note, so a missing id leaves the page empty.
+            currentNote = udContext.Contents.FirstOrDefault(c => c.id == currentId);
             if (currentNote == null)
                 return;
             noteViewModel = new NoteViewModel()
@@ -76,7 +77,8 @@ namespace ECalendar.View.Note
             };
 
             ApplicationBarIconButton appBarBtnEdit = ApplicationBar.Buttons[0] as ApplicationBarIconButton;
-            // Edit is enabled according to the view model's IsNotStart value.
+            // The first button (pin) is enabled only while no tile is pinned for the note
+            // (IsNotStart).
             appBarBtnEdit.IsEnabled = Convert.ToBoolean(noteViewModel.IsNotStart);
 
             tb_Title.Text = currentNote.note;
@@ -198,7 +200,7 @@ namespace ECalendar.View.Note
             UmengSDK.UmengAnalytics.onEvent("Note", "share");
             // The local picture path goes to the share page as the img parameter, and the note
             // field appears in 《》 ahead of the title.
-            string url = string.Format("/View/Share/ShareView.xaml?content={0}&img={1}&from=记事", "《" + currentNote.note + "》" + currentNote.title, path);
+            string url = string.Format("/View/Share/ShareView.xaml?content={0}&img={1}&from=记事", Uri.EscapeDataString("《" + currentNote.note + "》" + currentNote.title), path);
             NavigationService.Navigate(new Uri(url, UriKind.Relative));
         }
 

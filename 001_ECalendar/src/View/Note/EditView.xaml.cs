@@ -109,8 +109,11 @@ namespace ECalendar.View.Note
         {
             if (currentId != 0)
             {
-                // First throws if the id is not in the table.
-                editNote = udContext.Contents.First(c => c.id == currentId);
+                // A note that is gone leaves editNote null, and the page starts a new note below.
+                editNote = udContext.Contents.FirstOrDefault(c => c.id == currentId);
+            }
+            if (editNote != null)
+            {
                 noteOld = new ContentItem()
                 {
                     note = editNote.note,

@@ -167,12 +167,15 @@ namespace ECalendar.View.Schedule
                 udContext.SubmitChanges();
 
                 // isRing is read after SubmitChanges; on a local-only row the entity object is
-                // still in memory, so its fields stay readable after the delete.
-                if (currentSchedule.isRing == 1)//是否提醒
+                // still in memory, so its fields stay readable after the delete. The reminder goes
+                // if it was on at load or is on now; isRing_old then takes the current value, so
+                // OnNavigatedFrom neither flags the deleted row 6 nor sets its reminder again.
+                if (currentSchedule.isRing == 1 || isRing_old == 1)//是否提醒
                 {
                     ReminderHelper rmhelper = new ReminderHelper();
                     rmhelper.RemoveReminders(currentSchedule.id);
                 }
+                isRing_old = currentSchedule.isRing;
 
                 this.NavigationService.GoBack();
             }

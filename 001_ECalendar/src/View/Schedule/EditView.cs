@@ -60,6 +60,19 @@ namespace ECalendar.View.Schedule {
         #endregion
         
         #region 页面控制
+        public EditView()
+        {
+            InitializeComponent();
+            udContext = ECalendarClassLibrary.Helper.InstanceHelper.GetUserDataContext();
+            cnlm = new EtouchFun.CnNongLiManager();
+            // Index 0 is the picker's idle entry; lunar dates offer only the first three repeat
+            // rules, as in the festival editors.
+            nlCycleSource = new string[] { "", ECalendarClassLibrary.Helper.ConstBase.GLCYCLESOURCE[0],
+                ECalendarClassLibrary.Helper.ConstBase.GLCYCLESOURCE[1], ECalendarClassLibrary.Helper.ConstBase.GLCYCLESOURCE[2] };
+            glCycleSource = new string[] { "", ECalendarClassLibrary.Helper.ConstBase.GLCYCLESOURCE[0],
+                ECalendarClassLibrary.Helper.ConstBase.GLCYCLESOURCE[1], ECalendarClassLibrary.Helper.ConstBase.GLCYCLESOURCE[2],
+                ECalendarClassLibrary.Helper.ConstBase.GLCYCLESOURCE[3], ECalendarClassLibrary.Helper.ConstBase.GLCYCLESOURCE[4] };
+        }
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
         {
             base.OnNavigatedTo(e);
@@ -76,6 +89,10 @@ namespace ECalendar.View.Schedule {
                     this.datePickerEnd.CalendarDate.DateTime = dt.AddMinutes(65.0);
                     this.datePickerStart.Content = this.datePickerStart.CalendarDate.ValueString;
                     this.datePickerEnd.Content = this.datePickerEnd.CalendarDate.ValueString;
+                    // InitPage skips the stored date and repeat for a given day; the day is a new
+                    // solar schedule with the default yearly repeat (cycle 1).
+                    this.lp_Cycle.ItemsSource = glCycleSource;
+                    this.tb_Cycle.Text = ECalendarClassLibrary.Helper.Tools.GetCycleName(1, false, 0);
                 }
             }
 
@@ -472,6 +489,12 @@ namespace ECalendar.View.Schedule {
                     ECalendar.Common.ReminderHelper rh = new ECalendar.Common.ReminderHelper();
                     rh.AddSingleReminder(th.CaculateReachTime(editScheduleModel), "", editScheduleModel.isNormal, editScheduleModel.shour, editScheduleModel.sminute);
                 }
+                else if (scheduleModelOld != null && scheduleModelOld.isRing == 1)
+                {
+                    // Switched off while editing: the reminder set before goes.
+                    ECalendar.Common.ReminderHelper rh = new ECalendar.Common.ReminderHelper();
+                    rh.RemoveReminders(editScheduleModel.id);
+                }
             }
         }
         #endregion
@@ -634,6 +657,24 @@ namespace ECalendar.View.Schedule {
         private void AppBar_Click_Cancel(object sender, EventArgs e)
         {
             this.TogglePopup();
+        }
+        private void TogglePopup()
+        {
+            // The weekday popup brings its own app bar (OK, cancel); closing it gives the editor's
+            // back. HideWeekDaysSB fades the days out and ends by closing the popup, so it is
+            // stopped before the popup opens again.
+            if (this.popup_WeekDays.IsOpen)
+            {
+                this.HideWeekDaysSB.Begin();
+                this.ApplicationBar = (Microsoft.Phone.Shell.IApplicationBar)this.Resources["EditAppBar"];
+            }
+            else
+            {
+                this.HideWeekDaysSB.Stop();
+                this.popup_WeekDays.IsOpen = true;
+                this.ShowWeekDaysSB.Begin();
+                this.ApplicationBar = (Microsoft.Phone.Shell.IApplicationBar)this.Resources["WeekDaysAppBar"];
+            }
         }
 
         private void AddContacts_Tap(object sender, System.Windows.Input.GestureEventArgs e)

@@ -186,10 +186,11 @@ namespace ECalendar.View.Schedule
 
         private void ListBoxItem_Tap(object sender, System.Windows.Input.GestureEventArgs e)
         {
-            // Previous-month tap: the old previous month becomes current and a new previous month
-            // is worked out, but nextDatte is left unchanged here.
+            // Previous-month tap: the old previous month becomes current, and both neighbours are
+            // worked out again from it.
             this.currentDate = this.preDate;
             this.preDate = this.preDate.AddMonths(-1);
+            this.nextDatte = this.currentDate.AddMonths(1);
 
             this.dateButton.CalendarDate.DateTime = this.currentDate;
             
@@ -198,10 +199,11 @@ namespace ECalendar.View.Schedule
 
         private void ListBoxItem_Tap_1(object sender, System.Windows.Input.GestureEventArgs e)
         {
-            // Next-month tap: only nextDatte moves forward with currentDate; preDate is left
-            // unchanged here.
+            // Next-month tap: the old next month becomes current, and both neighbours are worked
+            // out again from it.
             this.currentDate = this.nextDatte;
             this.nextDatte = this.nextDatte.AddMonths(1);
+            this.preDate = this.currentDate.AddMonths(-1);
 
             this.dateButton.CalendarDate.DateTime = this.currentDate;
             this.GetOneMonthEvents();

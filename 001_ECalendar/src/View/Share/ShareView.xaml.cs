@@ -208,7 +208,7 @@ namespace ECalendar.View.Share
                     else
                     {
                         fileFormdataTemplate = "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n";
-                        fileFormdataTemplate = string.Format(fileFormdataTemplate, "pic", "pic.jpg", "/image/jpeg");
+                        fileFormdataTemplate = string.Format(fileFormdataTemplate, "pic", "pic.jpg", "image/jpeg");
                     }
 
                     byte[] file = Encoding.UTF8.GetBytes(fileFormdataTemplate);
@@ -303,7 +303,8 @@ namespace ECalendar.View.Share
         /// <summary>
         /// Splits "a=1&amp;b=2" into {a:1, b:2}. A piece without '=' is dropped. A value is cut at
         /// a second '=', so "k=x=y" gives {k:x}. A repeated key makes Add throw. Empty or null
-        /// input returns null.
+        /// input returns null. Values are URL-decoded, because the multipart body carries them as
+        /// plain text.
         /// </summary>
         private static Dictionary<string, string> ConvertToDictionary(string data)
         {
@@ -319,7 +320,7 @@ namespace ECalendar.View.Share
 
                     if (pair.Length > 1)
                     {
-                        result.Add(pair[0], pair[1]);
+                        result.Add(pair[0], HttpUtility.UrlDecode(pair[1]));
                     }
                 }
             }
@@ -395,6 +396,14 @@ namespace ECalendar.View.Share
             }
 
             this.navigatedIn = false;
+        }
+
+        /// <summary>
+        /// Closes the picture preview.
+        /// </summary>
+        private void HidePopup()
+        {
+            this.popup_Img.IsOpen = false;
         }
 
         private void ToastNotification(string content)
@@ -671,7 +680,7 @@ namespace ECalendar.View.Share
                     IsolatedStorageSettings.ApplicationSettings.TryGetValue<string>("TencentOpenId", out tencentOpenId);
                     string tencentApi = string.IsNullOrEmpty(this.imgUrl) ? "https://graph.qq.com/t/add_t" : "https://graph.qq.com/t/add_pic_t";
                     string tencentData = string.Format("oauth_consumer_key={0}&access_token={1}&openid={2}&format=json&content={3}",
-                    tencentAppKey, tencentToken, tencentOpenId, this.txt_Content.Text + " @中华万年历");
+                    tencentAppKey, tencentToken, tencentOpenId, HttpUtility.UrlEncode(this.txt_Content.Text + " @中华万年历"));
                     this.sendList.Add(new SendOpenData()
                     {
                         Api = tencentApi,
@@ -692,9 +701,9 @@ namespace ECalendar.View.Share
                     // picture.
                     string renrenData = string.IsNullOrEmpty(this.imgUrl) ?
                         string.Format("v={0}&access_token={1}&format={2}&method={3}&name={4}&description={5}&url={6}&message={7}",
-                        "1.0", renrenToken, "JSON", "feed.publishFeed", "中华万年历", "来自中华万年历WP7", "http://www.calendarapp.example", this.txt_Content.Text)
+                        "1.0", renrenToken, "JSON", "feed.publishFeed", "中华万年历", "来自中华万年历WP7", "http://www.calendarapp.example", HttpUtility.UrlEncode(this.txt_Content.Text))
                         : string.Format("v={0}&access_token={1}&format={2}&method={3}&caption={4}",
-                        "1.0", renrenToken, "JSON", "photos.upload", this.txt_Content.Text);
+                        "1.0", renrenToken, "JSON", "photos.upload", HttpUtility.UrlEncode(this.txt_Content.Text));
                     this.sendList.Add(new SendOpenData()
                     {
                         Api = renrenApi,

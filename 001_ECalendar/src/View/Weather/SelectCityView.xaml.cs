@@ -13,12 +13,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Navigation;
+using GestureEventArgs = System.Windows.Input.GestureEventArgs;
 
 namespace ECalendar.View.Weather
 {
     public partial class SelectCityView : PhoneApplicationPage
     {
-        private EtouchDataService eds = new EtouchDataService();
+        private FenbedorDataService eds = new FenbedorDataService();
         private SelectedCity selectedCity;
         private int level = 0;
         private List<SelectedCity> hotCityList;
@@ -89,14 +90,14 @@ namespace ECalendar.View.Weather
 
         private void GetHotCityList()
         {
-            List<EtouchCity> hotCity = eds.GetHotCityList();
+            List<FenbedorCity> hotCity = eds.GetHotCityList();
             hotCityList = new List<SelectedCity>();
             for (int i = 0; i < hotCity.Count; i++)
             {
                 selectedCity = new SelectedCity
                 {
                     id = hotCity[i].id,
-                    level = EtouchCity.TableName,
+                    level = FenbedorCity.TableName,
                     name = hotCity[i].cityName,
                     cityKey = hotCity[i].cityKey
                 };
@@ -108,14 +109,14 @@ namespace ECalendar.View.Weather
 
         private void GetProvinceList()
         {
-            List<EtouchProvince> provinces = eds.GetProvinceList();
+            List<FenbedorProvince> provinces = eds.GetProvinceList();
             provinceList = new List<SelectedCity>();
             for (int i = 0; i < provinces.Count; i++)
             {
                 selectedCity = new SelectedCity
                 {
                     id = provinces[i].id,
-                    level = EtouchProvince.TableName,
+                    level = FenbedorProvince.TableName,
                     name = provinces[i].ProvName
                 };
                 provinceList.Add(selectedCity);
@@ -208,13 +209,13 @@ namespace ECalendar.View.Weather
                             {
                                 // If no stored city matches the name, the location text still
                                 // shows but stops responding to taps.
-                                EtouchCity city = eds.GetCityItemByName(cityName);
+                                FenbedorCity city = eds.GetCityItemByName(cityName);
                                 if (city != null)
                                 {
                                     selectedCity = new SelectedCity
                                     {
                                         id = city.id,
-                                        level = EtouchCity.TableName,
+                                        level = FenbedorCity.TableName,
                                         name = city.cityName,
                                         cityKey = city.cityKey
                                     };
@@ -267,14 +268,14 @@ namespace ECalendar.View.Weather
             switch (level)
             {
                 case 0:
-                    List<EtouchDistrict> districts = eds.GetDistrictList(selectedCity.id);
+                    List<FenbedorDistrict> districts = eds.GetDistrictList(selectedCity.id);
                     districtsList = new List<SelectedCity>();
                     for (int i = 0; i < districts.Count; i++)
                     {
                         this.selectedCity = new SelectedCity
                         {
                             id = districts[i].id,
-                            level = EtouchDistrict.TableName,
+                            level = FenbedorDistrict.TableName,
                             name = districts[i].districtName
                         };
                         districtsList.Add(this.selectedCity);
@@ -296,14 +297,14 @@ namespace ECalendar.View.Weather
                     break;
 
                 case 1:
-                    List<EtouchCity> cities = eds.GetCityList(selectedCity.id);
+                    List<FenbedorCity> cities = eds.GetCityList(selectedCity.id);
                     citiesList = new List<SelectedCity>();
                     for (int i = 0; i < cities.Count; i++)
                     {
                         this.selectedCity = new SelectedCity
                         {
                             id = cities[i].id,
-                            level = EtouchCity.TableName,
+                            level = FenbedorCity.TableName,
                             name = cities[i].cityName,
                             cityKey = cities[i].cityKey
                         };

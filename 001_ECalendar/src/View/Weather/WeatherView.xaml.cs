@@ -15,7 +15,6 @@ using ECalendarClassLibrary.Service;
 using System.Windows.Documents;
 using ECalendarClassLibrary.Helper;
 using System.IO;
-using ECalendarClassLibrary.Data;
 using System.ComponentModel;
 using ECalendar.Common;
 using System.IO.IsolatedStorage;
@@ -193,6 +192,7 @@ namespace ECalendar.View.Weather
                 if (!NavigationService.CanGoBack)
                 {
                     //如果不能后退，就转向日历主页
+                    e.Cancel = true;
                     base.NavigationService.Navigate(new Uri("/View/Home/CalendarView.xaml", UriKind.Relative));
                 }
             }
@@ -405,11 +405,12 @@ namespace ECalendar.View.Weather
                 {
                     try
                     {
-                        weatherViewModel = new XMLParser().ParserWeatherXML(e.Message);
+                        WeatherViewModel newViewModel = new XMLParser().ParserWeatherXML(e.Message);
                         // The city row is updated only after the new XML parses. On a parse
-                        // failure the old cache and update time stay in place.
-                        if (weatherViewModel != null)
+                        // failure the old model, cache and update time stay in place.
+                        if (newViewModel != null)
                         {
+                            weatherViewModel = newViewModel;
                             //天气数据存储
                             currentCity.InitCityWeatherItemFromWeatherViewModel(weatherViewModel, false);
                             currentCity.UpdateTime = DateTime.Now;
@@ -515,13 +516,14 @@ namespace ECalendar.View.Weather
             DateTime now = DateTime.Now;
             DateTime todayWithoutTime = new DateTime(now.Year, DateTime.Now.Month, System.DateTime.Now.Day);
             // The forecast is padded to at least six days, which the indexes 0 to 5 below require.
-            // Each filler day is dated today plus (i - 1), has high and low set to 1000 so that it
+            // The filler day lands at index i - 1; index 0 is yesterday, so it is dated today
+            // plus (i - 2). It has high and low set to 1000 so that it
             // is skipped in the chart, and gets a day-plus-weekday label.
             for (int i = 1; i < 7; i++)
             {
                 if (i > weatherViewModel.forecast.Count)
                 {
-                    var newDate = todayWithoutTime.AddDays(i - 1);
+                    var newDate = todayWithoutTime.AddDays(i - 2);
                     weatherViewModel.forecast.Add(new ECalendarClassLibrary.ViewModel.Weather()
                     {
                         date = string.Format("{0}日{1}", newDate.Day, ConstBase.WEEKDAYSINCH[(int)newDate.DayOfWeek]),
@@ -986,8 +988,7 @@ namespace ECalendar.View.Weather
 
         private void AppBarRefresh_Click(object sender, EventArgs e)
         {
-            progress.Visibility = System.Windows.Visibility.Visible;
-            httpService.RequestWeather(WeatherDataCallBack, currentCity.CityKey);
+            StartHttpRequest();
         }
 
         private void AppBarShare_Click(object sender, EventArgs e)
@@ -998,6 +999,12 @@ namespace ECalendar.View.Weather
             //make snapshot
             LayoutRoot.Arrange(new Rect(0, 0, 480, 800));
             WriteableBitmap btm = new WriteableBitmap(LayoutRoot, null);
+            //截图后恢复被隐藏的内容
+            foreach (PivotItem item in pivot.Items)
+            {
+                item.Visibility = Visibility.Visible;
+            }
+            popup_Alarm.Visibility = popup_PM.Visibility = Visibility.Visible;
 
             //存储
             string dir = "Shared/ShellContent/screenshot";
@@ -1044,7 +1051,7 @@ namespace ECalendar.View.Weather
 
 
             //转到分享页面
-            string url = string.Format("/View/Share/ShareView.xaml?content={0}&img={1}", content, file);
+            string url = string.Format("/View/Share/ShareView.xaml?content={0}&img={1}", Uri.EscapeDataString(content), file);
             this.NavigationService.Navigate(new Uri(url, UriKind.Relative));
         }
         #endregion
