@@ -1,4 +1,5 @@
-// Stand-in for the phone's live tiles (Microsoft.Phone.Shell.ShellTile): the list of pinned tiles,
+// Stand-in for the phone's live tiles (Microsoft.Phone.Shell.ShellTile and the tile data kinds, their text
+// fields only: the faces the phone draws from images are not rebuilt here): the list of pinned tiles,
 // the app's main tile always first, kept in the isolated store file "__ShellTiles" (JSON: each tile's
 // navigation URI and its last tile data with that data's type).
 using System;
@@ -14,6 +15,21 @@ namespace Microsoft.Phone.Shell
     public abstract class ShellTileData
     {
         public string Title { get; set; }
+    }
+
+    /// <summary>The tile of phones before 7.8: front title, back title and back text.</summary>
+    public class StandardTileData : ShellTileData
+    {
+        public string BackTitle { get; set; }
+        public string BackContent { get; set; }
+    }
+
+    /// <summary>The flip tile of 7.8 and later: as the standard tile, plus the back text of the wide size.</summary>
+    public class FlipTileData : ShellTileData
+    {
+        public string BackTitle { get; set; }
+        public string BackContent { get; set; }
+        public string WideBackContent { get; set; }
     }
 
     public sealed class ShellTile

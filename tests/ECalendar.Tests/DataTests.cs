@@ -13,7 +13,7 @@ namespace ECalendar.Tests
         [Fact]
         public void UserDataIsKeptOnThePhone()
         {
-            Microsoft.Phone.Emulator.Reset();
+            TestPhone.Restart();
             UserDataContext context = InstanceHelper.GetUserDataContext();
             Assert.True(context.DatabaseExists());
 
@@ -40,7 +40,7 @@ namespace ECalendar.Tests
         [Fact]
         public void AccountIsKeptInSettings()
         {
-            Microsoft.Phone.Emulator.Reset();
+            TestPhone.Restart();
             AccountHelper account = AccountHelper.GetInstance();
             account.LoginSetAppSetting("tester", "1001", "token", ConstBase.SNSType.QQ);
             IsolatedStorageSettings settings = IsolatedStorageSettings.ApplicationSettings;

@@ -1,5 +1,3 @@
-using System.Windows.Controls;
-
 namespace ECalendar.Common
 {
     /// <summary>

@@ -335,7 +335,7 @@ namespace ECalendar.Common
             var ctx = InstanceHelper.GetUserDataContext();
             var query = from c in ctx.Contents
                         where (c.id > 53 && c.isRing == 1 && (c.catId >= 1000 || c.catId < 0) && ((c.isNormal == 0 && ((c.sdate > nday && c.smonth == nmonth) || c.smonth == nnextmonth)) || (c.isNormal == 1 && ((c.sdate > DateTime.Now.Day && c.smonth == DateTime.Now.Month) || c.smonth == nextmonth))))
-                        select new { c.catId, c.cycle, c.cycleWeek, c.id, c.isNormal, c.isTop, c.syear, c.smonth, c.sdate, c.shour, c.sminute, c.title, c.note };
+                        select new { c.catId, c.cycle, c.cycleWeek, c.id, c.isNormal, c.isTop, c.syear, c.smonth, c.sdate, c.shour, c.sminute, c.title, c.note, c.advance };
             List<ContentItem> list = (from c in query.ToList()
                                       select new ContentItem
                                       {
@@ -351,7 +351,8 @@ namespace ECalendar.Common
                                           shour = c.shour,
                                           sminute = c.sminute,
                                           title = c.title,
-                                          note = c.note
+                                          note = c.note,
+                                          advance = c.advance
                                       }).ToList();
             ContentViewModel model = null;
             DateTime nowDate = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day);

@@ -218,7 +218,7 @@ namespace ECalendar.View
                                     {
                                         JSONSyncZRegisterZlogin data = dmLogin.CustomParameter as JSONSyncZRegisterZlogin;
                                         ah = AccountHelper.GetInstance();
-                                        ah.LoginSetAppSetting(user.name, data.data.uid, data.data.acctk, ConstBase.SNSType.Sina);
+                                        ah.LoginSetAppSetting(user.name, data.data.uid, data.data.acctk, ConstBase.SNSType.SINA_WB);
                                         Dispatcher.BeginInvoke(() =>
                                         {
                                             //定向到第三方账户管理
@@ -232,7 +232,7 @@ namespace ECalendar.View
                                             NavigationService.GoBack();
                                         });
                                     }
-                                }, ConstBase.SNSType.Sina, token, uid, "");
+                                }, ConstBase.SNSType.SINA_WB, token, uid, "");
                             }
                         }
                         else
@@ -457,7 +457,7 @@ namespace ECalendar.View
                                         {
                                             JSONSyncZRegisterZlogin loginData = dmLogin.CustomParameter as JSONSyncZRegisterZlogin;
                                             ah = AccountHelper.GetInstance();
-                                            ah.LoginSetAppSetting(user.name, loginData.data.uid, loginData.data.acctk, ConstBase.SNSType.Renren);
+                                            ah.LoginSetAppSetting(user.name, loginData.data.uid, loginData.data.acctk, ConstBase.SNSType.RENREN);
                                             Dispatcher.BeginInvoke(() =>
                                             {
                                                 //定向到第三方账户管理
@@ -471,7 +471,7 @@ namespace ECalendar.View
                                                 NavigationService.GoBack();
                                             });
                                         }
-                                    }, ConstBase.SNSType.Renren, token, user.uid.ToString(), "");
+                                    }, ConstBase.SNSType.RENREN, token, user.uid.ToString(), "");
                                 }
                             }
                             else
@@ -556,7 +556,7 @@ namespace ECalendar.View
                                         {
                                             JSONSyncZRegisterZlogin loginData = dmLogin.CustomParameter as JSONSyncZRegisterZlogin;
                                             ah = AccountHelper.GetInstance();
-                                            ah.LoginSetAppSetting(user.uname, loginData.data.uid, loginData.data.acctk, ConstBase.SNSType.Baidu);
+                                            ah.LoginSetAppSetting(user.uname, loginData.data.uid, loginData.data.acctk, ConstBase.SNSType.BAIDU);
                                             Dispatcher.BeginInvoke(() =>
                                             {
                                                 //定向到第三方账户管理
@@ -570,7 +570,7 @@ namespace ECalendar.View
                                                 NavigationService.GoBack();
                                             });
                                         }
-                                    }, ConstBase.SNSType.Baidu, token, user.uid.ToString(), "");
+                                    }, ConstBase.SNSType.BAIDU, token, user.uid.ToString(), "");
                                 }
                             }
                             else

@@ -15,7 +15,7 @@ namespace ECalendarClassLibrary.Helper
         public const string APPUSER_THEMEDBNAME = "userTheme.txt";
 
         //应用频道号
-        public const string APPINCHANNEL = "bbsetouch";
+        public const string Channel = "bbsetouch";
         //项目名称
         public const string PROJECTNAME = "ECalendar";
         //应用版本号：这个不能随便改的啊
@@ -66,7 +66,7 @@ namespace ECalendarClassLibrary.Helper
         //天气服务器地址
         public const string WEATHERSERVICEURL = "http://deals-site.example:901/Ecalender/WeatherApi";
         //正式API地址
-        public const string SERVICEURL = "http://calendar-service.example/client";
+        public const string ApiBaseUrl = "http://calendar-service.example/client";
         //营销广告API
         public const string MARKETINGURL = "http://marketing.vendor-site.example/api/client";
         public const string UPLOADFILEURL = "http://upload.calendar-service.example/upload?";
@@ -123,6 +123,12 @@ namespace ECalendarClassLibrary.Helper
         #endregion
 
         #region 业务类型
+        //内置节日数据的最大id，用户数据从其后开始
+        public const int PROSTART = 53;
+        //生日、纪念日、倒数日的分类id
+        public const long CatIdBirthday = 1003;
+        public const long CatIdAnniversary = 1004;
+        public const long CatIdCountdown = 1005;
         //备忘录详情页定义的变量并传至备忘录编辑页
         public enum ContentType
         {

@@ -133,8 +133,7 @@ namespace ECalendarClassLibrary.Helper
                 }
             }
             //平台机器码——渠道号转入方法中
-            Tools tool = new Tools();
-            tool.CreateDeviceNum();
+            Tools.CreateDeviceNum();
             IsolatedStorageSettings.ApplicationSettings[ConstBase.APPSETTINGKEY_GPSLOCATESWITCH] = "On";
             // default(DayOfWeek) is Sunday, so this stores "Sunday".
             IsolatedStorageSettings.ApplicationSettings[ConstBase.APPSETTINGKEY_FIRSTDAYOFWEEK] = default(DayOfWeek).ToString();

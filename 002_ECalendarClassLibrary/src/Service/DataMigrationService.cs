@@ -1,7 +1,7 @@
 using ECalendarClassLibrary.Helper;
 using ECalendarClassLibrary.Model;
 using ECalendarClassLibrary.Model.OldModels;
-using FenbedorFun;
+using EtouchFun;
 using SQLiteClient;
 using System;
 using System.Collections.Generic;
@@ -63,7 +63,7 @@ namespace ECalendarClassLibrary.Service
                 flag = 0,
                 isSyn = 1,
                 labelName = "未归档",
-                time = FenbedorTools.ConverDateTimeToJavaMilliSecond(DateTime.Now)
+                time = EtouchTools.ConverDateTimeToJavaMilliSecond(DateTime.Now)
             });
             context.SubmitChanges();
         }
@@ -99,7 +99,7 @@ namespace ECalendarClassLibrary.Service
                     item.sdate = item.ndate = old.date;
                     item.shour = item.nhour = old.hour;
                     item.sminute = item.nminute = old.minute;
-                    item.time = FenbedorTools.ConverDateTimeToJavaMilliSecond(DateTime.Now.AddYears(-1));
+                    item.time = EtouchTools.ConverDateTimeToJavaMilliSecond(DateTime.Now.AddYears(-1));
                     item.cycle = old.cycle;
                     if (old.type == 2)
                     {
@@ -215,7 +215,7 @@ namespace ECalendarClassLibrary.Service
                     category.labelName = jishitypecat.typeName;
                     // Submitted before the notes so category.id holds its generated value when the
                     // notes below reference it.
-                    category.time = FenbedorTools.ConverDateTimeToJavaMilliSecond(DateTime.Now.AddYears(-1));
+                    category.time = EtouchTools.ConverDateTimeToJavaMilliSecond(DateTime.Now.AddYears(-1));
                     context.Categories.InsertOnSubmit(category);
                     context.SubmitChanges();
                     olds = allnotes.Where(n => n.typeId == temp_id).ToList();
@@ -236,7 +236,7 @@ namespace ECalendarClassLibrary.Service
                         item.syear = old.year;
                         // The old time is in Ticks; here it becomes Java-style milliseconds for
                         // the new store.
-                        item.time = FenbedorTools.ConverDateTimeToJavaMilliSecond(new DateTime(old.time));
+                        item.time = EtouchTools.ConverDateTimeToJavaMilliSecond(new DateTime(old.time));
                         item.title = old.content;
                         context.Contents.InsertOnSubmit(item);
                         context.SubmitChanges();
@@ -258,7 +258,7 @@ namespace ECalendarClassLibrary.Service
                     item.sminute = old.minute;
                     item.smonth = old.month;
                     item.syear = old.year;
-                    item.time = FenbedorTools.ConverDateTimeToJavaMilliSecond(new DateTime(old.time));
+                    item.time = EtouchTools.ConverDateTimeToJavaMilliSecond(new DateTime(old.time));
                     item.title = old.content;
                     context.Contents.InsertOnSubmit(item);
                     context.SubmitChanges();

@@ -69,8 +69,7 @@ namespace ECalendarClassLibrary.Service
                 IsolatedStorageSettings.ApplicationSettings.TryGetValue("DeviceID", out CurrentDevice);
                 if (string.IsNullOrEmpty(CurrentDevice))
                 {
-                    Tools t = new Tools();
-                    t.CreateDeviceNum();
+                    Tools.CreateDeviceNum();
                 }
             }
         }
@@ -423,7 +422,7 @@ namespace ECalendarClassLibrary.Service
             ps.Add("client", string.Format("wp;{0};{1}", version.ToString(), ConstBase.Channel));
             ps.Add("data", data);
             ps.Add("up", "WIN7PHONE");
-            ps.Add("device ", CurrentDevice);
+            ps.Add("device", CurrentDevice);
             return ps;
         }
 
@@ -916,12 +915,12 @@ namespace ECalendarClassLibrary.Service
             }
         }
         /// <summary>
-        /// Items with flag C go up as action A. They carry the local id as uuid and have no server
+        /// Items with flag A go up as action A. They carry the local id as uuid and have no server
         /// id or tx. All other flags are sent under their own name, with the server id and tx.
         /// </summary>
         JSONSyncDataCotent JSONSyncDataCotentCreator(ContentItem item)
         {
-            if (item.flag == (int)ConstBase.SyncFlag.C)
+            if (item.flag == (int)ConstBase.SyncFlag.A)
             {
                 return new JSONSyncDataCotent
                 {
@@ -965,6 +964,7 @@ namespace ECalendarClassLibrary.Service
                     if (e.Error == null)
                     {
                         System.Diagnostics.Debug.WriteLine(string.Format("star_{0}/stop_{1}\n下载数据：{2}", start_tx, stop_tx, e.Result));
+                        backContent = null;
                         try
                         {
                             if (!string.IsNullOrEmpty(e.Result))

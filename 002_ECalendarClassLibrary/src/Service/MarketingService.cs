@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Net;
 using System.Collections.Generic;
-using HttpService;
+using static ECalendarClassLibrary.Service.HttpService;
 using WindowsPhonePostClient;
 using ECalendarClassLibrary.ViewModel;
 using Renci.SshNet.Security.Cryptography.Ciphers;
@@ -27,8 +27,7 @@ namespace ECalendarClassLibrary.Service
             // every instance.
             if (string.IsNullOrEmpty(DeviceID))
             {
-                Helper.Tools Tool = new Helper.Tools();
-                DeviceID = Tool.GetDeviceUniqueId();
+                DeviceID = Helper.Tools.GetDeviceUniqueId();
             }
 
         }

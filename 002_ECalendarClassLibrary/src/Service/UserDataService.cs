@@ -111,6 +111,7 @@ namespace ECalendarClassLibrary.Service
                     // id and lineType are left as they are.
                     item.flag = temp.flag;
                     item.isSyn = 1;
+                    item.tx = temp.tx;
                     item.title = temp.title;
                     item.note = temp.note;
                     item.catId = temp.catId;
@@ -278,6 +279,32 @@ namespace ECalendarClassLibrary.Service
                 temp.isSyn = 1;
                 context.SubmitChanges();
             }
+        }
+
+        /// <summary>
+        /// 根据云端分类全集更新或新增本地分类
+        /// </summary>
+        /// <param name="list">云端分类全集</param>
+        public void UpdateCategoryBySid(List<JSONSyncCatItem> list)
+        {
+            foreach (var item in list)
+            {
+                var temp = (from w in context.Categories where w.sid == item.catid select w).FirstOrDefault();
+                if (temp == null)
+                {
+                    temp = new CategoryItem() { sid = item.catid, flag = (int)ConstBase.SyncFlag.A };
+                    context.Categories.InsertOnSubmit(temp);
+                }
+                // A local change not yet on the server is kept, to be sent by the next sync.
+                else if (temp.isSyn == 0)
+                {
+                    continue;
+                }
+                temp.labelName = item.catname;
+                temp.image = item.catimage;
+                temp.isSyn = 1;
+            }
+            context.SubmitChanges();
         }
 
         /// <summary>

@@ -180,7 +180,7 @@ namespace ECalendar.View.Account
                 //将用户名，uid,message存储到AppSetting，更新登陆方式
                 JSONSyncZRegisterZlogin x = e.CustomParameter as JSONSyncZRegisterZlogin;
 
-                ah.LoginSetAppSetting(currentUserName, x.data.uid, x.data.acctk, ConstBase.SNSType.Zd);
+                ah.LoginSetAppSetting(currentUserName, x.data.uid, x.data.acctk, ConstBase.SNSType.IXLARIO);
 
 
                 //跳回前一个页面获取，或更新数据
@@ -205,7 +205,7 @@ namespace ECalendar.View.Account
                 //拿到返回数据，并解析
                 JSONSyncZRegisterZlogin jsonObject = e.CustomParameter as JSONSyncZRegisterZlogin;
 
-                ah.LoginSetAppSetting(currentUserName, jsonObject.data.uid, jsonObject.data.acctk, ConstBase.SNSType.Zd);
+                ah.LoginSetAppSetting(currentUserName, jsonObject.data.uid, jsonObject.data.acctk, ConstBase.SNSType.IXLARIO);
 
                 //跳回前一个页面获取，或更新数据
                 if (NavigationService.CanGoBack)

@@ -34,7 +34,7 @@ namespace ECalendar.View.Account
             base.OnNavigatedTo(e);
             UmengSDK.UmengAnalytics.onPageStart("ECalendar.View.Account.ManageView");
             //设置头像
-            if (!String.IsNullOrEmpty(accountH.UserSnsLogo) && accountH.UserSnsLogo != "ZHWNL")
+            if (!String.IsNullOrEmpty(accountH.UserSnsLogo) && accountH.UserSnsLogo != ConstBase.SNSType.IXLARIO.ToString())
             {
                 img_SnsLogo.Source = new BitmapImage(new Uri("/Assets/img/common/share_" + accountH.UserSnsLogo + ".png", UriKind.Relative));
             }

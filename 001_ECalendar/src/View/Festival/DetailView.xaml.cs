@@ -1,5 +1,5 @@
 using ECalendar.Common;
-using FenbedorFun;
+using EtouchFun;
 using Microsoft.Phone.Controls;
 using System;
 using System.Linq;
@@ -144,12 +144,6 @@ namespace ECalendar.View.Festival
             toggle_Remind.Content = currentFestival.isRing == 1 ? txtRemind_old : "不提醒";
             toggle_SetTop.IsChecked = currentFestival.isTop;
             toggle_SetTop.Content = currentFestival.isTop ? "已置顶" : "未置顶";
-
-            // Built-in festivals (catId 999/998 and the floating ones) are neither edited nor
-            // deleted, as in FestivalView's context menu.
-            bool isUserItem = currentFestival.catId > 999;
-            (ApplicationBar.Buttons[0] as Microsoft.Phone.Shell.ApplicationBarIconButton).IsEnabled = isUserItem;
-            (ApplicationBar.Buttons[1] as Microsoft.Phone.Shell.ApplicationBarIconButton).IsEnabled = isUserItem;
         }
 
         /// <summary>
@@ -169,7 +163,7 @@ namespace ECalendar.View.Festival
                 currentFestival.lineType = 2;
                 currentFestival.shour = 10;
 
-                FenbedorTools tools = new FenbedorTools();
+                EtouchTools tools = new EtouchTools();
                 switch (currentId)
                 {
                     case -1:
@@ -374,11 +368,11 @@ namespace ECalendar.View.Festival
                     // lead-time labels from birthdays and anniversaries.
                     if (currentFestival.catId >= ConstBase.CatIdCountdown) // countdown
                     {
-                        toggle_Remind.Content = ConstBase.RemindeAdvanceC.当天;
+                        toggle_Remind.Content = ConstBase.RemindeAdvanceC.正点提醒;
                     }
                     else
                     {
-                        toggle_Remind.Content = ConstBase.RemindeAdvanceAB.当天;
+                        toggle_Remind.Content = ConstBase.RemindeAdvanceAB.当天提醒;
                     }
                 }
                 else

@@ -44,6 +44,8 @@ namespace ECalendar.View.Festival
         public EditCountdown()
         {
             InitializeComponent();
+            // The page resources hold the editor's app bar and the weekday popup's (TogglePopup).
+            ApplicationBar = (Microsoft.Phone.Shell.IApplicationBar)Resources["EditAppBar"];
         }
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
         {

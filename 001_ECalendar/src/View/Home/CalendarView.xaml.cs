@@ -239,11 +239,11 @@ namespace ECalendar.View.Home
             var context_user = InstanceHelper.GetUserDataContext();
             // Counts cover only ids above PROSTART that are unsynced (isSyn == 0) and not deleted,
             // one count per line type. A zero count shows an empty badge.
-            var count=context_user.Contents.Count(w => w.id > ConstBase.PROSTART && w.lineType == (int)ContentLineType.note && w.isSyn == 0 && w.flag!= (int)ContentFlag.isDeleted);
+            var count=context_user.Contents.Count(w => w.id > ConstBase.PROSTART && w.lineType == (int)ConstBase.ContentType.NOTE && w.isSyn == 0 && w.flag!= (int)ConstBase.SyncFlag.D);
 
-            var count1=context_user.Contents.Count(w => w.id > ConstBase.PROSTART && w.lineType == (int)ContentLineType.festival && w.isSyn == 0 && w.flag != (int)ContentFlag.isDeleted);
+            var count1=context_user.Contents.Count(w => w.id > ConstBase.PROSTART && w.lineType == (int)ConstBase.ContentType.FESTIVAL && w.isSyn == 0 && w.flag != (int)ConstBase.SyncFlag.D);
             
-            var count2=context_user.Contents.Count(w => w.id > ConstBase.PROSTART && w.lineType == (int)ContentLineType.schedule && w.isSyn == 0 && w.flag != (int)ContentFlag.isDeleted);
+            var count2=context_user.Contents.Count(w => w.id > ConstBase.PROSTART && w.lineType == (int)ConstBase.ContentType.EVENT && w.isSyn == 0 && w.flag != (int)ConstBase.SyncFlag.D);
             
             txt_unSynNoteNum.Text = count > 0 ? count.ToString() : "";
             txt_unSynFestNum.Text = count1 > 0 ? count1.ToString() : "";
@@ -573,7 +573,7 @@ namespace ECalendar.View.Home
             //显示日程标注
             var title2 = new TextBlock();
             ContentViewModel contentvm=null;
-            var dayEvent = oneMonthEvents.Where(w => w.leftDaysCompare == dayOfMonth).ToList();
+            var dayEvent = oneMonthEvents.Where(w => w.leftDaysCompare == dayOfMonth - 1).ToList();
 
             if (dayEvent.Count != 0)//该日有日程
             {
@@ -701,7 +701,7 @@ namespace ECalendar.View.Home
 
             monthNongLi = th.InitMonthNongli();
 
-            oneMonthEvents = th.HandelOneMonthEvents(1);
+            oneMonthEvents = th.HandelOneMonthEvents(2);
             //母亲节父亲节复活节感恩节
             var etouchTools = new EtouchTools();
             var motherDay = etouchTools.GetMotherDay(currentDate.Year, currentDate.Month);
@@ -720,10 +720,10 @@ namespace ECalendar.View.Home
                     id = -2,
                     catId = 999L,
                     lineType = 2,
-                    leftDaysCompare = motherDay,
+                    leftDaysCompare = motherDay - 1,
                     title = "母亲节",
                     time = EtouchTools.ConverDateTimeToJavaMilliSecond(DateTime.Now),
-                    cycleDisplay = motherDay.ToString()
+                    cycleDisplay = motherDay.ToString("00")
                 };
                 oneMonthEvents.Add(mothers);
             }
@@ -735,9 +735,9 @@ namespace ECalendar.View.Home
                     catId = 999L,
                     title = "父亲节",
                     lineType = 2,
-                    leftDaysCompare = fatherDay,
+                    leftDaysCompare = fatherDay - 1,
                     time = EtouchTools.ConverDateTimeToJavaMilliSecond(DateTime.Now),
-                    cycleDisplay = fatherDay.ToString()
+                    cycleDisplay = fatherDay.ToString("00")
                 };
                 oneMonthEvents.Add(fathers);
             }
@@ -749,9 +749,9 @@ namespace ECalendar.View.Home
                     catId = 999L,
                     title = "复活节",
                     lineType = 2,
-                    leftDaysCompare = easterDay,
+                    leftDaysCompare = easterDay - 1,
                     time = EtouchTools.ConverDateTimeToJavaMilliSecond(DateTime.Now),
-                    cycleDisplay = easterDay.ToString()
+                    cycleDisplay = easterDay.ToString("00")
                 };
                 oneMonthEvents.Add(easter);
             }
@@ -763,9 +763,9 @@ namespace ECalendar.View.Home
                     catId = 999L,
                     title = "感恩节",
                     lineType = 2,
-                    leftDaysCompare = thanksDay,
+                    leftDaysCompare = thanksDay - 1,
                     time = EtouchTools.ConverDateTimeToJavaMilliSecond(DateTime.Now),
-                    cycleDisplay = thanksDay.ToString()
+                    cycleDisplay = thanksDay.ToString("00")
                 };
                 oneMonthEvents.Add(thanks);
             }

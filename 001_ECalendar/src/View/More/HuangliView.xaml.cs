@@ -73,7 +73,7 @@ namespace ECalendar.View.More
             #endregion
 
             #region 载入农历
-            FenbedorFun.CnNongLiManager cnl = new FenbedorFun.CnNongLiManager();
+            EtouchFun.CnNongLiManager cnl = new EtouchFun.CnNongLiManager();
 
             // Index 0 is the lunar year, 1 the month (1-based), 2 the day (1-based), 3 and 4 the
             // cyclic numbers shown for year and month, 5 the day's cyclic number, and 6 is 1 in a
@@ -82,11 +82,11 @@ namespace ECalendar.View.More
             string lm = "";
             if (ltoday[6] == 1)//闰月
             {
-                lm = "闰" + FenbedorFun.CnNongLiManager.lunarMonth[ltoday[1] - 1];
+                lm = "闰" + EtouchFun.CnNongLiManager.lunarMonth[ltoday[1] - 1];
             }
             else
             {
-                lm = FenbedorFun.CnNongLiManager.lunarMonth[ltoday[1] - 1];
+                lm = EtouchFun.CnNongLiManager.lunarMonth[ltoday[1] - 1];
             }
                          
             int gzday = Convert.ToInt32(ltoday[5]);
@@ -97,11 +97,11 @@ namespace ECalendar.View.More
             int min = Convert.ToInt32(ltoday[3]);
 
             txt_month.Text = lm;
-            txt_day.Text = FenbedorFun.CnNongLiManager.lunarDate[ltoday[2] - 1];
+            txt_day.Text = EtouchFun.CnNongLiManager.lunarDate[ltoday[2] - 1];
             txt_nyear.Text = cnl.cyclicalm(min)+cnl.AnimalsYear(ltoday[0]) + "年";
             txt_nmonth.Text = cnl.cyclicalm(hour) + "月" + cnl.cyclicalm(gzday) + "日";
-            txt_wuxing.Text = FenbedorFun.HuangLiManager.getWuxing(hour, gzday);
-            txt_xingxiu.Text = FenbedorFun.HuangLiManager.getXingXiu(gzday);
+            txt_wuxing.Text = EtouchFun.HuangLiManager.getWuxing(hour, gzday);
+            txt_xingxiu.Text = EtouchFun.HuangLiManager.getXingXiu(gzday);
             #endregion
 
             #region 宜忌
@@ -135,13 +135,13 @@ namespace ECalendar.View.More
 
             #region 胎神、冲煞、星宿、方位、彭祖
 
-            txt_chong.Text = FenbedorFun.HuangLiManager.getChong(gzday);
-            txt_taishen.Text = FenbedorFun.HuangLiManager.getMeiritaishen(gzday);
-            txt_pengzu.Text = FenbedorFun.HuangLiManager.getPengzubaiji(gzday);
+            txt_chong.Text = EtouchFun.HuangLiManager.getChong(gzday);
+            txt_taishen.Text = EtouchFun.HuangLiManager.getMeiritaishen(gzday);
+            txt_pengzu.Text = EtouchFun.HuangLiManager.getPengzubaiji(gzday);
 
             
           
-            txt_zhushen.Text = FenbedorFun.HuangLiManager.getZhuShenFangWei(gzday);
+            txt_zhushen.Text = EtouchFun.HuangLiManager.getZhuShenFangWei(gzday);
              
             #endregion
         }

@@ -10,8 +10,7 @@ using ECalendarClassLibrary.Helper;
 using ECalendar.Common;
 using System.Windows.Resources;
 using ECalendar.View.Schedule;
-using ECalendarClassLibrary.Enum;
-using FenbedorFun;
+using EtouchFun;
 
 namespace ECalendar.View.Note
 {
@@ -111,9 +110,9 @@ namespace ECalendar.View.Note
             {
                 categoryEdit = new CategoryItem()
                 {
-                    flag = (int)modified.add,
+                    flag = (int)ConstBase.SyncFlag.A,
                     image = "",
-                    isSyn = (int)notSyn.notSyn,
+                    isSyn = 0,
                     labelName = "",
                     sid = 0,
                     time = 0
@@ -149,7 +148,7 @@ namespace ECalendar.View.Note
             }
             if (categoryEdit.id == 0)
             {
-                categoryEdit.time = FenbedorTools.ConverDateTimeToJavaMilliSecond(DateTime.Now);
+                categoryEdit.time = EtouchTools.ConverDateTimeToJavaMilliSecond(DateTime.Now);
                 udContext.Categories.InsertOnSubmit(categoryEdit);
             }
             else
@@ -158,8 +157,8 @@ namespace ECalendar.View.Note
                 // 0 keep their current flag.
                 if (categoryEdit.sid != 0)
                 {
-                    categoryEdit.flag = (int)modified.update;
-                    categoryEdit.isSyn = (int)notSyn.notSyn;
+                    categoryEdit.flag = (int)ConstBase.SyncFlag.E;
+                    categoryEdit.isSyn = 0;
                 }
             }
             // This first submit gives a new row its id. The image folder and file name below are

@@ -72,6 +72,8 @@ namespace ECalendar.View.Schedule {
             glCycleSource = new string[] { "", ECalendarClassLibrary.Helper.ConstBase.GLCYCLESOURCE[0],
                 ECalendarClassLibrary.Helper.ConstBase.GLCYCLESOURCE[1], ECalendarClassLibrary.Helper.ConstBase.GLCYCLESOURCE[2],
                 ECalendarClassLibrary.Helper.ConstBase.GLCYCLESOURCE[3], ECalendarClassLibrary.Helper.ConstBase.GLCYCLESOURCE[4] };
+            // The page resources hold the editor's app bar and the weekday popup's (TogglePopup).
+            this.ApplicationBar = (Microsoft.Phone.Shell.IApplicationBar)this.Resources["EditAppBar"];
         }
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
         {
