@@ -163,6 +163,7 @@ namespace Servers
         static async Task ResetPage(HttpContext context)
         {
             string ticket = context.Request.Query["ticket"];
+            string password = context.Request.HasFormContentType ? (await context.Request.ReadFormAsync())["pwd"].ToString() : null;
             string page;
             lock (sync)
             {
@@ -171,9 +172,9 @@ namespace Servers
                 {
                     page = "<p>链接已失效</p>";
                 }
-                else if (context.Request.Method == "POST")
+                else if (!string.IsNullOrEmpty(password))
                 {
-                    accounts[uid].Password = context.Request.ReadFormAsync().GetAwaiter().GetResult()["pwd"];
+                    accounts[uid].Password = password;
                     resetTickets.Remove(ticket);
                     page = "<p>密码已重置</p>";
                 }

@@ -18,7 +18,7 @@ namespace ECalendar.Tests
         [Fact]
         public void FirstLaunchPlacesDatabasesAndSeedsSettings()
         {
-            Microsoft.Phone.Emulator.Reset();
+            TestPhone.Restart();
             Assert.Equal(1, new InitializeHelper().IsFirstLaunch());
 
             using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
@@ -47,7 +47,7 @@ namespace ECalendar.Tests
         [Fact]
         public void UpgradeFromV3200KeepsTheUsersData()
         {
-            Microsoft.Phone.Emulator.Reset();
+            TestPhone.Restart();
             new ISHelper().MoveReferenceFile(ConstBase.APPUSER_DBNAME);
             UserDataContext context = InstanceHelper.GetUserDataContext();
             ContentItem note = new ContentItem { lineType = 1, flag = 5, catId = 1, note = "周会", title = "周会纪要", data = "" };
@@ -72,7 +72,7 @@ namespace ECalendar.Tests
         [Fact]
         public void PreV3InstallIsMigrated()
         {
-            Microsoft.Phone.Emulator.Reset();
+            TestPhone.Restart();
             long noteTicks = new DateTime(2012, 5, 14, 9, 30, 0).Ticks;
             long cityTicks = new DateTime(2012, 5, 20, 8, 0, 0).Ticks;
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db");
@@ -121,7 +121,7 @@ namespace ECalendar.Tests
         [Fact]
         public void CitiesAreFoundByProvinceDistrictAndName()
         {
-            Microsoft.Phone.Emulator.Reset();
+            TestPhone.Restart();
             new InitializeHelper().IsFirstLaunch();
             FenbedorDataService service = new FenbedorDataService();
 
@@ -138,7 +138,7 @@ namespace ECalendar.Tests
         [Fact]
         public void DreamDictionaryHasThreeLevels()
         {
-            Microsoft.Phone.Emulator.Reset();
+            TestPhone.Restart();
             new InitializeHelper().IsFirstLaunch();
             FenbedorDataService service = new FenbedorDataService();
 
@@ -152,7 +152,7 @@ namespace ECalendar.Tests
         [Fact]
         public void AlmanacRowOfADayIsFound()
         {
-            Microsoft.Phone.Emulator.Reset();
+            TestPhone.Restart();
             new InitializeHelper().IsFirstLaunch();
 
             // 2013-02-10, a 丁未 day in the 甲寅 month; keys computed as HuangliView does

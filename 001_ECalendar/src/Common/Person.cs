@@ -6,25 +6,25 @@ namespace ECalendar.Common
 {
     /// <summary>
     /// A contact on the choose page: the name, the first birthday, the pinyin of the name (for the
-    /// first-letter groups) and the photo. Contacts rebuilt from stored names carry only the name.
+    /// first-letter groups) and the picture. Contacts rebuilt from stored names carry only the name.
     /// </summary>
     public class Person
     {
         private string _pinyin;
 
-        public Person(string displayName, DateTime birthday, string pinyin, BitmapImage photo = null)
+        public Person(string displayName, DateTime birthday, string pinyin, BitmapImage picture = null)
         {
             DisplayName = displayName;
             Birthday = birthday;
             _pinyin = pinyin;
-            Photo = photo;
+            Picture = picture;
         }
 
         public string DisplayName { get; private set; }
 
         public DateTime Birthday { get; private set; }
 
-        public BitmapImage Photo { get; private set; }
+        public BitmapImage Picture { get; private set; }
 
         /// <summary>
         /// Bound two-way to the check box of the multiple-choice list, which hands over "True" or "False".

@@ -140,9 +140,9 @@ namespace ECalendarClassLibrary.Service
                 //判断是否是lineType=1的数据，修改磁贴显示内容
                 if (item.lineType == 1)
                 {
-                    // Finds the pinned tile by matching the note's local id inside the tile's
+                    // Finds the pinned tile by the note's local id at the end of the tile's
                     // navigation URI.
-                    ShellTile updateTile = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.OriginalString.Contains("View/Note/DetailView.xaml?id=" + item.id));
+                    ShellTile updateTile = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.OriginalString.EndsWith("View/Note/DetailView.xaml?id=" + item.id));
                     if (updateTile != null)
                     {
                         NoteViewModel viewModel = new NoteViewModel();
@@ -196,7 +196,7 @@ namespace ECalendarClassLibrary.Service
                 //判断是否是lineType=1的数据，删除对应磁贴
                 if (item.lineType == 1)
                 {
-                    ShellTile updateTile = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.OriginalString.Contains("View/Note/DetailView.xaml?id=" + item.id));
+                    ShellTile updateTile = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.OriginalString.EndsWith("View/Note/DetailView.xaml?id=" + item.id));
                     if (updateTile != null)
                     {
                         // The pinned tile is removed so it no longer points at a note that is

@@ -137,10 +137,10 @@ namespace ECalendarClassLibrary.ViewModel
         {
             get
             {
-                // This searches the live tiles on every read. A note counts as pinned when any
-                // tile's uri contains "DetailView.xaml?id=" followed by its id.
+                // This searches the live tiles on every read. A note counts as pinned when a
+                // tile's uri ends with "DetailView.xaml?id=" followed by its id.
                 ShellTile tileToFind = ShellTile.ActiveTiles.
-                    FirstOrDefault(f => (f.NavigationUri.OriginalString.Contains("DetailView.xaml?id=" + id)));
+                    FirstOrDefault(f => (f.NavigationUri.OriginalString.EndsWith("DetailView.xaml?id=" + id)));
 
                 // The value is the string "True" or "False". "True" means no tile is pinned.
                 string s = tileToFind == null ? "True" : "False";

@@ -134,7 +134,7 @@ namespace ECalendar.View.Note
             {
                 TileHelper tileHelper = new TileHelper();
                 //判断是否已经创建Pin
-                var curTile = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.OriginalString.Contains("View/Note/DetailView.xaml?id=" + noteViewModel.id));
+                var curTile = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.OriginalString.EndsWith("View/Note/DetailView.xaml?id=" + noteViewModel.id));
 
                 Dispatcher.BeginInvoke(() =>
                 {
@@ -161,7 +161,7 @@ namespace ECalendar.View.Note
             if (MessageBox.Show("确定要删除这条记事吗？", "", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
             {
                 // Any tile pinned for this note is removed along with it.
-                var deleteTile = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.OriginalString.Contains("View/Note/DetailView.xaml?id=" + currentNote.id));
+                var deleteTile = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.OriginalString.EndsWith("View/Note/DetailView.xaml?id=" + currentNote.id));
                 if (deleteTile != null)
                 {
                     Dispatcher.BeginInvoke(() =>

@@ -284,7 +284,7 @@ namespace ECalendar.View.Note
                 }
                 // A pinned tile for this note is found by its DetailView URI and refreshed with a
                 // snapshot of the new values.
-                ShellTile tempTile = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.OriginalString.Contains("View/Note/DetailView.xaml?id=" + editNote.id));
+                ShellTile tempTile = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.OriginalString.EndsWith("View/Note/DetailView.xaml?id=" + editNote.id));
                 if (tempTile != null)
                 {
                     NoteViewModel viewModel = new NoteViewModel
