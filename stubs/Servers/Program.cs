@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace Servers
@@ -17,9 +18,9 @@ namespace Servers
         public static void Main(string[] args)
         {
             int port = args.Length > 0 ? int.Parse(args[0]) : 8088;
-            Start(port);
+            WebApplication app = Start(port);
             Console.WriteLine("stand-in servers on 127.0.0.1:" + port + "; set http_proxy=http://127.0.0.1:" + port);
-            System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
+            app.WaitForShutdown();
         }
 
         /// <summary>Starts the services on 127.0.0.1:port and returns once they listen.</summary>

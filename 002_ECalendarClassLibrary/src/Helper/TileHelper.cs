@@ -156,11 +156,16 @@ namespace ECalendarClassLibrary.Helper
             };
         }
 
-        //节日、节气，都没有时为干支年
+        //当天的节日和节气
         private string DayNote()
         {
-            string note = (resultArray[8] + " " + resultArray[9]).Trim();
-            return note.Length > 0 ? note : resultArray[4] + resultArray[5] + "年";
+            return (resultArray[8] + " " + resultArray[9]).Trim();
+        }
+
+        //干支年和生肖，如"丙午马年"
+        private string YearName()
+        {
+            return resultArray[4] + resultArray[5] + "年";
         }
 
         /// <summary>
@@ -180,11 +185,11 @@ namespace ECalendarClassLibrary.Helper
         }
 
         /// <summary>
-        /// 中磁贴背面，中华万年历样式：农历和节日
+        /// 中磁贴背面，中华万年历样式：农历和节日，没有节日时为干支年
         /// </summary>
         public void GetMain_BackBackground_Medium_ECalendar()
         {
-            DrawFace("main_medium_back", resultArray[6] + resultArray[7], DayNote());
+            DrawFace("main_medium_back", resultArray[6] + resultArray[7], DayNote().Length > 0 ? DayNote() : YearName());
         }
 
         /// <summary>
@@ -192,7 +197,7 @@ namespace ECalendarClassLibrary.Helper
         /// </summary>
         public void GetMain_BackBackground_Medium_Classical()
         {
-            DrawFace("main_medium_back", resultArray[4] + resultArray[5] + "年", resultArray[3] + " " + DayNote());
+            DrawFace("main_medium_back", YearName(), (resultArray[3] + " " + DayNote()).Trim());
         }
 
         /// <summary>
@@ -209,7 +214,7 @@ namespace ECalendarClassLibrary.Helper
         /// </summary>
         public void GetMain_BackBackground_Wide_ECalendar()
         {
-            DrawFace("main_wide_back", resultArray[4] + resultArray[5] + "年 " + DayNote());
+            DrawFace("main_wide_back", (YearName() + " " + DayNote()).Trim());
         }
 
         /// <summary>

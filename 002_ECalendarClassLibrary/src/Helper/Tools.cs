@@ -117,7 +117,7 @@ namespace ECalendarClassLibrary.Helper
 
         public static T JsonToObject<T>(this string json)
         {
-            return JsonConvert.DeserializeObject<T>(json);
+            return string.IsNullOrEmpty(json) ? default(T) : JsonConvert.DeserializeObject<T>(json);
         }
 
         public static string ObjectToJson<T>(this T obj)
