@@ -29,7 +29,7 @@ namespace AgentHost
             if (task == null)
             {
                 task = new PeriodicTask(ConstBase.PERIODICTASKNAME_MAINAPP);
-                task.Description = "更新首页所有中华万年历的磁贴信息。";
+                task.Description = "更新首页的磁贴信息。";
                 ScheduledActionService.Add(task);
             }
 

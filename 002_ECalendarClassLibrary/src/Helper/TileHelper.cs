@@ -13,7 +13,7 @@ using Microsoft.Phone.Shell;
 namespace ECalendarClassLibrary.Helper
 {
     /// <summary>
-    /// 活动磁贴：主磁贴（日期、农历、星期、当天节日、天气；中华万年历和经典两种样式；中、宽两种尺寸；7.8之前和之后），
+    /// 活动磁贴：主磁贴（日期、农历、星期、当天节日、天气；ECalendar和经典两种样式；中、宽两种尺寸；7.8之前和之后），
     /// 天气磁贴和记事磁贴。主磁贴的每一面先画到磁贴目录里（可以分几次后台任务画），发布时读回来填进磁贴数据；
     /// 这里只画文字，宽磁贴只有背面一处文字，所以正面、背面各占一行。
     /// </summary>
@@ -78,7 +78,7 @@ namespace ECalendarClassLibrary.Helper
             isNoteClassical = noteClassical;
         }
 
-        //"开关_样式"：开关"1"为开，样式"1"为中华万年历样式、其余为经典样式；没有设置时为开、中华万年历样式
+        //"开关_样式"：开关"1"为开，样式"1"为ECalendar样式、其余为经典样式；没有设置时为开、ECalendar样式
         private static string[] ReadSettings(string key)
         {
             AppCache item = InstanceHelper.GetUserDataContext().AppCaches.FirstOrDefault(a => a.Key == key);
@@ -169,7 +169,7 @@ namespace ECalendarClassLibrary.Helper
         }
 
         /// <summary>
-        /// 中磁贴正面，中华万年历样式：公历日期和星期
+        /// 中磁贴正面，ECalendar样式：公历日期和星期
         /// </summary>
         public void GetMain_Background_Medium_ECalendar()
         {
@@ -185,7 +185,7 @@ namespace ECalendarClassLibrary.Helper
         }
 
         /// <summary>
-        /// 中磁贴背面，中华万年历样式：农历和节日，没有节日时为干支年
+        /// 中磁贴背面，ECalendar样式：农历和节日，没有节日时为干支年
         /// </summary>
         public void GetMain_BackBackground_Medium_ECalendar()
         {
