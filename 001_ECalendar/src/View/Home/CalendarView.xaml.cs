@@ -405,7 +405,7 @@ namespace ECalendar.View.Home
                 if (i > weatherViewModel.forecast.Count)
                 {
                     DateTime date = currentTime.AddDays(i - 1);
-                    var day = new Weather();
+                    var day = new ECalendarClassLibrary.ViewModel.Weather();
                     day.date = string.Format("{0}日{1}",date.Day,ConstBase.WEEKDAYSINCH[(int)date.DayOfWeek]); ;
                     day.high = 1000;
                     day.low = 1000;
