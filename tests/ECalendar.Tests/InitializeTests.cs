@@ -133,6 +133,11 @@ namespace ECalendar.Tests
             Assert.Equal(new[] { "广州", "番禺", "从化", "增城", "花都" }, cities.Select(c => c.cityName));
             Assert.Equal("101280102", cities[1].cityKey);
             Assert.Equal("101280601", service.GetCityItemByName("深圳").cityKey);
+
+            // located by GPS: the geocoder's reply names the city, looked up without its "市"
+            LocationCity located = new XMLParser().ParserLocationXML("<GeocoderSearchResponse><status>OK</status><result><addressComponent><province>广东省</province><city>深圳市</city><district>南山区</district></addressComponent></result></GeocoderSearchResponse>");
+            Assert.Equal("101280601", service.GetCityItemByName(located.city.Split('市')[0]).cityKey);
+            Assert.Null(new XMLParser().ParserLocationXML("<GeocoderSearchResponse><status>OK</status></GeocoderSearchResponse>"));
         }
 
         [Fact]
