@@ -183,8 +183,10 @@ namespace ECalendar.View.Note
                 }
                 udContext.SubmitChanges();
 
-                // The cached picture is deleted through the same path used for display.
-                ISHelper.DeleteFilesAndDirectory(path);
+                // The cached picture is deleted through the same path used for display; a note
+                // without one has no path.
+                if (path != null)
+                    ISHelper.DeleteFilesAndDirectory(path);
 
                 // Tells NoteView to reload its list when it is shown again.
                 NoteView.isModified = true;
