@@ -93,32 +93,47 @@ namespace ECalendar.Tests
         }
 
         [Fact]
+        public void MainTileNamesTheDaysFestivals()
+        {
+            TestPhone.Restart();
+            TileHelper tileHelper = new TileHelper();
+            // a stored festival on its own day only, and a floating one (Mother's Day 2026 is May 10)
+            tileHelper.PrepareMainTileData(new DateTime(2026, 10, 1));
+            Assert.Contains("国庆节", tileHelper.resultArray[8]);
+            tileHelper.PrepareMainTileData(new DateTime(2026, 10, 2));
+            Assert.DoesNotContain("国庆节", tileHelper.resultArray[8]);
+            tileHelper.PrepareMainTileData(new DateTime(2026, 5, 10));
+            Assert.Equal("母亲节", tileHelper.resultArray[8]);
+        }
+
+        [Fact]
         public void NoteTileFollowsItsNotesEditAndNoOther()
         {
             TestPhone.Restart();
             UserDataContext context = InstanceHelper.GetUserDataContext();
-            ContentItem note = new ContentItem { lineType = 1, flag = 5, sid = 77, title = "买菜", note = "白菜", data = "", syear = 2026, smonth = 3, sdate = 5 };
+            ContentItem note = new ContentItem { lineType = 1, flag = 5, sid = 77, title = "白菜", note = "买菜", data = "", syear = 2026, smonth = 3, sdate = 5 };
             context.Contents.InsertOnSubmit(note);
             context.SubmitChanges();
             // a second note whose id begins with the first one's digits
             for (int i = 0; i < note.id * 9; i++)
             {
-                context.Contents.InsertOnSubmit(new ContentItem { lineType = 1, flag = 5, title = "其他", note = "", data = "" });
+                context.Contents.InsertOnSubmit(new ContentItem { lineType = 1, flag = 5, title = "", note = "其他", data = "" });
             }
             context.SubmitChanges();
             TileHelper tileHelper = new TileHelper();
             ContentItem other = context.Contents.Single(c => c.id == note.id * 10);
             string otherUri = "/View/Note/DetailView.xaml?id=" + other.id;
-            ShellTile.Create(new Uri(otherUri, UriKind.Relative), tileHelper.GetNoteTileData(new ECalendarClassLibrary.ViewModel.NoteViewModel { id = other.id, title = other.title }));
+            ShellTile.Create(new Uri(otherUri, UriKind.Relative), tileHelper.GetNoteTileData(new ECalendarClassLibrary.ViewModel.NoteViewModel { id = other.id, note = other.note }));
             string noteUri = "/View/Note/DetailView.xaml?id=" + note.id;
             ShellTile.Create(new Uri(noteUri, UriKind.Relative), tileHelper.GetNoteTileData(new ECalendarClassLibrary.ViewModel.NoteViewModel { id = note.id, title = note.title, note = note.note }));
 
             // the edit comes in from the server
-            Assert.True(new UserDataService().UpdateContentsBySid(new ContentItem { sid = 77, flag = 6, title = "买菜和水果", note = "白菜 苹果", data = "", syear = 2026, smonth = 3, sdate = 6 }));
+            Assert.True(new UserDataService().UpdateContentsBySid(new ContentItem { sid = 77, flag = 6, title = "白菜 苹果", note = "买菜和水果", data = "", syear = 2026, smonth = 3, sdate = 6 }));
             ManualResetEvent drawn = new ManualResetEvent(false);
             Deployment.Current.Dispatcher.BeginInvoke(() => drawn.Set());
             Assert.True(drawn.WaitOne(5000));
 
+            // the heading (note) on the face, the text (title) on the back
             StandardTileData data = (StandardTileData)Tile(noteUri).Data;
             Assert.Equal("买菜和水果", data.Title);
             Assert.Equal("白菜 苹果", data.BackContent);

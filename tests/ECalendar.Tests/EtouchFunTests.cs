@@ -92,8 +92,9 @@ namespace ECalendar.Tests
         public void LoginChecksReturnEmptyOnlyWhenValid()
         {
             EtouchTools tools = new EtouchTools();
-            Assert.Equal("", tools.CheckMail("", false));
-            Assert.NotEqual("", tools.CheckMail("", true));
+            // 注册（true）可不填邮箱，找回密码（false）必填
+            Assert.Equal("", tools.CheckMail("", true));
+            Assert.NotEqual("", tools.CheckMail("", false));
             Assert.NotEqual("", tools.CheckMail("user@", true));
             Assert.Equal("", tools.CheckMail("user@example.com", true));
             Assert.NotEqual("", tools.CheckPwd("12345"));

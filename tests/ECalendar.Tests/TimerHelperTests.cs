@@ -74,7 +74,7 @@ namespace ECalendar.Tests
             UserDataContext context = InstanceHelper.GetUserDataContext();
             context.Contents.InsertOnSubmit(new ContentItem { lineType = 2, catId = 999, title = "校庆", cycle = 1, isNormal = 1, smonth = 10, sdate = 1 });
             context.Contents.InsertOnSubmit(new ContentItem { lineType = 2, catId = 1003, title = "妈妈", cycle = 1, isNormal = 0, syear = 1960, smonth = 9, sdate = 9 });
-            context.Contents.InsertOnSubmit(new ContentItem { lineType = 3, catId = 1000, title = "周会", cycle = 3, cycleWeek = 4, isNormal = 1, syear = 2026, smonth = 1, sdate = 2, shour = 9 });
+            context.Contents.InsertOnSubmit(new ContentItem { lineType = 3, catId = 1000, title = "周会", cycle = 3, cycleWeek = 4, isNormal = 1, syear = 2026, smonth = 1, sdate = 2, shour = 9, data = "{\"color\":\"#51b749\"}" });
             context.Contents.InsertOnSubmit(new ContentItem { lineType = 3, catId = 1000, title = "已删", cycle = 0, isNormal = 1, syear = 2026, smonth = 10, sdate = 5, flag = 7 });
             context.Contents.InsertOnSubmit(new ContentItem { lineType = 1, catId = 1, title = "笔记", isNormal = 1, syear = 2026, smonth = 10, sdate = 6 });
             context.SubmitChanges();
@@ -89,10 +89,14 @@ namespace ECalendar.Tests
             Assert.Equal(10, birthday[1]);
             string[] expected = { "01 校庆", "02 周会", "09 周会", "16 周会", birthday[2].ToString("00") + " 妈妈", "23 周会", "30 周会" };
             Assert.Equal(expected.OrderBy(s => s), all.Select(v => v.cycleDisplay + " " + v.title).OrderBy(s => s));
-            Assert.All(all, v => Assert.Equal(int.Parse(v.cycleDisplay) - 1, v.leftDaysCompare));
+            // leftDaysCompare is the day of the month, as CalendarView and OneDayView read it
+            Assert.All(all, v => Assert.Equal(int.Parse(v.cycleDisplay), v.leftDaysCompare));
+            // the schedule's bar takes its stored colour
+            Assert.All(all.Where(v => v.title == "周会"), v => Assert.Equal("#51b749", v.MarkColor));
             Assert.Equal(66, all.Single(v => v.catId == 1003).jiangeYears);
 
-            // 3 takes the schedules only
+            // 1 takes the notes too, 3 the schedules only
+            Assert.Contains(th.HandelOneMonthEvents(1), v => v.title == "笔记" && v.leftDaysCompare == 6);
             Assert.Equal(5, th.HandelOneMonthEvents(3).Count(v => added.Contains(v.title)));
         }
     }

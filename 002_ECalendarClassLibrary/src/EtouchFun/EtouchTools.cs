@@ -195,13 +195,13 @@ namespace EtouchFun
         }
 
         /// <summary>
-        /// 邮箱检查：required为假时可不填；合格返回空串，否则返回提示
+        /// 邮箱检查：allowEmpty为真时可不填（注册），为假时必填（找回密码）；合格返回空串，否则返回提示
         /// </summary>
-        public string CheckMail(string mail, bool required)
+        public string CheckMail(string mail, bool allowEmpty)
         {
             if (string.IsNullOrEmpty(mail))
             {
-                return required ? "请输入邮箱" : "";
+                return allowEmpty ? "" : "请输入邮箱";
             }
             if (!Regex.IsMatch(mail, @"^[^@\s]+@[^@\s]+\.[^@\s]+$"))
             {

@@ -126,7 +126,7 @@ namespace ECalendarClassLibrary.Helper
 
             //当天的节日：和首页月历一样，节日事件加上母亲节、父亲节、复活节、感恩节
             List<string> festivals = new TimerHelper(date.AddDays(1 - date.Day)).HandelOneMonthEvents(2)
-                .Where(e => e.lineType == 2 && e.leftDaysCompare == date.Day - 1).Select(e => e.title).ToList();
+                .Where(e => e.lineType == 2 && e.leftDaysCompare == date.Day).Select(e => e.title).ToList();
             EtouchTools tools = new EtouchTools();
             if (tools.GetMotherDay(date.Year, date.Month) == date.Day) festivals.Add("母亲节");
             if (tools.GetFatherDay(date.Year, date.Month) == date.Day) festivals.Add("父亲节");
@@ -348,15 +348,15 @@ namespace ECalendarClassLibrary.Helper
         #region 记事磁贴
 
         /// <summary>
-        /// 记事磁贴：标题、时间和记事开头
+        /// 记事磁贴：标题（note）、时间和记事正文（title）
         /// </summary>
         public ShellTileData GetNoteTileData(NoteViewModel model)
         {
             if (isNoteClassical)
             {
-                return new StandardTileData { Title = model.dateTimeShow, BackTitle = model.title, BackContent = model.note };
+                return new StandardTileData { Title = model.dateTimeShow, BackTitle = model.note, BackContent = model.title };
             }
-            return new StandardTileData { Title = model.title, BackTitle = model.dateTimeShow, BackContent = model.note };
+            return new StandardTileData { Title = model.note, BackTitle = model.dateTimeShow, BackContent = model.title };
         }
 
         public void UpdateNoteTile(ShellTile tile, NoteViewModel model)

@@ -131,7 +131,7 @@ namespace ECalendarClassLibrary.Helper
 
         /// <summary>
         /// 起点所在月份的事件：lineType不小于参数的事项（1全部，2节日和日程，3只有日程），每次出现一条。
-        /// leftDaysCompare为这天距起点的天数，cycleDisplay为两位的日期（日程列表的分组键）。
+        /// leftDaysCompare为这天的日期（几号），cycleDisplay为两位的日期（日程列表的分组键）。
         /// </summary>
         public List<ContentViewModel> HandelOneMonthEvents(int lineType)
         {
@@ -148,6 +148,7 @@ namespace ECalendarClassLibrary.Helper
                     if (OccursOn(item, day, monthNongli[d - 1], start))
                     {
                         ContentViewModel model = CreateModel(item, day);
+                        model.leftDaysCompare = d;
                         model.cycleDisplay = d.ToString("00");
                         list.Add(model);
                     }
@@ -194,6 +195,11 @@ namespace ECalendarClassLibrary.Helper
                 leftDaysCompare = (reach - currentDate).Days,
                 cycleDisplay = Tools.GetCycleName(item.cycle, item.isNormal == 0, item.cycleWeek)
             };
+            if (item.lineType == (int)ConstBase.ContentType.EVENT)
+            {
+                ScheduleData schedule = Tools.JsonToObject<ScheduleData>(item.data);
+                if (schedule != null) model.MarkColor = schedule.color;
+            }
             if (item.isNormal == 0)
             {
                 int[] ngl = cnlm.calGongliToNongli(reach.Year, reach.Month, reach.Day);

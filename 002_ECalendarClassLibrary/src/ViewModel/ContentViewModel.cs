@@ -51,7 +51,7 @@ namespace ECalendarClassLibrary.ViewModel
         /// </summary>
         public int leftDays { get { return Math.Abs(leftDaysCompare); } }
         public int jiangeYears { get; set; }
-        //到达日距TimerHelper起点的天数，已过为负；按月事件的起点是1号，即日期-1
+        //到达日距TimerHelper起点的天数，已过为负；按月事件（HandelOneMonthEvents）中为这天的日期
         public int leftDaysCompare { get; set; }
         public string description { get; set; }
         //重复方式的名称；按月事件（HandelOneMonthEvents）中为两位的日期，是日程列表的分组键

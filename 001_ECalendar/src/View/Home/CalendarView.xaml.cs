@@ -297,6 +297,7 @@ namespace ECalendar.View.Home
         private void InitWeatherWithCath()
         {
             noCity = false;
+            (ApplicationBar.Buttons[1] as ApplicationBarIconButton).IsEnabled = true;
             // The cached XML is shown at once. An empty cache is fetched; so is one older than 30
             // minutes while "AutoRefreshWeather" is on or unset, as WeatherView does.
             if (string.IsNullOrEmpty(currentCity.WeatherXMLContent))
@@ -321,6 +322,7 @@ namespace ECalendar.View.Home
         {
             // No city yet: the strip asks for one, and tapping it opens the city picker.
             noCity = true;
+            (ApplicationBar.Buttons[1] as ApplicationBarIconButton).IsEnabled = false;
             progress_weather.Visibility = Visibility.Collapsed;
             txt_type.Text = "点击添加城市";
         }
@@ -329,8 +331,7 @@ namespace ECalendar.View.Home
         {
             progress_weather.Visibility = Visibility.Visible;
             HttpService hs = new HttpService(false);
-            // currentCity must not be null here. The app-bar refresh calls this method without
-            // checking.
+            // currentCity is set here: the app-bar refresh is enabled only while there is a city.
             hs.RequestWeather(new HttpService.HttpCallBack(WeatherDataCallBack),currentCity.CityKey);
         }
 
@@ -573,7 +574,7 @@ namespace ECalendar.View.Home
             //显示日程标注
             var title2 = new TextBlock();
             ContentViewModel contentvm=null;
-            var dayEvent = oneMonthEvents.Where(w => w.leftDaysCompare == dayOfMonth - 1).ToList();
+            var dayEvent = oneMonthEvents.Where(w => w.leftDaysCompare == dayOfMonth).ToList();
 
             if (dayEvent.Count != 0)//该日有日程
             {
@@ -701,7 +702,7 @@ namespace ECalendar.View.Home
 
             monthNongLi = th.InitMonthNongli();
 
-            oneMonthEvents = th.HandelOneMonthEvents(2);
+            oneMonthEvents = th.HandelOneMonthEvents(1);
             //母亲节父亲节复活节感恩节
             var etouchTools = new EtouchTools();
             var motherDay = etouchTools.GetMotherDay(currentDate.Year, currentDate.Month);
@@ -720,10 +721,10 @@ namespace ECalendar.View.Home
                     id = -2,
                     catId = 999L,
                     lineType = 2,
-                    leftDaysCompare = motherDay - 1,
+                    leftDaysCompare = motherDay,
                     title = "母亲节",
                     time = EtouchTools.ConverDateTimeToJavaMilliSecond(DateTime.Now),
-                    cycleDisplay = motherDay.ToString("00")
+                    cycleDisplay = motherDay.ToString()
                 };
                 oneMonthEvents.Add(mothers);
             }
@@ -735,9 +736,9 @@ namespace ECalendar.View.Home
                     catId = 999L,
                     title = "父亲节",
                     lineType = 2,
-                    leftDaysCompare = fatherDay - 1,
+                    leftDaysCompare = fatherDay,
                     time = EtouchTools.ConverDateTimeToJavaMilliSecond(DateTime.Now),
-                    cycleDisplay = fatherDay.ToString("00")
+                    cycleDisplay = fatherDay.ToString()
                 };
                 oneMonthEvents.Add(fathers);
             }
@@ -749,9 +750,9 @@ namespace ECalendar.View.Home
                     catId = 999L,
                     title = "复活节",
                     lineType = 2,
-                    leftDaysCompare = easterDay - 1,
+                    leftDaysCompare = easterDay,
                     time = EtouchTools.ConverDateTimeToJavaMilliSecond(DateTime.Now),
-                    cycleDisplay = easterDay.ToString("00")
+                    cycleDisplay = easterDay.ToString()
                 };
                 oneMonthEvents.Add(easter);
             }
@@ -763,9 +764,9 @@ namespace ECalendar.View.Home
                     catId = 999L,
                     title = "感恩节",
                     lineType = 2,
-                    leftDaysCompare = thanksDay - 1,
+                    leftDaysCompare = thanksDay,
                     time = EtouchTools.ConverDateTimeToJavaMilliSecond(DateTime.Now),
-                    cycleDisplay = thanksDay.ToString("00")
+                    cycleDisplay = thanksDay.ToString()
                 };
                 oneMonthEvents.Add(thanks);
             }

@@ -53,11 +53,11 @@ namespace ECalendar.View.Home
             int[] nongli = nongliManager.calGongliToNongli(currentDate.Year, currentDate.Month, currentDate.Day);
 
             // The day's events are taken as CalendarView takes them for its cell: the month's
-            // events whose leftDaysCompare (days after the 1st) is this day's, and the floating
+            // events whose leftDaysCompare (the day of the month) is this day, and the floating
             // festivals falling on it.
             TimerHelper th = new TimerHelper(currentDate.AddDays(1 - currentDate.Day));
             th.InitMonthNongli();
-            List<ContentViewModel> events = th.HandelOneMonthEvents(2).Where(w => w.leftDaysCompare == currentDate.Day - 1).ToList();
+            List<ContentViewModel> events = th.HandelOneMonthEvents(2).Where(w => w.leftDaysCompare == currentDate.Day).ToList();
             AddFloatingFestival(events, -1, "复活节", etouchTools.GetEasterDay(currentDate.Year, currentDate.Month));
             AddFloatingFestival(events, -2, "母亲节", etouchTools.GetMotherDay(currentDate.Year, currentDate.Month));
             AddFloatingFestival(events, -3, "父亲节", etouchTools.GetFatherDay(currentDate.Year, currentDate.Month));

@@ -566,7 +566,7 @@ namespace ECalendar.View.Schedule {
         }
         private void datePickerStart_ValueChanged(object sender, ECalendar.Common.CalendarDateValueChangedEventArgs e)
         {
-            this.datePickerEnd.CalendarDate = e.NewDate;
+            this.datePickerEnd.CalendarDate = new CalendarDateItem(e.NewDate.isNongli) { DateTime = e.NewDate.DateTime };
             this.lp_Cycle.ItemsSource = e.NewDate.isNongli ? nlCycleSource : glCycleSource;
             if (e.NewDate.isNongli && editScheduleModel.cycle > 2)
             {
