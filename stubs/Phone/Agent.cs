@@ -6,8 +6,6 @@
 // next run.
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.IO.IsolatedStorage;
 using System.Threading;
 using Microsoft.Phone.Info;
 using Microsoft.Phone.Scheduler;
@@ -55,28 +53,16 @@ namespace Microsoft.Phone
         /// <summary>Runs the agent once for the task with the given memory limit; false if it did not call NotifyComplete in time.</summary>
         public static bool Run(ScheduledTaskAgent agent, ScheduledTask task, long memoryLimit)
         {
-            Dictionary<string, DateTime> runs = new Dictionary<string, DateTime>();
-            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
-            {
-                if (store.FileExists(FileName))
-                {
-                    using (StreamReader reader = new StreamReader(store.OpenFile(FileName, FileMode.Open, FileAccess.Read)))
-                    {
-                        runs = JsonConvert.DeserializeObject<Dictionary<string, DateTime>>(reader.ReadToEnd());
-                    }
-                }
-            }
+            string saved = Emulator.ReadFile(FileName);
+            Dictionary<string, DateTime> runs = saved == null ? new Dictionary<string, DateTime>()
+                : JsonConvert.DeserializeObject<Dictionary<string, DateTime>>(saved);
             DateTime last;
             if (runs.TryGetValue(task.Name, out last))
             {
                 task.LastScheduledTime = last;
             }
             runs[task.Name] = DateTime.Now;
-            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
-            using (StreamWriter writer = new StreamWriter(store.OpenFile(FileName, FileMode.Create, FileAccess.Write)))
-            {
-                writer.Write(JsonConvert.SerializeObject(runs));
-            }
+            Emulator.WriteFile(FileName, JsonConvert.SerializeObject(runs));
 
             DeviceStatus.limit = memoryLimit;
             try
@@ -87,7 +73,8 @@ namespace Microsoft.Phone
             catch (Exception ex)
             {
                 // the phone ends an agent that throws, telling the app's handler first
-                if (!System.Windows.Application.Current.RaiseUnhandledException(ex)) Console.Error.WriteLine(ex);
+                System.Windows.Application.Current.RaiseUnhandledException();
+                Console.Error.WriteLine(ex);
                 return false;
             }
             finally

@@ -11,14 +11,6 @@ namespace System.Windows
 {
     public class ApplicationUnhandledExceptionEventArgs : EventArgs
     {
-        public ApplicationUnhandledExceptionEventArgs(Exception ex, bool handled)
-        {
-            ExceptionObject = ex;
-            Handled = handled;
-        }
-
-        public Exception ExceptionObject { get; set; }
-        public bool Handled { get; set; }
     }
 
     public class Application
@@ -32,12 +24,10 @@ namespace System.Windows
 
         public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
 
-        internal bool RaiseUnhandledException(Exception ex)
+        internal void RaiseUnhandledException()
         {
-            ApplicationUnhandledExceptionEventArgs args = new ApplicationUnhandledExceptionEventArgs(ex, false);
             EventHandler<ApplicationUnhandledExceptionEventArgs> handler = UnhandledException;
-            if (handler != null) handler(this, args);
-            return args.Handled;
+            if (handler != null) handler(this, new ApplicationUnhandledExceptionEventArgs());
         }
 
         /// <summary>A file of the app package by its relative path, or null when the package has none.</summary>
@@ -106,7 +96,8 @@ namespace System.Windows.Threading
                 }
                 catch (Exception ex)
                 {
-                    if (!Application.Current.RaiseUnhandledException(ex)) Console.Error.WriteLine(ex);
+                    Application.Current.RaiseUnhandledException();
+                    Console.Error.WriteLine(ex);
                 }
             }
         }

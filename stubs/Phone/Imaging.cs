@@ -29,10 +29,6 @@ namespace System.Windows.Media.Imaging
 
     public sealed class BitmapImage : BitmapSource
     {
-        public BitmapImage()
-        {
-        }
-
         public BitmapCreateOptions CreateOptions { get; set; }
     }
 

@@ -6,8 +6,6 @@
 // periodic task two weeks after it was added.
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.IO.IsolatedStorage;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -102,18 +100,9 @@ namespace Microsoft.Phone.Scheduler
                 if (loadedGeneration != Emulator.Generation)
                 {
                     loadedGeneration = Emulator.Generation;
-                    actions = new List<ScheduledAction>();
-                    using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
-                    {
-                        if (store.FileExists(FileName))
-                        {
-                            using (StreamReader reader = new StreamReader(store.OpenFile(FileName, FileMode.Open, FileAccess.Read)))
-                            {
-                                actions = JArray.Parse(reader.ReadToEnd())
-                                    .Select(a => (ScheduledAction)a["Data"].ToObject(Type.GetType((string)a["Type"]))).ToList();
-                            }
-                        }
-                    }
+                    string saved = Emulator.ReadFile(FileName);
+                    actions = saved == null ? new List<ScheduledAction>() : JArray.Parse(saved)
+                        .Select(a => (ScheduledAction)a["Data"].ToObject(Type.GetType((string)a["Type"]))).ToList();
                 }
                 return actions;
             }
@@ -123,11 +112,7 @@ namespace Microsoft.Phone.Scheduler
         {
             JArray list = new JArray(Actions.Select(a => new JObject(new JProperty("Type", a.GetType().AssemblyQualifiedName),
                 new JProperty("Data", JToken.FromObject(a)))));
-            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
-            using (StreamWriter writer = new StreamWriter(store.OpenFile(FileName, FileMode.Create, FileAccess.Write)))
-            {
-                writer.Write(list.ToString(Formatting.None));
-            }
+            Emulator.WriteFile(FileName, list.ToString(Formatting.None));
         }
 
         public static void Add(ScheduledAction action)

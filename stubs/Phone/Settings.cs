@@ -2,7 +2,6 @@
 // file "__ApplicationSettings" (JSON: each key with its value's type and value) and written on Save().
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -28,19 +27,11 @@ namespace System.IO.IsolatedStorage
                 {
                     loadedGeneration = Microsoft.Phone.Emulator.Generation;
                     values = new Dictionary<string, object>();
-                    using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+                    string saved = Microsoft.Phone.Emulator.ReadFile(FileName);
+                    foreach (JObject entry in saved == null ? new JArray() : JArray.Parse(saved))
                     {
-                        if (store.FileExists(FileName))
-                        {
-                            using (StreamReader reader = new StreamReader(store.OpenFile(FileName, FileMode.Open, FileAccess.Read)))
-                            {
-                                foreach (JObject entry in JArray.Parse(reader.ReadToEnd()))
-                                {
-                                    Type type = Type.GetType((string)entry["Type"]);
-                                    values[(string)entry["Key"]] = type == null ? null : entry["Value"].ToObject(type);
-                                }
-                            }
-                        }
+                        Type type = Type.GetType((string)entry["Type"]);
+                        values[(string)entry["Key"]] = type == null ? null : entry["Value"].ToObject(type);
                     }
                 }
                 return values;
@@ -89,11 +80,7 @@ namespace System.IO.IsolatedStorage
                     new JProperty("Type", pair.Value == null ? null : pair.Value.GetType().AssemblyQualifiedName),
                     new JProperty("Value", pair.Value == null ? null : JToken.FromObject(pair.Value))));
             }
-            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
-            using (StreamWriter writer = new StreamWriter(store.OpenFile(FileName, FileMode.Create, FileAccess.Write)))
-            {
-                writer.Write(entries.ToString(Formatting.None));
-            }
+            Microsoft.Phone.Emulator.WriteFile(FileName, entries.ToString(Formatting.None));
         }
 
         public IEnumerator<KeyValuePair<string, object>> GetEnumerator()

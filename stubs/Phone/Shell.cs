@@ -4,8 +4,6 @@
 // navigation URI and its last tile data with that data's type).
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.IO.IsolatedStorage;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -61,18 +59,10 @@ namespace Microsoft.Phone.Shell
                 if (loadedGeneration != Emulator.Generation)
                 {
                     loadedGeneration = Emulator.Generation;
-                    tiles = new List<ShellTile> { new ShellTile(new Uri("/", UriKind.Relative), null) };
-                    using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
-                    {
-                        if (store.FileExists(FileName))
-                        {
-                            using (StreamReader reader = new StreamReader(store.OpenFile(FileName, FileMode.Open, FileAccess.Read)))
-                            {
-                                tiles = JArray.Parse(reader.ReadToEnd()).Select(t => new ShellTile(new Uri((string)t["Uri"], UriKind.Relative),
-                                    t["Type"].Type == JTokenType.Null ? null : (ShellTileData)t["Data"].ToObject(Type.GetType((string)t["Type"])))).ToList();
-                            }
-                        }
-                    }
+                    string saved = Emulator.ReadFile(FileName);
+                    tiles = saved == null ? new List<ShellTile> { new ShellTile(new Uri("/", UriKind.Relative), null) }
+                        : JArray.Parse(saved).Select(t => new ShellTile(new Uri((string)t["Uri"], UriKind.Relative),
+                            t["Type"].Type == JTokenType.Null ? null : (ShellTileData)t["Data"].ToObject(Type.GetType((string)t["Type"])))).ToList();
                 }
                 return tiles;
             }
@@ -83,11 +73,7 @@ namespace Microsoft.Phone.Shell
             JArray list = new JArray(Tiles.Select(t => new JObject(new JProperty("Uri", t.NavigationUri.OriginalString),
                 new JProperty("Type", t.Data == null ? null : t.Data.GetType().AssemblyQualifiedName),
                 new JProperty("Data", t.Data == null ? null : JToken.FromObject(t.Data)))));
-            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
-            using (StreamWriter writer = new StreamWriter(store.OpenFile(FileName, FileMode.Create, FileAccess.Write)))
-            {
-                writer.Write(list.ToString(Formatting.None));
-            }
+            Emulator.WriteFile(FileName, list.ToString(Formatting.None));
         }
 
         /// <summary>Pins a secondary tile; the phone refuses a second tile with the same URI.</summary>
@@ -99,11 +85,6 @@ namespace Microsoft.Phone.Shell
             }
             Tiles.Add(new ShellTile(navigationUri, initialData));
             Save();
-        }
-
-        public static void Create(Uri navigationUri, ShellTileData initialData, bool supportsWideTile)
-        {
-            Create(navigationUri, initialData);
         }
 
         public void Update(ShellTileData data)

@@ -274,7 +274,7 @@ namespace Servers
             return con;
         }
 
-        static XElement Reply(int status, string desc, XElement data = null)
+        internal static XElement Reply(int status, string desc, XElement data = null)
         {
             return new XElement("resp", new XElement("head", new XElement("status", status), new XElement("desc", desc)), data);
         }

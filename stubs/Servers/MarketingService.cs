@@ -55,7 +55,7 @@ namespace Servers
             int page;
             if (form["rtp"] != "QueryThemes" || !int.TryParse(form["page"], out page))
             {
-                reply = new XElement("resp", new XElement("head", new XElement("status", 1002), new XElement("desc", "params-error")));
+                reply = CalendarService.Reply(1002, "params-error");
             }
             else
             {
@@ -67,8 +67,8 @@ namespace Servers
                     data.Add(new XElement("theme", new XElement("themid", t.Id), new XElement("icon", root + "icon.jpg"),
                         new XElement("title", t.Title), new XElement("background", root + "background.jpg")));
                 }
-                reply = new XElement("resp", new XElement("head", new XElement("status", 1000), new XElement("desc", "ok"),
-                    new XElement("page", page), new XElement("total", total)), data);
+                reply = CalendarService.Reply(1000, "ok", data);
+                reply.Element("head").Add(new XElement("page", page), new XElement("total", total));
             }
             context.Response.ContentType = "text/xml; charset=utf-8";
             await context.Response.WriteAsync(reply.ToString());

@@ -124,9 +124,9 @@ namespace ECalendar.Tests
             var floating = new[]
             {
                 Tuple.Create(-1, easter > 0 ? new DateTime(year, 3, easter) : new DateTime(year, 4, tools.GetEasterDay(year, 4)), new[] { 2, 3, 4 }),
-                Tuple.Create(-2, NthWeekday(year, 5, DayOfWeek.Sunday, 2), new[] { 4, 5 }),
-                Tuple.Create(-3, NthWeekday(year, 6, DayOfWeek.Sunday, 3), new[] { 5, 6 }),
-                Tuple.Create(-4, NthWeekday(year, 11, DayOfWeek.Thursday, 4), new[] { 10, 11 })
+                Tuple.Create(-2, new DateTime(year, 5, tools.GetMotherDay(year, 5)), new[] { 4, 5 }),
+                Tuple.Create(-3, new DateTime(year, 6, tools.GetFatherDay(year, 6)), new[] { 5, 6 }),
+                Tuple.Create(-4, new DateTime(year, 11, tools.GetThanksgiving(year, 11)), new[] { 10, 11 })
             };
             Dictionary<string, Reminder> reminders = Reminders();
             foreach (var festival in floating.Where(x => x.Item3.Contains(today.Month) && x.Item2 > today))
@@ -136,12 +136,6 @@ namespace ECalendar.Tests
                 Assert.Equal(RecurrenceInterval.Yearly, reminder.RecurrenceType);
             }
             Assert.Equal(floating.Count(x => x.Item3.Contains(today.Month) && x.Item2 > today), reminders.Count);
-        }
-
-        static DateTime NthWeekday(int year, int month, DayOfWeek day, int n)
-        {
-            DateTime first = new DateTime(year, month, 1);
-            return first.AddDays(((int)day - (int)first.DayOfWeek + 7) % 7 + 7 * (n - 1));
         }
 
         [Fact]

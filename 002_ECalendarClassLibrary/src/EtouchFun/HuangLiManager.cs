@@ -26,8 +26,6 @@ namespace EtouchFun
             "虚日鼠", "危月燕", "室火猪", "壁水獝", "奎木狼", "娄金狗", "胃土彘", "昴日鸡", "毕月乌", "觜火猴",
             "参水猿", "井木犴", "鬼金羊", "柳土獐", "星日马", "张月鹿", "翼火蛇", "轸水蚓" };
 
-        private static readonly string[] animals = new string[] { "鼠", "牛", "虎", "兔", "龙", "蛇", "马", "羊", "猴", "鸡", "狗", "猪" };
-
         /// <summary>
         /// 日支对应的煞方
         /// </summary>
@@ -80,7 +78,7 @@ namespace EtouchFun
         public static string getChong(int dayGz)
         {
             int zhi = (dayGz + 6) % 12;
-            return "冲" + animals[zhi] + "(" + CnNongLiManager.Gan[(dayGz + 4) % 10] + CnNongLiManager.Zhi[zhi] + ")煞" + sha[dayGz % 4];
+            return "冲" + CnNongLiManager.Animals[zhi] + "(" + CnNongLiManager.Gan[(dayGz + 4) % 10] + CnNongLiManager.Zhi[zhi] + ")煞" + sha[dayGz % 4];
         }
 
         /// <summary>

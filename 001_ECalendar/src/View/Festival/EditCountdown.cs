@@ -44,6 +44,7 @@ namespace ECalendar.View.Festival
         public EditCountdown()
         {
             InitializeComponent();
+            lp_Reminder.ItemsSource = ConstBase.REMINDESOURCECS;
             // The page resources hold the editor's app bar and the weekday popup's (TogglePopup).
             ApplicationBar = (Microsoft.Phone.Shell.IApplicationBar)Resources["EditAppBar"];
         }

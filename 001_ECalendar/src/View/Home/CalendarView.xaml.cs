@@ -311,7 +311,7 @@ namespace ECalendar.View.Home
                 UpdateWeatherView(weatherViewModel);
             }
             string autoUpdate;
-            IsolatedStorageSettings.ApplicationSettings.TryGetValue<string>("AutoRefreshWeather", out autoUpdate);
+            IsolatedStorageSettings.ApplicationSettings.TryGetValue<string>(ConstBase.APPSETTINGKEY_REFRESHWEATHER, out autoUpdate);
             if ((string.IsNullOrEmpty(autoUpdate) || autoUpdate == "On") && (DateTime.Now - currentCity.UpdateTime).TotalMinutes >= 30)
             {
                 RequestWeather();

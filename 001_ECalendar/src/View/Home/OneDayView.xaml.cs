@@ -56,7 +56,6 @@ namespace ECalendar.View.Home
             // events whose leftDaysCompare (the day of the month) is this day, and the floating
             // festivals falling on it.
             TimerHelper th = new TimerHelper(currentDate.AddDays(1 - currentDate.Day));
-            th.InitMonthNongli();
             List<ContentViewModel> events = th.HandelOneMonthEvents(2).Where(w => w.leftDaysCompare == currentDate.Day).ToList();
             AddFloatingFestival(events, -1, "复活节", etouchTools.GetEasterDay(currentDate.Year, currentDate.Month));
             AddFloatingFestival(events, -2, "母亲节", etouchTools.GetMotherDay(currentDate.Year, currentDate.Month));

@@ -63,6 +63,7 @@ namespace ECalendar.View.Schedule {
         public EditView()
         {
             InitializeComponent();
+            lp_Reminder.ItemsSource = ECalendarClassLibrary.Helper.ConstBase.REMINDESOURCECS;
             udContext = ECalendarClassLibrary.Helper.InstanceHelper.GetUserDataContext();
             cnlm = new EtouchFun.CnNongLiManager();
             // Index 0 is the picker's idle entry; lunar dates offer only the first three repeat
