@@ -124,6 +124,7 @@ namespace ECalendar.Tests
             ContentItem other = context.Contents.Single(c => c.id == note.id * 10);
             string otherUri = "/View/Note/DetailView.xaml?id=" + other.id;
             ShellTile.Create(new Uri(otherUri, UriKind.Relative), tileHelper.GetNoteTileData(new ECalendarClassLibrary.ViewModel.NoteViewModel { id = other.id, note = other.note }));
+            Assert.Equal("True", new ECalendarClassLibrary.ViewModel.NoteViewModel { id = note.id }.IsNotStart);
             string noteUri = "/View/Note/DetailView.xaml?id=" + note.id;
             ShellTile.Create(new Uri(noteUri, UriKind.Relative), tileHelper.GetNoteTileData(new ECalendarClassLibrary.ViewModel.NoteViewModel { id = note.id, title = note.title, note = note.note }));
 

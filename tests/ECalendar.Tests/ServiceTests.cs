@@ -138,6 +138,9 @@ namespace ECalendar.Tests
             Assert.True(notebook.sid > 0 && notebook.isSyn == 1);
             JSONSyncUGCStatsData counts = CloudCounts();
             Assert.Equal(new[] { 1, 1, 1 }, new[] { counts.NOTE, counts.FESTIVAL, counts.EVENT });
+            // the photo kept again under a name it already has
+            ISHelper.ReNameFile(photo, "again");
+            ISHelper.ReNameFile(photo, "again");
 
             // switch account as ManageView does, then log in again
             new HttpService().ZLogout();

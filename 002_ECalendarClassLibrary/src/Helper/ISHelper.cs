@@ -10,8 +10,9 @@ namespace ECalendarClassLibrary.Helper
         //直接获取隔离存储图片资源
         public static BitmapImage GetBitmapImage(string path)
         {
-            // Returns an empty image, not null, when the file is missing.
-            BitmapImage bit = new BitmapImage() { CreateOptions = BitmapCreateOptions.BackgroundCreation };
+            // Returns an empty image, not null, when the file is missing. The image is decoded in
+            // SetSource, while the file is still open.
+            BitmapImage bit = new BitmapImage() { CreateOptions = BitmapCreateOptions.None };
             using (IsolatedStorageFile userStore = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 if (userStore.FileExists(path))
@@ -38,13 +39,13 @@ namespace ECalendarClassLibrary.Helper
         {
             // Keeps the source's folder and replaces the name, e.g. "a/b/x.png" with key "k"
             // becomes "a/b/k.jpg"; a path with no '/' makes Substring throw. The source file is
-            // copied, not moved.
+            // copied, not moved, over any earlier copy under the same key.
             var path = sourceFileName.Substring(0, sourceFileName.LastIndexOf('/')) + "/" + key + ".jpg";
             using (IsolatedStorageFile istore = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 if (istore.FileExists(sourceFileName))
                 {
-                    istore.CopyFile(sourceFileName, path);
+                    istore.CopyFile(sourceFileName, path, true);
                 }
             }
         }

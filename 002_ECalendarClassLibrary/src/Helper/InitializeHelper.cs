@@ -115,6 +115,7 @@ namespace ECalendarClassLibrary.Helper
                 // the AppVersion written earlier.
                 InitAppSetting();
             }
+            userStore.Dispose();
         }
 
         void InitAppSetting()

@@ -67,10 +67,9 @@ namespace ECalendarClassLibrary.Model
                 if (_ID != value)
                 {
                     NotifyPropertyChanging("ID");
+                    _ID = value;
+                    NotifyPropertyChanged("ID");
                 }
-
-                _ID = value;
-                NotifyPropertyChanged("ID");
             }
         }
 

@@ -11,7 +11,7 @@ namespace ECalendarClassLibrary.Model
     /// names used by code that works with columns by name.
     /// </summary>
     [Table(Name = "Contents")]
-    public class ContentItem
+    public class ContentItem : INotifyPropertyChanged, INotifyPropertyChanging
     {
         public static string TableName = "Contents";
         public static string KEY_id = "id";

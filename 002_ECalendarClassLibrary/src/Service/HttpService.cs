@@ -113,10 +113,20 @@ namespace ECalendarClassLibrary.Service
             request.BeginGetRequestStream(result =>
             {
                 HttpWebRequest req = result.AsyncState as HttpWebRequest;
-                using (Stream stream = req.EndGetRequestStream(result))
-                using (StreamWriter writer = new StreamWriter(stream))
+                try
                 {
-                    writer.Write("citykey=" + cityKey);
+                    using (Stream stream = req.EndGetRequestStream(result))
+                    using (StreamWriter writer = new StreamWriter(stream))
+                    {
+                        writer.Write("citykey=" + cityKey);
+                    }
+                }
+                catch
+                {
+                    args.Message = "获取天气失败，请重试！";
+                    isRequestWeather = false;
+                    callBack.Invoke(args);
+                    return;
                 }
                 //开始Post请求
                 req.BeginGetResponse(result1 =>
@@ -858,13 +868,14 @@ namespace ECalendarClassLibrary.Service
                     {
                         try
                         {
-                            // noteData is an instance field and is not reset between items. If
-                            // parsing fails it keeps the previous item's value, and the check
-                            // below can then act on it.
+                            // noteData is an instance field; data that fails to parse leaves it
+                            // null, so no earlier item's image is taken for this one.
                             noteData = Tools.JsonToObject<NoteData>(item.data);
                         }
                         catch
-                        { }
+                        {
+                            noteData = null;
+                        }
                         if (noteData != null && !string.IsNullOrEmpty(noteData.image) && noteData.image.StartsWith("Shared"))
                         {
                             var file = ISHelper.GetBitmapStream(noteData.image);
@@ -958,6 +969,7 @@ namespace ECalendarClassLibrary.Service
                 // This must be computed before the request. The reply handler uses it to decide
                 // whether to stop.
                 uploadEnd = syncContent == "[]";
+                downloadEnd = false;
                 proxy = new PostClient(TSyncContent(start_tx, stop_tx, token, syncContent));
                 proxy.DownloadStringCompleted += (sender, e) =>
                 {

@@ -177,7 +177,7 @@ namespace ECalendarClassLibrary.Service
 
             Ad4FestivalParameters.Add("type", type);
             Ad4FestivalParameters.Add("festival", festival);
-            Ad4FestivalParameters.Add("title", "");
+            Ad4FestivalParameters.Add("title", title);
             Ad4FestivalParameters.Add("content_id", content_id);
 
             Ad4FestivalParameters.Add("fire_time", fireTime);

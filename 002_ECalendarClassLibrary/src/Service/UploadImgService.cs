@@ -20,7 +20,7 @@ namespace ECalendarClassLibrary.Service
         private string boundary = "----z1988w12l17";
         /// <summary>
         /// The image stream must stay open until the upload finishes, because it is read in the
-        /// request-stream callback.
+        /// request-stream callback; it is closed there once read, so the file can be changed later.
         /// </summary>
         public UploadImgService(string uid, Stream image, Callback callback)
         {
@@ -39,49 +39,62 @@ namespace ECalendarClassLibrary.Service
         }
         private void GetReqeustStreamCallback(IAsyncResult asynchronousResult)
         {
-            HttpWebRequest wq = (HttpWebRequest)asynchronousResult.AsyncState;
-            Stream resultStream = wq.EndGetRequestStream(asynchronousResult);
-            StringBuilder builder = new StringBuilder();
-            // Each part starts with "--" and the boundary on its own line, and that boundary must
-            // match the one in the Content-Type header set in SendPost. The uid part comes before
-            // the file part.
-            builder.Append("--" + boundary);
-            builder.Append("\r\n");
-            builder.Append("Content-Disposition: form-data; name=\"uid\"\r\n\r\n");
-            builder.Append(this.uid);
-            builder.Append("\r\n");
-            builder.Append("--" + boundary);
-            builder.Append("\r\n");
-            builder.Append("Content-Disposition: form-data; name=\"file\";filename=\"zwl.jpg\"");
-            builder.Append("\r\n");
-            // The blank line after the part headers is required by the multipart format, so the
-            // image bytes that follow are read as the body of the file part.
-            builder.Append("Content-Type: image/jpeg\r\n\r\n");
-            string headerTemplate = builder.ToString();
-            byte[] headerBytes = Encoding.UTF8.GetBytes(headerTemplate);
-            resultStream.Write(headerBytes, 0, headerBytes.Length);
-            byte[] buffer = StreamToBytes(this.Image);
-            int bytesRead = 0;
-            do
+            try
             {
-                // The buffer is sized to the whole image and the stream was rewound by
-                // StreamToBytes, so this loop copies the image from its start; it ends when Read
-                // returns 0, and that final zero-length Write is harmless.
-                bytesRead = this.Image.Read(buffer, 0, buffer.Length);
-                resultStream.Write(buffer, 0, bytesRead);
-            } while (bytesRead != 0);
+                HttpWebRequest wq = (HttpWebRequest)asynchronousResult.AsyncState;
+                Stream resultStream = wq.EndGetRequestStream(asynchronousResult);
+                StringBuilder builder = new StringBuilder();
+                // Each part starts with "--" and the boundary on its own line, and that boundary must
+                // match the one in the Content-Type header set in SendPost. The uid part comes before
+                // the file part.
+                builder.Append("--" + boundary);
+                builder.Append("\r\n");
+                builder.Append("Content-Disposition: form-data; name=\"uid\"\r\n\r\n");
+                builder.Append(this.uid);
+                builder.Append("\r\n");
+                builder.Append("--" + boundary);
+                builder.Append("\r\n");
+                builder.Append("Content-Disposition: form-data; name=\"file\";filename=\"zwl.jpg\"");
+                builder.Append("\r\n");
+                // The blank line after the part headers is required by the multipart format, so the
+                // image bytes that follow are read as the body of the file part.
+                builder.Append("Content-Type: image/jpeg\r\n\r\n");
+                string headerTemplate = builder.ToString();
+                byte[] headerBytes = Encoding.UTF8.GetBytes(headerTemplate);
+                resultStream.Write(headerBytes, 0, headerBytes.Length);
+                byte[] buffer = StreamToBytes(this.Image);
+                int bytesRead = 0;
+                do
+                {
+                    // The buffer is sized to the whole image and the stream was rewound by
+                    // StreamToBytes, so this loop copies the image from its start; it ends when Read
+                    // returns 0, and that final zero-length Write is harmless.
+                    bytesRead = this.Image.Read(buffer, 0, buffer.Length);
+                    resultStream.Write(buffer, 0, bytesRead);
+                } while (bytesRead != 0);
 
-            StringBuilder trailer_builder = new StringBuilder();
-            trailer_builder.Append("\r\n");
-            // The closing boundary carries a trailing "--", which marks the end of the form.
-            trailer_builder.Append("--" + boundary + "--");
-            trailer_builder.Append("\r\n");
-            byte[] trailer = System.Text.Encoding.UTF8.GetBytes("\r\n" + trailer_builder.ToString());
-            resultStream.Write(trailer, 0, trailer.Length);
-            // The request stream must be closed before BeginGetResponse, or the request body is
-            // not finished.
-            resultStream.Close();
-            wq.BeginGetResponse(new AsyncCallback(GetResponseCallback), wq);
+                StringBuilder trailer_builder = new StringBuilder();
+                trailer_builder.Append("\r\n");
+                // The closing boundary carries a trailing "--", which marks the end of the form.
+                trailer_builder.Append("--" + boundary + "--");
+                trailer_builder.Append("\r\n");
+                byte[] trailer = System.Text.Encoding.UTF8.GetBytes(trailer_builder.ToString());
+                resultStream.Write(trailer, 0, trailer.Length);
+                // The request stream must be closed before BeginGetResponse, or the request body is
+                // not finished.
+                resultStream.Close();
+                wq.BeginGetResponse(new AsyncCallback(GetResponseCallback), wq);
+            }
+            catch (Exception e)
+            {
+                // A request that can't be sent ends like one without an answer.
+                Debug.WriteLine(e.Message);
+                this.callback(this.Response);
+            }
+            finally
+            {
+                this.Image.Close();
+            }
         }
 
         private void GetResponseCallback(IAsyncResult asynchronousResult)
