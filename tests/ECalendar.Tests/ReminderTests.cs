@@ -15,13 +15,12 @@ namespace ECalendar.Tests
     {
         static readonly DateTime today = DateTime.Today;
 
-        /// <summary>Puts the items into the user database; without the built-in festivals, when they would be reminded too.</summary>
+        /// <summary>Puts the items into the user database; without the built-in festivals, when those of the coming month would be reminded too.</summary>
         static void Store(bool withoutBuiltIns, params ContentItem[] items)
         {
             UserDataContext context = InstanceHelper.GetUserDataContext();
             if (withoutBuiltIns)
             {
-                // every built-in festival gets a reminder, and 50 of them would use up the app's reminders
                 context.Contents.DeleteAllOnSubmit(context.Contents.Where(c => c.id <= 53));
             }
             context.Contents.InsertAllOnSubmit(items);
@@ -62,7 +61,9 @@ namespace ECalendar.Tests
             meeting.advance = 300;
             meeting.cycleWeek = 64 | 4; // Monday and Friday
             ContentItem past = Item(1000, 1, 0, lastYear.Year, lastYear.Month, 5, 9, "去年的事");
-            Store(false, lunarBirthday, wedding, meeting, past);
+            // a cycle the pages never store (4) gets no reminder and stops none of the others
+            ContentItem unknownCycle = Item(1000, 1, 4, weekStart.Year, weekStart.Month, weekStart.Day, 7, "未知重复");
+            Store(false, unknownCycle, lunarBirthday, wedding, meeting, past);
 
             new ReminderHelper().ResetReminders();
 
@@ -87,7 +88,7 @@ namespace ECalendar.Tests
             TestPhone.Restart();
             IsolatedStorageSettings.ApplicationSettings["SystemReminders"] = "On";
             DateTime soon = today.AddDays(12);
-            ContentItem festival = Item(999, 1, 1, 0, 10, 1, 8, "国庆节");
+            ContentItem festival = Item(999, 1, 1, 0, soon.Month, soon.Day, 8, "节日");
             ContentItem wedding = Item(1004, 1, 1, soon.Year - 5, soon.Month, soon.Day, 10, "结婚纪念日");
             ContentItem countdown = Item(1005, 1, 0, soon.Year, soon.Month, soon.Day, 10, "考试");
             Store(true, festival, wedding, countdown);
@@ -97,6 +98,8 @@ namespace ECalendar.Tests
             Assert.Contains(f, Reminders().Keys);
             Assert.Contains(w, Reminders().Keys);
             Assert.Contains(c, Reminders().Keys);
+            // the user's own items are not reminded again as festivals
+            Assert.Equal(new[] { f }, Reminders().Keys.Where(n => n.Contains("W99L")));
 
             helper.RemoveReminders(wedding.id);
             Assert.DoesNotContain(Reminders().Keys, n => n.StartsWith("Z" + wedding.id + "W"));

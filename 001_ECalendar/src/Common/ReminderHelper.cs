@@ -202,7 +202,7 @@ namespace ECalendar.Common
             int nextmonth = DateTime.Now.AddMonths(1).Month;
             var ctx = InstanceHelper.GetUserDataContext();
             var query = from c in ctx.Contents
-                        where ((c.catId < 1000 && c.catId >= 0) || (c.catId >= 1000 && c.isNormal == 0 && ((c.sdate > nday && c.smonth == nmonth) || c.smonth == nnextmonth)) || (c.isNormal == 1 && ((c.sdate > DateTime.Now.Day && c.smonth == DateTime.Now.Month) || c.smonth == nextmonth)))
+                        where ((c.catId < 1000 && c.catId >= 0) && ((c.isNormal == 0 && ((c.sdate > nday && c.smonth == nmonth) || c.smonth == nnextmonth)) || (c.isNormal == 1 && ((c.sdate > DateTime.Now.Day && c.smonth == DateTime.Now.Month) || c.smonth == nextmonth))))
                         select new { c.catId, c.cycle, c.cycleWeek, c.id, c.isNormal, c.isTop, c.syear, c.smonth, c.sdate, c.shour, c.sminute, c.title, c.note };
             List<ContentItem> list = (from c in query.ToList()
                                       select new ContentItem
@@ -377,9 +377,10 @@ namespace ECalendar.Common
                         case 3:
                             model = timerHelper.CaculateReachTimeWeekly(item);
                             break;
+                        default:
+                            // Only the cycles 0–3 are reminded; any other stored value is skipped.
+                            continue;
                     }
-                    // For a cycle outside 0–3, model keeps the value from the previous item, or
-                    // null on the first item.
                     AddSingleReminder(model, item.note, item.isNormal, item.shour, item.sminute);
                 }
             }

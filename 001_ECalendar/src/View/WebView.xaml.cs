@@ -411,11 +411,22 @@ namespace ECalendar.View
             request.BeginGetRequestStream(new AsyncCallback(delegate(IAsyncResult result)
             {
                 HttpWebRequest req = result.AsyncState as HttpWebRequest;
-                using (Stream s = req.EndGetRequestStream(result))
+                try
                 {
-                    StreamWriter streamWriter = new StreamWriter(s);
-                    streamWriter.Write(data);
-                    streamWriter.Dispose();
+                    using (Stream s = req.EndGetRequestStream(result))
+                    {
+                        StreamWriter streamWriter = new StreamWriter(s);
+                        streamWriter.Write(data);
+                        streamWriter.Dispose();
+                    }
+                }
+                catch
+                {
+                    Dispatcher.BeginInvoke(() =>
+                    {
+                        NavigationService.GoBack();
+                    });
+                    return;
                 }
                 req.BeginGetResponse(new AsyncCallback(result1 =>
                 {
@@ -516,11 +527,22 @@ namespace ECalendar.View
             request.BeginGetRequestStream(new AsyncCallback(delegate(IAsyncResult result)
             {
                 HttpWebRequest req = result.AsyncState as HttpWebRequest;
-                using (Stream s = req.EndGetRequestStream(result))
+                try
                 {
-                    StreamWriter streamWriter = new StreamWriter(s);
-                    streamWriter.Write(data);
-                    streamWriter.Dispose();
+                    using (Stream s = req.EndGetRequestStream(result))
+                    {
+                        StreamWriter streamWriter = new StreamWriter(s);
+                        streamWriter.Write(data);
+                        streamWriter.Dispose();
+                    }
+                }
+                catch
+                {
+                    Dispatcher.BeginInvoke(() =>
+                    {
+                        NavigationService.GoBack();
+                    });
+                    return;
                 }
                 req.BeginGetResponse(new AsyncCallback(result1 =>
                 {

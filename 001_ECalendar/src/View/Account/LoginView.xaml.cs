@@ -225,9 +225,9 @@ namespace ECalendar.View.Account
 
             if (e.IsSuccess)
             {
-                // On success the reply's Message is appended to the WebView address as its "uri"
-                // parameter.
-                this.NavigationService.Navigate(new Uri("/View/WebView.xaml?uri=" + e.Message, UriKind.Relative));
+                // On success the reply's Message is escaped and appended to the WebView address as
+                // its "uri" parameter, so its own query parameters stay inside that value.
+                this.NavigationService.Navigate(new Uri("/View/WebView.xaml?uri=" + Uri.EscapeDataString(e.Message), UriKind.Relative));
             }
             else
             {

@@ -220,15 +220,16 @@ namespace ECalendar.View.Festival
             // 设置循环周期
             txt_cycle.Text = viewModel.cycleDisplay;
 
-            // Guards against starting a second countdown thread when this runs again while the
-            // first is alive.
-            if (thread != null && thread.IsAlive) return;
-
-            // 启动线程，倒计时
-            thread = new Thread(UpdateLeftTimeSync);
-            thread.Name = "UpdateLeftTimeSync";
+            // The run flag is set first, so a thread still in its last sleep goes on counting;
+            // a second countdown thread is started only when none is alive.
             isUpdateLeftTimeSync = true;
-            thread.Start();
+            if (thread == null || !thread.IsAlive)
+            {
+                // 启动线程，倒计时
+                thread = new Thread(UpdateLeftTimeSync);
+                thread.Name = "UpdateLeftTimeSync";
+                thread.Start();
+            }
 
             if (currentFestival.catId == ConstBase.CatIdBirthday)
             {
@@ -424,6 +425,10 @@ namespace ECalendar.View.Festival
         /// </summary>
         private void AppBarDelete_Click(object sender, EventArgs e)
         {
+            // Computed festivals (negative ids) are built in memory and never stored, so there is
+            // nothing to delete.
+            if (currentId < 0) return;
+
             if (MessageBox.Show("确定要删除吗？", "", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
             {
                 // Synced entries get a soft delete (flag 7, isSyn 0) so the deletion reaches the
@@ -540,8 +545,8 @@ namespace ECalendar.View.Festival
                                 CnNongLiManager.lunarDate[day - 1],
                                 viewModel.reachHour,
                                 viewModel.reachMinute);
-            // shareContent is added to the query string without URL encoding.
-            string uri = "/View/Share/ShareView.xaml?content=" + shareContent + "&img=" + path + "&from=" + this.topTitle.ContentTitle;
+            // shareContent is escaped, so a title with query-string characters reaches ShareView whole.
+            string uri = "/View/Share/ShareView.xaml?content=" + Uri.EscapeDataString(shareContent) + "&img=" + path + "&from=" + this.topTitle.ContentTitle;
 
             NavigationService.Navigate(new Uri(uri, UriKind.Relative));
         }

@@ -144,10 +144,9 @@ namespace ECalendar.View.Festival
                     lp_Cycle.ItemsSource = nlCycleSource;
                     CnNongLiManager cn = new CnNongLiManager();
                     cdi = new CalendarDateItem(true);
-                    // The leap flag is set only when the year's leap month equals the stored
-                    // month. A lunar entry in a leap month and one in the ordinary month of the
-                    // same number therefore convert the same way.
-                    int[] ss = cn.nongliToGongli(editFestModel.syear, editFestModel.smonth, editFestModel.sdate, cn.leapMonth(editFestModel.syear) == editFestModel.smonth);
+                    // The stored lunar month carries no leap flag, so it is the ordinary month,
+                    // as TimerHelper reads it.
+                    int[] ss = cn.nongliToGongli(editFestModel.syear, editFestModel.smonth, editFestModel.sdate, false);
                     cdi.DateTime = new DateTime(Convert.ToInt32(ss[0]), Convert.ToInt32(ss[1]), Convert.ToInt32(ss[2]), editFestModel.shour, editFestModel.sminute, 0);
                 }
                 else
@@ -591,6 +590,9 @@ namespace ECalendar.View.Festival
 
         void NavigationService_Navigated(object sender, NavigationEventArgs e)
         {
+            // Needed only for the navigation to the chooser; unhooked so the shared service lets
+            // go of this page.
+            this.NavigationService.Navigated -= new NavigatedEventHandler(NavigationService_Navigated);
             View.More.ContactsChooseView contacts = e.Content as View.More.ContactsChooseView;
             if (contacts != null)
             {
@@ -600,8 +602,8 @@ namespace ECalendar.View.Festival
 
         void contacts_DataBack(object sender, View.More.ContactsChooseEventArgs e)
         {
-            // An empty selection still replaces persons, so Save then stores no people, but the
-            // label keeps the old names.
+            // An empty selection replaces persons too, so Save then stores no people and the
+            // label shows the hint again.
             persons = e.list;
             if (e.list.Count > 0)
             {
@@ -613,14 +615,18 @@ namespace ECalendar.View.Festival
 
                 txt_peoples.Text = string.Join(",", names);
             }
+            else
+            {
+                txt_peoples.Text = "点击添加联系人";
+            }
         }
 
         private void datePicker_ValueChanged(object sender, CalendarDateValueChangedEventArgs e)
         {
             lp_Cycle.ItemsSource = e.NewDate.isNongli ? nlCycleSource : glCycleSource;
-            // This checks the entry's loaded cycle, not the page's current choice, before falling
-            // back to no repeat for a lunar date.
-            if (e.NewDate.isNongli && editFestModel.cycle > 2)
+            // A lunar date allows only cycles 0-2, so the page's weekly choice falls back to no
+            // repeat.
+            if (e.NewDate.isNongli && cycle > 2)
                 cycle = 0;
             tb_Cycle.Text = Tools.GetCycleName(cycle, e.NewDate.isNongli, cycleWeek);
             // Single-weekday repeat follows the date, so the bit is recomputed for the new date.

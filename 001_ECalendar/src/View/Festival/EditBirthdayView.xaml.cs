@@ -124,9 +124,9 @@ namespace ECalendar.View.Festival
                     CnNongLiManager nongli = new CnNongLiManager();
                     cdi = new CalendarDateItem(true);
                     // Lunar entries store the lunar year, month and day. The picker needs the
-                    // solar date, so the value is converted. The leap flag is set when the stored
-                    // month equals the year's leap month.
-                    int[] gongli = nongli.nongliToGongli(editFestModel.syear, editFestModel.smonth, editFestModel.sdate, (nongli.leapMonth(editFestModel.syear) == editFestModel.smonth));
+                    // solar date, so the value is converted. The stored month carries no leap
+                    // flag, so it is the ordinary month, as TimerHelper reads it.
+                    int[] gongli = nongli.nongliToGongli(editFestModel.syear, editFestModel.smonth, editFestModel.sdate, false);
                     cdi.DateTime = new System.DateTime(gongli[0], gongli[1], gongli[2], editFestModel.shour, editFestModel.sminute, 0);
                 }
                 else if (editFestModel.isNormal == 1)
@@ -267,6 +267,9 @@ namespace ECalendar.View.Festival
         }
         private void NavigationService_Navigated(object sender, NavigationEventArgs e)
         {
+            // Needed only for the navigation to the chooser; unhooked so the shared service lets
+            // go of this page.
+            NavigationService.Navigated -= NavigationService_Navigated;
             View.More.ContactsChooseView contact = e.Content as View.More.ContactsChooseView;
             if (contact != null)
             {

@@ -155,8 +155,9 @@ namespace ECalendar.View.Festival
                     cdi = new CalendarDateItem(true);
                     CnNongLiManager cnNongli = new CnNongLiManager();
                     // A lunar entry stores lunar year, month and day. Convert to solar for the
-                    // picker, and treat the month as leap when it equals that year's leap month.
-                    int[] dtr = cnNongli.nongliToGongli(editFestModel.syear, editFestModel.smonth, editFestModel.sdate, (cnNongli.leapMonth(editFestModel.syear) == editFestModel.smonth));
+                    // picker; the stored month carries no leap flag, so it is the ordinary month,
+                    // as TimerHelper reads it.
+                    int[] dtr = cnNongli.nongliToGongli(editFestModel.syear, editFestModel.smonth, editFestModel.sdate, false);
                     cdi.DateTime = new DateTime(dtr[0], Convert.ToInt32(dtr[1]), Convert.ToInt32(dtr[2]));
 
                 }
@@ -570,10 +571,9 @@ namespace ECalendar.View.Festival
         private void datePicker_ValueChanged(object sender, CalendarDateValueChangedEventArgs e)
         {
             this.lp_Cycle.ItemsSource = (e.NewDate.isNongli ? nlCycleSource : glCycleSource);
-            // Lunar dates only offer the first three repeat options, so weekly repeat is cleared
-            // when the date switches to lunar. The check reads the stored cycle, not the page's
-            // current cycle.
-            if (e.NewDate.isNongli && editFestModel.cycle > 2)
+            // Lunar dates only offer the first three repeat options, so the page's weekly repeat
+            // is cleared when the date switches to lunar.
+            if (e.NewDate.isNongli && cycle > 2)
                 cycle = 0;//重置为不重复状态
             tb_Cycle.Text = Tools.GetCycleName(cycle, e.NewDate.isNongli, cycleWeek);
             // Weekly repeat follows the weekday of the date, so the mask is recomputed after the

@@ -332,10 +332,13 @@ namespace ECalendar.View.Home
             progress_weather.Visibility = Visibility.Visible;
             HttpService hs = new HttpService(false);
             // currentCity is set here: the app-bar refresh is enabled only while there is a city.
-            hs.RequestWeather(new HttpService.HttpCallBack(WeatherDataCallBack),currentCity.CityKey);
+            // The reply goes to the city it was asked for, even if the page has moved to another
+            // city before it comes back.
+            CityWeatherItem city = currentCity;
+            hs.RequestWeather(new HttpService.HttpCallBack(e => WeatherDataCallBack(e, city)),city.CityKey);
         }
 
-        private void WeatherDataCallBack(HttpService.HttpCallBackEventArgs e)
+        private void WeatherDataCallBack(HttpService.HttpCallBackEventArgs e, CityWeatherItem city)
         {
             // The HTTP callback may arrive off the UI thread, so all UI and data-context work is
             // marshalled to the dispatcher.
@@ -349,21 +352,24 @@ namespace ECalendar.View.Home
                             weatherViewModel = new XMLParser().ParserWeatherXMLForHome(e.Message);
                             if (weatherViewModel != null)
                             {
-                                currentCity.InitCityWeatherItemFromWeatherViewModel(weatherViewModel, true);
-                                currentCity.UpdateTime = DateTime.Now;
-                                currentCity.WeatherXMLContent = e.Message;
+                                city.InitCityWeatherItemFromWeatherViewModel(weatherViewModel, true);
+                                city.UpdateTime = DateTime.Now;
+                                city.WeatherXMLContent = e.Message;
                                 // The parsed weather, update time and raw XML are stored before
                                 // the UI is updated, so a later cached load can show the same
                                 // data.
                                 context_user.SubmitChanges();
 
                                 //update the Weather UI
-                                UpdateWeatherView(weatherViewModel);
+                                if (city == currentCity)
+                                {
+                                    UpdateWeatherView(weatherViewModel);
+                                }
                                 Dispatcher.BeginInvoke(() =>
                                 {
                                     // A pinned weather tile is found by the city key in its
                                     // navigation URI and refreshed from the same XML.
-                                    var tile = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.OriginalString.Contains("View/Weather/WeatherView.xaml?citykey="+currentCity.CityKey));
+                                    var tile = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.OriginalString.Contains("View/Weather/WeatherView.xaml?citykey="+city.CityKey));
                                     if (tile != null)
                                     {
                                         var u = new XMLParser().ParserWeatherXMLForTile(e.Message);
@@ -372,9 +378,14 @@ namespace ECalendar.View.Home
                                     }
                                 });
                             }
+                            else
+                            {
+                                ToastNotification("天气更新失败");
+                            }
                         }
                         catch (Exception)
                         {
+                            ToastNotification("天气更新失败");
                         }
                         // A reply that does not parse updates no view, so the spinner stops here too.
                         progress_weather.Visibility = Visibility.Collapsed;

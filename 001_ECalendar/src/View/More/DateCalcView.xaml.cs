@@ -49,24 +49,36 @@ namespace ECalendar.View.More
         /// </summary>
         private void DateCalc()
         {
-            // Text that is not a number, or too large for an int, still throws at Convert below.
-            if (string.IsNullOrEmpty(ptb_Day.Text))
+            // Text that is not a whole number, or too large for an int, asks for the count again.
+            int iday;
+            if (string.IsNullOrEmpty(ptb_Day.Text) || !int.TryParse(ptb_Day.Text, out iday))
             {
                 NotificationHelper so = new NotificationHelper();
                 so.CreateToast("请输入推算天数！", "");
                 return;
             }
 
-            int iday = Convert.ToInt32(ptb_Day.Text);
             DateTime dtime;
-            // IsChecked is a bool?, so a null state takes the backward branch.
-            if (ts_Direction.IsChecked == true)//向后
+            // IsChecked is a bool?, so a null state takes the backward branch. The lunar tables
+            // cover 1901 to 2070, about 62,000 days; a longer count leaves them either way (and
+            // could pass the limits of DateTime), so it is kept at MinValue and refused below.
+            if (Math.Abs((long)iday) > 62500)
+            {
+                dtime = DateTime.MinValue;
+            }
+            else if (ts_Direction.IsChecked == true)//向后
             {
                 dtime = date_Calc.CalendarDate.DateTime.AddDays(iday);
             }
             else
             {
                 dtime = date_Calc.CalendarDate.DateTime.AddDays(iday * -1);
+            }
+            if (dtime.Year < 1901 || dtime.Year > 2070)
+            {
+                NotificationHelper so = new NotificationHelper();
+                so.CreateToast("推算结果超出1901年至2070年！", "");
+                return;
             }
             // true makes ValueString the lunar form. The flag is turned off afterwards only so
             // DayStr reads as a solar weekday.

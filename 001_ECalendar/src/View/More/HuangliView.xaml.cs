@@ -175,11 +175,11 @@ namespace ECalendar.View.More
             Init_Hide();
             //第一个往前走一个
             currentDate = currentDate.AddDays(-1);
-            // Wraps to 2070-12-01, not 2070-12-31. This matches the 1901–2070 range the forward
+            // Before 1901 wraps to 2070-12-31, the last day of the 1901–2070 range the forward
             // wrap uses.
             if (currentDate.Year < 1901)
             {
-                currentDate = new DateTime(2070, 12, 1);
+                currentDate = new DateTime(2070, 12, 31);
             }
             Init();
             ShowPreDayStory.Begin();

@@ -19,7 +19,9 @@ namespace ECalendar.View.More
         {
             base.OnNavigatedTo(e);
             UmengSDK.UmengAnalytics.onPageStart(this.GetType().ToString());
-            if (e.NavigationMode == System.Windows.Navigation.NavigationMode.New)
+            // Filled once per page instance, also when a page rebuilt after tombstoning comes back
+            // by Back; a kept page keeps its picks.
+            if (lp_Period.ItemsSource == null)
             {
                 // lp_Period offers 28 to 35 and lp_Cycle offers 3 to 7. The result page depends on
                 // these ranges, because its window offsets assume period is at least 19 plus

@@ -252,6 +252,7 @@ namespace ECalendar.View.More
                         BitmapImage image = new BitmapImage();
                         image.SetSource(e.Result);
                         ISHelper.StorageImageToIS("Shared/ShellContent/skins/download", skin.icon, image,"Large");
+                        e.Result.Dispose();
                     }
                 });
             }
@@ -390,6 +391,7 @@ namespace ECalendar.View.More
                 // The image file is named by the custom id, so the id must stay unique among
                 // type-2 themes or an earlier image gets overwritten.
                 ISHelper.StorageImageToIS("Shared/ShellContent/skins/custom", theme.icon, bitmap, "Large");
+                e.ChosenPhoto.Dispose();
                 IsolatedStorageSettings.ApplicationSettings["AppTheme"] = theme.themid + "Z2";
                 // The old check mark is cleared before the new theme is added, because
                 // CleanCurrentCheck stops at the first item marked current.

@@ -118,6 +118,9 @@ namespace ECalendar.View.Note
 
         private void InitCategoryList()
         {
+            // A chain still running from an earlier load goes on to the covers queued below, so a
+            // second one is not started beside it.
+            bool isDownloading = httpViewModelList != null && categoryIndex < httpViewModelList.Count;
             for (int i = 0; i < categoryViewModelList.Count; i++)
             {
                 // Only web covers are cached; any other ImageUri is used as it stands.
@@ -126,8 +129,9 @@ namespace ECalendar.View.Note
                     // The cache file is the text after the last '/', so ".../a/cover.jpg" for
                     // notebook 12 becomes "Shared/ShellContent/notebooks/img/12/cover.jpg".
                     string fileName = categoryViewModelList[i].ImageUri.Substring(categoryViewModelList[i].ImageUri.LastIndexOf('/') + 1);
-                    directory = "Shared/ShellContent/notebooks/img/" + categoryViewModelList[i].Id;
-                    path = directory + "/" + fileName;
+                    // Locals, as the fields still describe the download in flight.
+                    string directory = "Shared/ShellContent/notebooks/img/" + categoryViewModelList[i].Id;
+                    string path = directory + "/" + fileName;
                     using (IsolatedStorageFile userStore = IsolatedStorageFile.GetUserStoreForApplication())
                     {
                         if (userStore.FileExists(path))
@@ -157,7 +161,7 @@ namespace ECalendar.View.Note
                 }
             }
 
-            if (httpViewModelList != null)
+            if (httpViewModelList != null && !isDownloading)
             {
                 DownloadCategoryImages();
             }
@@ -272,14 +276,23 @@ namespace ECalendar.View.Note
                     {
                         if (!stream.Equals(null))
                         {
-                            BitmapImage bitmap = new BitmapImage();
-                            bitmap.SetSource(stream);
-                            ISHelper.StorageImageToIS(directory, path, bitmap, "Large");
+                            try
+                            {
+                                BitmapImage bitmap = new BitmapImage();
+                                bitmap.SetSource(stream);
+                                ISHelper.StorageImageToIS(directory, path, bitmap, "Large");
 
-                            // The notebook is found by the id saved when the request started,
-                            // because the view list may hold it at a different index than the
-                            // queue.
-                            categoryViewModelList.FirstOrDefault(v => v.Id == currentCatVMId).ImageUri = path;
+                                // The notebook is found by the id saved when the request started,
+                                // because the view list may hold it at a different index than the
+                                // queue; it is gone if deleted during the download.
+                                NoteCatViewModel catViewModel = categoryViewModelList.FirstOrDefault(v => v.Id == currentCatVMId);
+                                if (catViewModel != null)
+                                    catViewModel.ImageUri = path;
+                            }
+                            catch
+                            {
+                                // A body that is not an image keeps the placeholder; the chain goes on.
+                            }
                         }
 
                         //根据callback的顺序多次下载异步图片

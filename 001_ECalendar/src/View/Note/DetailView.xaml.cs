@@ -158,6 +158,9 @@ namespace ECalendar.View.Note
 
         private void AppBarDelete_Click(object sender, EventArgs e)
         {
+            // The page stays empty when the note is gone (see InitPage).
+            if (currentNote == null)
+                return;
             if (MessageBox.Show("确定要删除这条记事吗？", "", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
             {
                 // Any tile pinned for this note is removed along with it.
@@ -200,6 +203,8 @@ namespace ECalendar.View.Note
         private void AppBarShare_Click(object sender, EventArgs e)
         {
             UmengSDK.UmengAnalytics.onEvent("Note", "share");
+            if (currentNote == null)
+                return;
             // The local picture path goes to the share page as the img parameter, and the note
             // field appears in 《》 ahead of the title.
             string url = string.Format("/View/Share/ShareView.xaml?content={0}&img={1}&from=记事", Uri.EscapeDataString("《" + currentNote.note + "》" + currentNote.title), path);

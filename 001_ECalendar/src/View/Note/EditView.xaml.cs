@@ -372,10 +372,11 @@ namespace ECalendar.View.Note
             {
                 try
                 {
-                    // A new object, so Save sees it differs from bitmapImage_old. If SetSource
-                    // throws, bitmapImage is left as an empty image rather than the previous one.
-                    bitmapImage = new BitmapImage();
-                    bitmapImage.SetSource(e.ChosenPhoto);
+                    // A new object, so Save sees it differs from bitmapImage_old. It is taken only
+                    // once SetSource succeeds, so a photo that fails to load keeps the previous one.
+                    BitmapImage chosenImage = new BitmapImage();
+                    chosenImage.SetSource(e.ChosenPhoto);
+                    bitmapImage = chosenImage;
                     img.Source = bitmapImage;
                 }
                 catch

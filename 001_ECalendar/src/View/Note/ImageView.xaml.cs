@@ -46,9 +46,9 @@ namespace ECalendar.View.Note
         private double initialScale;
 
         /// <summary>
-        /// Toggles between 1x and 2x. At 2x with the centre origin, a tapped point p is moved to
-        /// the centre by translating width/2 - 2*p; e.g. width 400, tap at x=300 gives 200 - 600 =
-        /// -400.
+        /// Toggles between 1x and 2x. At 2x about the centre origin, p lands at 2*p - width/2, so
+        /// a tapped point p is moved to the centre by translating width - 2*p; e.g. width 400, tap
+        /// at x=300 gives 400 - 600 = -200.
         /// </summary>
         private void OnDoubleTap(object sender, GestureEventArgs e)
         {
@@ -63,12 +63,12 @@ namespace ECalendar.View.Note
             else
             {
                 System.Windows.Point p = e.GetPosition(img);
-                zoomout_translateX.To = img.ActualWidth / 2 - 2 * p.X;
-                zoomout_translateY.To = img.ActualHeight / 2 - 2 * p.Y;
+                zoomout_translateX.To = img.ActualWidth - 2 * p.X;
+                zoomout_translateY.To = img.ActualHeight - 2 * p.Y;
                 ZoomInStoryboard.Begin();
                 transform.ScaleX = transform.ScaleY = 2;
-                transform.TranslateX = img.ActualWidth / 2 - 2 * p.X;
-                transform.TranslateY = img.ActualHeight / 2 - 2 * p.Y;
+                transform.TranslateX = img.ActualWidth - 2 * p.X;
+                transform.TranslateY = img.ActualHeight - 2 * p.Y;
             }
         }
 

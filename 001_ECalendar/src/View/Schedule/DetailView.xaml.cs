@@ -95,10 +95,10 @@ namespace ECalendar.View.Schedule
             {
                 CnNongLiManager cnobj = new CnNongLiManager();
 
-                // The leap flag is true only when the stored month equals that year's leap month,
-                // so a month that has a leap twin always resolves to the leap one here.
+                // The store keeps no leap flag, so the month is read as the ordinary one, as the
+                // month list and the reminders read it.
                 int[] rs1 = cnobj.nongliToGongli(currentSchedule.syear, currentSchedule.smonth, currentSchedule.sdate,
-                     cnobj.leapMonth(currentSchedule.syear) == currentSchedule.smonth);
+                     false);
                 int[] rs1_s1 = new int[] { rs1[0], rs1[1], rs1[2] };
                 DateTime ds1 = new DateTime(rs1_s1[0], rs1_s1[1], rs1_s1[2], currentSchedule.shour, currentSchedule.sminute, 0);
                 CalendarDateItem cdItem1 = new CalendarDateItem(true);
@@ -107,7 +107,7 @@ namespace ECalendar.View.Schedule
 
                 // The end date is not a column; it comes from the JSON in data, so a row whose
                 // data lacks nDate fails here.
-                int[] rs2 = cnobj.nongliToGongli(sd.nDate.year, sd.nDate.month, sd.nDate.date, cnobj.leapMonth(sd.nDate.year) == sd.nDate.month);
+                int[] rs2 = cnobj.nongliToGongli(sd.nDate.year, sd.nDate.month, sd.nDate.date, false);
                 int[] rs1_s2 = new int[] { rs2[0], rs2[1], rs2[2] };
                 DateTime ds2 = new DateTime(rs1_s2[0], rs1_s2[1], rs1_s2[2], sd.nDate.hour, sd.nDate.minute, 0);
                 // The same item is reused, so the end text is built only after the start text has

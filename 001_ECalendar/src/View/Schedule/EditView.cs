@@ -81,7 +81,8 @@ namespace ECalendar.View.Schedule {
             base.OnNavigatedTo(e);
             UmengSDK.UmengAnalytics.onPageStart("ECalendar.View.Schedule.EditView");
 
-            if (e.NavigationMode == System.Windows.Navigation.NavigationMode.New)
+            // Once per page instance, also when a page rebuilt after tombstoning comes back by Back.
+            if (editScheduleModel == null)
             {
                 if (this.NavigationContext.QueryString.TryGetValue("date", out dateStr))
                 {
@@ -191,12 +192,14 @@ namespace ECalendar.View.Schedule {
                         {
                             lp_Cycle.ItemsSource = nlCycleSource;
                             cdie = new CalendarDateItem(true);
+                            // The store keeps no leap flag: the month is the ordinary one, as the
+                            // month list and the reminders read it.
                             int[] result = cnlm.nongliToGongli(sd.nDate.year, sd.nDate.month,
-                                sd.nDate.date, cnlm.leapMonth(sd.nDate.year) == sd.nDate.month);
+                                sd.nDate.date, false);
                             cdie.DateTime = new DateTime(result[0], result[1], result[2], sd.nDate.hour, sd.nDate.minute, 0);
                             cdis = new CalendarDateItem(true);
                             result = cnlm.nongliToGongli(this.editScheduleModel.syear, this.editScheduleModel.smonth,
-                                this.editScheduleModel.sdate, cnlm.leapMonth(this.editScheduleModel.syear) == this.editScheduleModel.smonth);
+                                this.editScheduleModel.sdate, false);
                             cdis.DateTime = new DateTime(result[0], result[1], result[2], this.editScheduleModel.shour, this.editScheduleModel.sminute, 0);
                         }
                         else if (editScheduleModel.isNormal == 1)
@@ -220,7 +223,11 @@ namespace ECalendar.View.Schedule {
                             this.editScheduleModel.cycle, cdis.isNongli, this.editScheduleModel.cycleWeek);
                     }
 
+                    // The handler serves the user's picks; loading the start time keeps the end date
+                    // already set.
+                    this.timePickerStart.ValueChanged -= timePickerStart_ValueChanged;
                     this.timePickerStart.Value = datePickerStart.CalendarDate.DateTime;
+                    this.timePickerStart.ValueChanged += timePickerStart_ValueChanged;
                     this.timePickerEnd.Value = datePickerEnd.CalendarDate.DateTime;
 
                     this.SetLPReminderSelectIndex();
@@ -582,11 +589,9 @@ namespace ECalendar.View.Schedule {
         private void timePickerStart_ValueChanged(object sender, Microsoft.Phone.Controls.DateTimeValueChangedEventArgs e)
         {
             timePickerEnd.Value = e.NewDateTime.Value.AddHours(1);
-            if (e.NewDateTime.Value.Hour == 23)
-            {
-                this.datePickerEnd.CalendarDate.DateTime = this.datePickerEnd.CalendarDate.DateTime.AddDays(1);
-                this.datePickerEnd.Content = datePickerEnd.CalendarDate.ValueString;
-            }
+            // The end date follows the start date, a day later when the hour added passes midnight.
+            this.datePickerEnd.CalendarDate.DateTime = this.datePickerStart.CalendarDate.DateTime.AddDays(e.NewDateTime.Value.Hour == 23 ? 1 : 0);
+            this.datePickerEnd.Content = datePickerEnd.CalendarDate.ValueString;
         }
         private void datePickerEnd_ValueChanged(object sender, ECalendar.Common.CalendarDateValueChangedEventArgs e)
         {
@@ -692,6 +697,8 @@ namespace ECalendar.View.Schedule {
         }
         private void NavigationService_Navigated(object sender, System.Windows.Navigation.NavigationEventArgs e)
         {
+            // Needed for this one navigation only.
+            NavigationService.Navigated -= NavigationService_Navigated;
             ECalendar.View.More.ContactsChooseView contacts = e.Content as ECalendar.View.More.ContactsChooseView;
             if (contacts != null)
             {

@@ -41,10 +41,10 @@ namespace ECalendar.View.Schedule
             base.OnNavigatedTo(e);
             UmengSDK.UmengAnalytics.onPageStart("ECalendar.View.Schedule.ScheduleView");
           
-            // The date button and its handler are built only on a fresh visit; on a back
-            // navigation the kept month stays and only the list reloads, so edits made elsewhere
-            // show up.
-            if (NavigationMode.New == e.NavigationMode)//页面刚加载时
+            // The date button and its handler are built once per page instance, also when a page
+            // rebuilt after tombstoning comes back by Back; on a back navigation to the kept page
+            // its month stays and only the list reloads, so edits made elsewhere show up.
+            if (dateButton == null)//页面刚加载时
             {
                 // The first visible month is pinned to day 1 so later AddMonths steps never run
                 // into short-month clamping, and the today button can compare by equality.

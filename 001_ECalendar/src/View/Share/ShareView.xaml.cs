@@ -151,13 +151,27 @@ namespace ECalendar.View.Share
             {
                 HttpWebRequest httpRequest = result.AsyncState as HttpWebRequest;
 
-                using (Stream postStrem = httpRequest.EndGetRequestStream(result))
+                try
                 {
-                    // Disposing the writer flushes the text into the request stream before the
-                    // request is sent.
-                    StreamWriter writer = new StreamWriter(postStrem);
-                    writer.Write(sendData.Data);
-                    writer.Dispose();
+                    using (Stream postStrem = httpRequest.EndGetRequestStream(result))
+                    {
+                        // Disposing the writer flushes the text into the request stream before the
+                        // request is sent.
+                        StreamWriter writer = new StreamWriter(postStrem);
+                        writer.Write(sendData.Data);
+                        writer.Dispose();
+                    }
+                }
+                catch
+                {
+                    // Same as a failed response: record this item as failed and go on with the queue.
+                    this.Dispatcher.BeginInvoke(() =>
+                    {
+                        this.sendList[this.sendIndex].Success = false;
+                        this.sendIndex++;
+                        SendData();
+                    });
+                    return;
                 }
 
                 httpRequest.BeginGetResponse(new AsyncCallback(SendCallBack), httpRequest);
@@ -194,53 +208,67 @@ namespace ECalendar.View.Share
             {
                 HttpWebRequest httpRequest = result.AsyncState as HttpWebRequest;
                 
-                using (Stream postStrem = httpRequest.EndGetRequestStream(result))
+                try
                 {
-                    MultipartformBody(postPara, boundarybytes, boundarybytes1, postStrem, "Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}");
-                    string fileFormdataTemplate = string.Empty;
-                    // Renren expects the file under the field name "upload". Sina and Tencent both
-                    // receive it under "pic".
-                    if (sendData.Platform == OpenHelper.OpenPlatform.Renren)
+                    using (Stream postStrem = httpRequest.EndGetRequestStream(result))
                     {
-                        fileFormdataTemplate = "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n";
-                        fileFormdataTemplate = string.Format(fileFormdataTemplate, "upload", "myphoto.jpg", "image/jpeg");
-                    }
-                    else
-                    {
-                        fileFormdataTemplate = "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n";
-                        fileFormdataTemplate = string.Format(fileFormdataTemplate, "pic", "pic.jpg", "image/jpeg");
-                    }
-
-                    byte[] file = Encoding.UTF8.GetBytes(fileFormdataTemplate);
-                    postStrem.Write(file, 0, file.Length);
-                    using (IsolatedStorageFile storageFile = IsolatedStorageFile.GetUserStoreForApplication())
-                    {
-                        // If the file has disappeared since the page opened, the file part is sent
-                        // with headers but an empty body.
-                        if (storageFile.FileExists(sendData.ImageUrl))
+                        MultipartformBody(postPara, boundarybytes, boundarybytes1, postStrem, "Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}");
+                        string fileFormdataTemplate = string.Empty;
+                        // Renren expects the file under the field name "upload". Sina and Tencent both
+                        // receive it under "pic".
+                        if (sendData.Platform == OpenHelper.OpenPlatform.Renren)
                         {
-                            using (IsolatedStorageFileStream fileStream = storageFile.OpenFile(sendData.ImageUrl, FileMode.Open))
+                            fileFormdataTemplate = "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n";
+                            fileFormdataTemplate = string.Format(fileFormdataTemplate, "upload", "myphoto.jpg", "image/jpeg");
+                        }
+                        else
+                        {
+                            fileFormdataTemplate = "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n";
+                            fileFormdataTemplate = string.Format(fileFormdataTemplate, "pic", "pic.jpg", "image/jpeg");
+                        }
+
+                        byte[] file = Encoding.UTF8.GetBytes(fileFormdataTemplate);
+                        postStrem.Write(file, 0, file.Length);
+                        using (IsolatedStorageFile storageFile = IsolatedStorageFile.GetUserStoreForApplication())
+                        {
+                            // If the file has disappeared since the page opened, the file part is sent
+                            // with headers but an empty body.
+                            if (storageFile.FileExists(sendData.ImageUrl))
                             {
-                                byte[] buffer = new byte[16384];
-                                int readLen;
-                                using (MemoryStream mem = new MemoryStream())
+                                using (IsolatedStorageFileStream fileStream = storageFile.OpenFile(sendData.ImageUrl, FileMode.Open))
                                 {
-                                    while ((readLen = fileStream.Read(buffer, 0, buffer.Length)) > 0)
+                                    byte[] buffer = new byte[16384];
+                                    int readLen;
+                                    using (MemoryStream mem = new MemoryStream())
                                     {
-                                        mem.Write(buffer, 0, readLen);
+                                        while ((readLen = fileStream.Read(buffer, 0, buffer.Length)) > 0)
+                                        {
+                                            mem.Write(buffer, 0, readLen);
+                                        }
+                                        byte[] contentBytes = mem.ToArray();
+                                        postStrem.Write(contentBytes, 0, contentBytes.Length);
                                     }
-                                    byte[] contentBytes = mem.ToArray();
-                                    postStrem.Write(contentBytes, 0, contentBytes.Length);
                                 }
                             }
                         }
-                    }
 
-                    // The closing boundary ends with "--", which marks the end of the multipart
-                    // body.
-                    byte[] foot = Encoding.UTF8.GetBytes("\r\n--" + boundary + "--\r\n");
-                    postStrem.Write(foot, 0, foot.Length);
-                    postStrem.Dispose();
+                        // The closing boundary ends with "--", which marks the end of the multipart
+                        // body.
+                        byte[] foot = Encoding.UTF8.GetBytes("\r\n--" + boundary + "--\r\n");
+                        postStrem.Write(foot, 0, foot.Length);
+                        postStrem.Dispose();
+                    }
+                }
+                catch
+                {
+                    // Same as a failed response: record this item as failed and go on with the queue.
+                    this.Dispatcher.BeginInvoke(() =>
+                    {
+                        this.sendList[this.sendIndex].Success = false;
+                        this.sendIndex++;
+                        SendData();
+                    });
+                    return;
                 }
 
                 httpRequest.BeginGetResponse(new AsyncCallback(SendCallBack), httpRequest);

@@ -150,6 +150,9 @@ namespace ECalendar.View.Weather
             {
                 GeoCoordinateWatcher watcher = sender as GeoCoordinateWatcher;
                 GeoCoordinate coord = watcher.Position.Location;
+                // One position is enough, so the watcher is released and sends no further Ready.
+                watcher.StatusChanged -= new EventHandler<GeoPositionStatusChangedEventArgs>(Watcher_StatusChanged);
+                watcher.Dispose();
 
                 // InvariantCulture keeps the decimal point in the coordinates, whatever the
                 // phone's regional settings.

@@ -436,10 +436,15 @@ namespace ECalendar.View.Weather
                             });
 
                         }
+                        else
+                        {
+                            ToastNotification("天气更新失败");
+                        }
 
                     }
                     catch (Exception)
                     {
+                        ToastNotification("天气更新失败");
                     }
                 }
                 else
@@ -793,8 +798,10 @@ namespace ECalendar.View.Weather
 
         private void PinToStart(CityWeatherItem item)
         {
-            // Pinning is limited to three weather tiles across all cities.
-            if (ShellTile.ActiveTiles.Where(t => t.NavigationUri.ToString().Contains("WeatherView.xaml")).Count() >= 3)
+            // Pinning a new tile is limited to three weather tiles across all cities; a city that
+            // already has a tile may still refresh it.
+            if (ShellTile.ActiveTiles.Where(t => t.NavigationUri.ToString().Contains("WeatherView.xaml")).Count() >= 3
+                && !ShellTile.ActiveTiles.Any(t => t.NavigationUri.OriginalString.Contains("View/Weather/WeatherView.xaml?citykey=" + item.CityKey)))
             {
                 ToastNotification("天气最多支持3个磁贴！");
                 return;
@@ -938,6 +945,13 @@ namespace ECalendar.View.Weather
             }
             MenuItem toDel = sender as MenuItem;
             CityWeatherItem cityModel = toDel.DataContext as CityWeatherItem;
+            // The pending reply is written into currentCity, so the current city is not swapped
+            // for another while its request runs.
+            if (isRequestting && cityModel.CityKey == currentCity.CityKey)
+            {
+                ToastNotification("当前正在更新天气，请稍后操作...");
+                return;
+            }
 
             //删除已经固定好的磁贴
             ShellTile tile = ShellTile.ActiveTiles.Where(t => t.NavigationUri.ToString().Contains("citykey=" + cityModel.CityKey)
