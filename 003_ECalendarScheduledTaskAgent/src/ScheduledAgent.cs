@@ -364,7 +364,7 @@ namespace ECalendarScheduledTaskAgent
                 {
                     th.currentDate = System.DateTime.Now;//否则显示今天的日历
                 }
-                th.resultArray = Regex.Split(prepareTileDataItem.Value, "o\\|o", RegexOptions.IgnoreCase); ;
+                th.resultArray = Regex.Split(prepareTileDataItem.Value, "o\\|o", RegexOptions.IgnoreCase);
 
                 backTaskLastStepItem.Value = "4";
                 backTaskLastStepItem.UpdateTime = System.DateTime.Now;
