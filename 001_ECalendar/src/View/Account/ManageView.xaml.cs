@@ -84,12 +84,12 @@ namespace ECalendar.View.Account
             // All six counts leave out rows with id at or below 53 and rows with flag 7. lineType
             // 1 is note, 2 is festival and 3 is schedule, and an unsynced row is one with isSyn ==
             // 0. For example, 5 notes with 2 unsynced show local 5 and unsynced 2.
-            int localNoteNum = context_user.Contents.Where(w => w.id > 53 && w.lineType == 1 && w.flag != 7).Count();
-            int unSyNoteNum = context_user.Contents.Where(w => w.id > 53 && w.lineType == 1 && w.isSyn == 0 && w.flag != 7).Count();
-            int localFestNum = context_user.Contents.Where(w => w.id > 53 && w.lineType == 2 && w.flag != 7).Count();
-            int unSyFestNum = context_user.Contents.Where(w => w.id > 53 && w.lineType == 2 && w.isSyn == 0 && w.flag != 7).Count();
-            int localSchNum = context_user.Contents.Where(w => w.id > 53 && w.lineType == 3 && w.flag != 7).Count();
-            int unSySchNum = context_user.Contents.Where(w => w.id > 53 && w.lineType == 3 && w.isSyn == 0 && w.flag != 7).Count();
+            int localNoteNum = context_user.Contents.Where(w => w.id > ConstBase.PROSTART && w.lineType == (int)ConstBase.ContentType.NOTE && w.flag != (int)ConstBase.SyncFlag.D).Count();
+            int unSyNoteNum = context_user.Contents.Where(w => w.id > ConstBase.PROSTART && w.lineType == (int)ConstBase.ContentType.NOTE && w.isSyn == 0 && w.flag != (int)ConstBase.SyncFlag.D).Count();
+            int localFestNum = context_user.Contents.Where(w => w.id > ConstBase.PROSTART && w.lineType == (int)ConstBase.ContentType.FESTIVAL && w.flag != (int)ConstBase.SyncFlag.D).Count();
+            int unSyFestNum = context_user.Contents.Where(w => w.id > ConstBase.PROSTART && w.lineType == (int)ConstBase.ContentType.FESTIVAL && w.isSyn == 0 && w.flag != (int)ConstBase.SyncFlag.D).Count();
+            int localSchNum = context_user.Contents.Where(w => w.id > ConstBase.PROSTART && w.lineType == (int)ConstBase.ContentType.EVENT && w.flag != (int)ConstBase.SyncFlag.D).Count();
+            int unSySchNum = context_user.Contents.Where(w => w.id > ConstBase.PROSTART && w.lineType == (int)ConstBase.ContentType.EVENT && w.isSyn == 0 && w.flag != (int)ConstBase.SyncFlag.D).Count();
           
             txt_local_note.Text = localNoteNum.ToString();
             txt_local_fest.Text = localFestNum.ToString();
@@ -289,7 +289,7 @@ namespace ECalendar.View.Account
                     var categories = (from w in context_user.Categories where w.id > 1 select w).ToList<CategoryItem>();
                     context_user.Categories.DeleteAllOnSubmit(categories);
                     //删除记事和日程数据
-                    var contents = (from w in context_user.Contents where w.id > 53 select w).ToList<ContentItem>();
+                    var contents = (from w in context_user.Contents where w.id > ConstBase.PROSTART select w).ToList<ContentItem>();
                     context_user.Contents.DeleteAllOnSubmit(contents);
                     context_user.SubmitChanges();
 
