@@ -312,7 +312,7 @@ namespace ECalendar.View
                                             streamReader1.Dispose();
                                             QQUser user = Tools.JsonToObject<QQUser>(str);
                                             //获得昵称
-                                            if ((user as QQUser) != null && (user as QQUser).ret == 0)
+                                            if (user != null && user.ret == 0)
                                             {
                                                 IsolatedStorageSettings.ApplicationSettings["TencentUserName"] = user.nickname;
                                                 IsolatedStorageSettings.ApplicationSettings.Save();
