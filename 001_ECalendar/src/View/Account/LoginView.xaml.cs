@@ -178,9 +178,9 @@ namespace ECalendar.View.Account
             {
                 ToastNotification("登陆成功!");
                 //将用户名，uid,message存储到AppSetting，更新登陆方式
-                JSONSyncZRegisterZlogin x = e.CustomParameter as JSONSyncZRegisterZlogin;
+                JSONSyncZRegisterZlogin jsonObject = e.CustomParameter as JSONSyncZRegisterZlogin;
 
-                ah.LoginSetAppSetting(currentUserName, x.data.uid, x.data.acctk, ConstBase.SNSType.IXLARIO);
+                ah.LoginSetAppSetting(currentUserName, jsonObject.data.uid, jsonObject.data.acctk, ConstBase.SNSType.IXLARIO);
 
 
                 //跳回前一个页面获取，或更新数据
