@@ -95,7 +95,7 @@ namespace ECalendar.View.Note
         {
             // flag 7 marks a notebook deleted locally but kept for sync, so it is hidden here.
             var categories = from cat in udContext.Categories
-                             where cat.flag != 7 //排除掉已经被删除的记事
+                             where cat.flag != (int)ConstBase.SyncFlag.D //排除掉已经被删除的记事
                              select new {cat.id, cat.image, cat.labelName};
 
             categoryViewModelList = new ObservableCollection<NoteCatViewModel>(
@@ -216,7 +216,7 @@ namespace ECalendar.View.Note
                 // removed outright.
                 if(category.sid != 0)
                 {
-                    category.flag = 7;
+                    category.flag = (int)ConstBase.SyncFlag.D;
                     category.isSyn = 0;
                 }
                 else

@@ -76,10 +76,10 @@ namespace ECalendar.View.Note
                 title = currentNote.title
             };
 
-            ApplicationBarIconButton appBarBtnEdit = ApplicationBar.Buttons[0] as ApplicationBarIconButton;
+            ApplicationBarIconButton appBarBtnPin = ApplicationBar.Buttons[0] as ApplicationBarIconButton;
             // The first button (pin) is enabled only while no tile is pinned for the note
             // (IsNotStart).
-            appBarBtnEdit.IsEnabled = Convert.ToBoolean(noteViewModel.IsNotStart);
+            appBarBtnPin.IsEnabled = Convert.ToBoolean(noteViewModel.IsNotStart);
 
             tb_Title.Text = currentNote.note;
             tb_Content.Text = currentNote.title;
@@ -177,7 +177,7 @@ namespace ECalendar.View.Note
                 // sync to push the deletion; a local-only note is removed.
                 if(currentNote.sid != 0)
                 {
-                    currentNote.flag = 7;
+                    currentNote.flag = (int)ConstBase.SyncFlag.D;
                     currentNote.isSyn = 0;
                 }
                 else

@@ -21,7 +21,7 @@ namespace ECalendar.View.Note
         private CategoryItem categoryOld;
         private int currentId;
 
-        private PhotoChooserTask choosePhone;
+        private PhotoChooserTask choosePhoto;
         private BitmapImage bitmapImage;
         private NotificationHelper notification;
         private Boolean isSaved = false;
@@ -203,13 +203,13 @@ namespace ECalendar.View.Note
         private void ButtonImgChoose_Click(object sender, RoutedEventArgs e)
         {
             isChoosePic = true;
-            choosePhone = new PhotoChooserTask();
-            choosePhone.Completed += new EventHandler<PhotoResult>(PhotoChooser_Completed);
+            choosePhoto = new PhotoChooserTask();
+            choosePhoto.Completed += new EventHandler<PhotoResult>(PhotoChooser_Completed);
             // The requested crop matches the 194x230 image box on the page.
-            choosePhone.PixelHeight = 230;
-            choosePhone.PixelWidth = 194;
-            choosePhone.ShowCamera = true;
-            choosePhone.Show();
+            choosePhoto.PixelHeight = 230;
+            choosePhoto.PixelWidth = 194;
+            choosePhoto.ShowCamera = true;
+            choosePhoto.Show();
         }
 
         private void CategoryImg_Tap(object sender, System.Windows.Input.GestureEventArgs e)

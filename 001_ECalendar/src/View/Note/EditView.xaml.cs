@@ -133,8 +133,8 @@ namespace ECalendar.View.Note
                 // yields null and city/weather are filled below.
                 editNote = new ContentItem()
                 {
-                    lineType = 1,
-                    flag = 5,
+                    lineType = (int)ConstBase.ContentType.NOTE,
+                    flag = (int)ConstBase.SyncFlag.A,
                     isNormal = 1,
                     isRing = 0,
                     syear = DateTime.Now.Year,
@@ -153,7 +153,7 @@ namespace ECalendar.View.Note
             // Categories with flag 7 are excluded. Names are cut to 10 characters with carriage
             // returns turned into spaces, done in memory after ToList because Substring/Replace
             // are not translated to SQL.
-            var category = udContext.Categories.Where(cate => cate.flag != 7)
+            var category = udContext.Categories.Where(cate => cate.flag != (int)ConstBase.SyncFlag.D)
                     .Select(cate => new { id = cate.id, labelName = cate.labelName })
                     .ToList()
                     .Select(cate => new CategoryItem()
@@ -190,12 +190,12 @@ namespace ECalendar.View.Note
                 if (IsolatedStorageSettings.ApplicationSettings.Contains("CurrentCity"))
                 {
 
-                    string[] weather = IsolatedStorageSettings.ApplicationSettings["CurrentCity"] as string[];
+                    string[] currentCity = IsolatedStorageSettings.ApplicationSettings["CurrentCity"] as string[];
                     // The setting is a two-element array whose first entry is the CityWeathers
                     // key.
-                    if (weather != null && weather.Length == 2)
+                    if (currentCity != null && currentCity.Length == 2)
                     {
-                        var cityitem = udContext.CityWeathers.Where(w => w.CityKey == weather[0]).FirstOrDefault();
+                        var cityitem = udContext.CityWeathers.Where(w => w.CityKey == currentCity[0]).FirstOrDefault();
                         if (cityitem != null)
                         {
                             noteData.city = cityitem.CityName;
@@ -279,7 +279,7 @@ namespace ECalendar.View.Note
                 // Notes that already have a sid are marked for re-sync.
                 if (editNote.sid != 0)
                 {
-                    editNote.flag = 6;
+                    editNote.flag = (int)ConstBase.SyncFlag.E;
                     editNote.isSyn = 0;
                 }
                 // A pinned tile for this note is found by its DetailView URI and refreshed with a

@@ -52,7 +52,7 @@ namespace ECalendar.View.Note
         {
             // flag 7 marks rows deleted locally but kept for sync, so they are hidden here. A
             // notebook that is gone shows all notes.
-            Dictionary<long, string> labels = udContext.Categories.Where(c => c.flag != 7).ToList().ToDictionary(c => (long)c.id, c => c.labelName);
+            Dictionary<long, string> labels = udContext.Categories.Where(c => c.flag != (int)ConstBase.SyncFlag.D).ToList().ToDictionary(c => (long)c.id, c => c.labelName);
             if (!labels.ContainsKey(categoryId))
             {
                 categoryId = 0;
@@ -60,7 +60,7 @@ namespace ECalendar.View.Note
             tb_Category.Text = categoryId == 0 ? "全部记事" : labels[categoryId];
 
             var notes = from c in udContext.Contents
-                        where c.lineType == 1 && c.flag != 7 && (categoryId == 0 || c.catId == categoryId)
+                        where c.lineType == (int)ConstBase.ContentType.NOTE && c.flag != (int)ConstBase.SyncFlag.D && (categoryId == 0 || c.catId == categoryId)
                         orderby c.syear descending, c.smonth descending, c.sdate descending, c.shour descending, c.sminute descending
                         select c;
 
