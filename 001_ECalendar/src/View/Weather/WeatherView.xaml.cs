@@ -241,7 +241,7 @@ namespace ECalendar.View.Weather
 
             // Horizontal lines run from the first column edge to the last, which is one unit in
             // from each side. With width 456 they span x = 38 to 418.
-            double pivotY = tableWidth - averageX;
+            double endX = tableWidth - averageX;
             var brush = Application.Current.Resources["SeperateLineColor"] as SolidColorBrush;
             // Twelve horizontal lines are drawn, one every averageY from y = 0 downward.
             for (int i = 0; i < 12; i++)
@@ -253,7 +253,7 @@ namespace ECalendar.View.Weather
                     StrokeThickness = 0.5,
                     X1 = averageX,
                     Y1 = deltaY,
-                    X2 = pivotY,
+                    X2 = endX,
                     Y2 = deltaY,
                 };
                 // A negative Z index keeps the grid behind the curves and the point images.
@@ -317,8 +317,8 @@ namespace ECalendar.View.Weather
             // Matching is by CityKey only. If the city has no row yet, the in-memory object is
             // inserted into the database and appended to the bound list. Otherwise the existing
             // row replaces it, so later edits to currentCity go to the tracked entity.
-            CityWeatherItem temp = cityList_db.Where<CityWeatherItem>(c => c.CityKey == currentCity.CityKey).FirstOrDefault<CityWeatherItem>();
-            if (temp == null)
+            CityWeatherItem savedCity = cityList_db.Where<CityWeatherItem>(c => c.CityKey == currentCity.CityKey).FirstOrDefault<CityWeatherItem>();
+            if (savedCity == null)
             {
                 currentCity.UpdateTime = DateTime.Now;
                 udContext.CityWeathers.InsertOnSubmit(currentCity);
@@ -327,7 +327,7 @@ namespace ECalendar.View.Weather
             }
             else
             {
-                currentCity = temp;
+                currentCity = savedCity;
             }
         }
 
@@ -391,7 +391,6 @@ namespace ECalendar.View.Weather
         /// <summary>
         /// http请求回调
         /// </summary>
-        /// <param name="e"></param>
         /// <param name="e"></param>
         private void WeatherDataCallBack(HttpService.HttpCallBackEventArgs e)
         {
@@ -640,14 +639,14 @@ namespace ECalendar.View.Weather
             grid_qs_lines.Children.Clear();
             // Only the six charted days are scanned, and 1000 values are excluded. If no day has a
             // real high, or none has a real low, the chart is left empty after clearing.
-            var allHbigh = weatherViewModel.forecast.Take(6).Where(w => w.high != 1000);
+            var allHigh = weatherViewModel.forecast.Take(6).Where(w => w.high != 1000);
             var allLow = weatherViewModel.forecast.Take(6).Where(w => w.low != 1000);
-            if (allHbigh.Count() == 0 || allLow.Count() == 0)
+            if (allHigh.Count() == 0 || allLow.Count() == 0)
             {
 
                 return;
             }
-            int heighestTemp = allHbigh.Max(m => m.high);   //最高温
+            int heighestTemp = allHigh.Max(m => m.high);   //最高温
             int loweistTemp = allLow.Min(m => m.low);   //最低温
             //计算公式：averageY+(ls.Max-qs)/(ls.Max-ls.Min)*(tableHeight-2*averageY)
             double deltaTemp = (tableHeight - 2 * averageY) / (heighestTemp - loweistTemp);
@@ -696,7 +695,7 @@ namespace ECalendar.View.Weather
                         Text = weatherViewModel.TempDisplay(tempForecast.high),
                         Style = Resources["QushiTempTextStyle"] as Style,
                         Margin = new Thickness(heightPoint.X - 18, heightPoint.Y - 36, 0, 0),
-                        Foreground = (SolidColorBrush)new SolidColorBrush(Colors.White),
+                        Foreground = new SolidColorBrush(Colors.White),
 
                     };
                     grid_qs_lines.Children.Add(tempMax);
@@ -725,14 +724,14 @@ namespace ECalendar.View.Weather
                     grid_qs_lines.Children.Add(img);
 
                     //绘制关键点数据
-                    TextBlock tempMax = new TextBlock()
+                    TextBlock tempMin = new TextBlock()
                     {
                         Text = weatherViewModel.TempDisplay(tempForecast.low),
                         Style = Resources["QushiTempTextStyle"] as Style,
                         Margin = new Thickness(lowPoint.X - 18, lowPoint.Y + 9, 0, 0),
-                        Foreground = (SolidColorBrush)new SolidColorBrush(Colors.White),
+                        Foreground = new SolidColorBrush(Colors.White),
                     };
-                    grid_qs_lines.Children.Add(tempMax);
+                    grid_qs_lines.Children.Add(tempMin);
                 }
             }
 
@@ -834,9 +833,8 @@ namespace ECalendar.View.Weather
 
                     // A newly pinned city is moved to the end of the bound list.
                     CityWeatherItem find = cityList_source.FirstOrDefault<CityWeatherItem>(c => c.CityKey == item.CityKey);
-                    var backup = find;
                     cityList_source.Remove(find);
-                    cityList_source.Add(backup);
+                    cityList_source.Add(find);
                 }
                 //否则就更新一下它
                 else
