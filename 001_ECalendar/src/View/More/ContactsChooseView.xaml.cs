@@ -28,14 +28,14 @@ namespace ECalendar.View.More
         private string mode = "";
         public event EventHandler<ContactsChooseEventArgs> DataBack
         {
-            add { ea += value; }
-            remove { ea -= value; }
+            add { dataBack += value; }
+            remove { dataBack -= value; }
         }
         /// <summary>
         /// Backing delegate for DataBack; it stays null until a caller subscribes, and both the
         /// single-tap and Done paths invoke it without checking.
         /// </summary>
-        EventHandler<ContactsChooseEventArgs> ea = null;
+        EventHandler<ContactsChooseEventArgs> dataBack = null;
         List<Person> persons;
         ContactsChooseEventArgs args;
         public ContactsChooseView()
@@ -211,7 +211,7 @@ namespace ECalendar.View.More
 
             // Raised with a null sender and a one-item list before leaving, so the subscriber
             // receives the contact while this page is still on the stack.
-            ea(null, args);
+            dataBack(null, args);
             //弹出页面
             this.NavigationService.GoBack();
         }
@@ -273,7 +273,7 @@ namespace ECalendar.View.More
                         args.list.Add(persons[i]);
                     }
                 }
-                ea(null, args);
+                dataBack(null, args);
             }
            
             //弹出页面
