@@ -41,7 +41,7 @@ namespace ECalendar.View.More
             tb_Result.Text = ts.Days.ToString();
             if (txt_Result.Visibility == Visibility.Collapsed)
             {
-                (txt_Result as TextBlock).Visibility = System.Windows.Visibility.Visible;
+                txt_Result.Visibility = System.Windows.Visibility.Visible;
             }
         }
         /// <summary>
@@ -53,8 +53,8 @@ namespace ECalendar.View.More
             int iday;
             if (string.IsNullOrEmpty(ptb_Day.Text) || !int.TryParse(ptb_Day.Text, out iday))
             {
-                NotificationHelper so = new NotificationHelper();
-                so.CreateToast("请输入推算天数！", "");
+                NotificationHelper notification = new NotificationHelper();
+                notification.CreateToast("请输入推算天数！", "");
                 return;
             }
 
@@ -76,8 +76,8 @@ namespace ECalendar.View.More
             }
             if (dtime.Year < 1901 || dtime.Year > 2070)
             {
-                NotificationHelper so = new NotificationHelper();
-                so.CreateToast("推算结果超出1901年至2070年！", "");
+                NotificationHelper notification = new NotificationHelper();
+                notification.CreateToast("推算结果超出1901年至2070年！", "");
                 return;
             }
             // true makes ValueString the lunar form. The flag is turned off afterwards only so
