@@ -33,7 +33,7 @@ namespace ECalendar.View.More
         public HuangliView()
         {
             InitializeComponent();
-            dbutton.ValueChanged += new EventHandler<CalendarDateValueChangedEventArgs>(datePicker1_ValueChanged);
+            dbutton.ValueChanged += new EventHandler<CalendarDateValueChangedEventArgs>(dbutton_ValueChanged);
         }
 
         protected override void OnNavigatedTo(NavigationEventArgs e)
@@ -89,25 +89,23 @@ namespace ECalendar.View.More
                 lm = EtouchFun.CnNongLiManager.lunarMonth[ltoday[1] - 1];
             }
                          
-            int gzday = Convert.ToInt32(ltoday[5]);
+            int gzday = ltoday[5];
 
-            // The names do not match the use: "hour" holds the month's cyclic number and "min"
-            // holds the year's.
-            int hour = Convert.ToInt32(ltoday[4]);
-            int min = Convert.ToInt32(ltoday[3]);
+            int gzmonth = ltoday[4];
+            int gzyear = ltoday[3];
 
             txt_month.Text = lm;
             txt_day.Text = EtouchFun.CnNongLiManager.lunarDate[ltoday[2] - 1];
-            txt_nyear.Text = cnl.cyclicalm(min)+cnl.AnimalsYear(ltoday[0]) + "年";
-            txt_nmonth.Text = cnl.cyclicalm(hour) + "月" + cnl.cyclicalm(gzday) + "日";
-            txt_wuxing.Text = EtouchFun.HuangLiManager.getWuxing(hour, gzday);
+            txt_nyear.Text = cnl.cyclicalm(gzyear)+cnl.AnimalsYear(ltoday[0]) + "年";
+            txt_nmonth.Text = cnl.cyclicalm(gzmonth) + "月" + cnl.cyclicalm(gzday) + "日";
+            txt_wuxing.Text = EtouchFun.HuangLiManager.getWuxing(gzmonth, gzday);
             txt_xingxiu.Text = EtouchFun.HuangLiManager.getXingXiu(gzday);
             #endregion
 
             #region 宜忌
             // Picks the almanac row for this day within its month. C#'s % keeps the sign, so 12 is
             // added before the last % to keep jx within 0..11.
-            int jx = ((gzday - (hour - 2) % 12) % 12 + 12) % 12;
+            int jx = ((gzday - (gzmonth - 2) % 12) % 12 + 12) % 12;
 
             // gz is compared modulo 60. With no matching row, both texts fall back to the "no
             // data" message below.
@@ -206,7 +204,7 @@ namespace ECalendar.View.More
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        void datePicker1_ValueChanged(object sender, CalendarDateValueChangedEventArgs e)
+        void dbutton_ValueChanged(object sender, CalendarDateValueChangedEventArgs e)
         {
             // Unlike the swipe handlers, this does not wrap or animate, and it does not fill in
             // the hidden copy.
