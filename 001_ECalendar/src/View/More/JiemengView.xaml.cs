@@ -42,8 +42,7 @@ namespace ECalendar.View.More
         {
             // Arguments are level and parent id. Level 1 hangs under parent 0, and at start levels
             // 2 and 3 are filled under the fixed parent ids 1 and 2.
-            List<FenbedorDream> list = eds.GetDreamList(1, 0);
-            lp_step1.ItemsSource = list;
+            lp_step1.ItemsSource = eds.GetDreamList(1, 0);
             lp_step2.ItemsSource = eds.GetDreamList(2, 1);
             lb.ItemsSource = eds.GetDreamList(3, 2);
         }
