@@ -79,16 +79,16 @@ namespace ECalendar.View.More
                     firstDayIndex = 6;
                 }
             }
-            // Despite its name, this counts grid rows, which are weeks. For example, 31 days with
+            // This counts grid rows, which are weeks. For example, 31 days with
             // 5 leading blanks gives 36 cells, which is 5 full weeks plus 1 cell, so 6 rows.
-            int columnCount = (days + firstDayIndex) / 7;
+            int rowCount = (days + firstDayIndex) / 7;
             if ((days + firstDayIndex) % 7 > 0)
             {
-                columnCount++;
+                rowCount++;
             }
 
             int position;
-            for (int n = 0; n < columnCount; n++)
+            for (int n = 0; n < rowCount; n++)
             {
                 for (int j = 0; j < 7; j++)
                 {
@@ -138,13 +138,13 @@ namespace ECalendar.View.More
                     firstDayIndex = 6;
                 }
             }
-            columnCount = (days + firstDayIndex) / 7;
+            rowCount = (days + firstDayIndex) / 7;
             if ((days + firstDayIndex) % 7 > 0)
             {
-                columnCount++;
+                rowCount++;
             }
 
-            for (int n = 0; n < columnCount; n++)
+            for (int n = 0; n < rowCount; n++)
             {
                 for (int j = 0; j < 7; j++)
                 {
