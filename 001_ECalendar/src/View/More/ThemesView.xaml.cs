@@ -458,11 +458,11 @@ namespace ECalendar.View.More
                 return;
             }
             this.transform.TranslateY = move;
-            double forecolor = 250 + move;
-            this.slide_fore.Height = forecolor;
+            double foreHeight = 250 + move;
+            this.slide_fore.Height = foreHeight;
             // This is the reverse of InitThemeOpacity. For example, move -100 gives a height of
             // 150, so opacity is 150/500 = 0.3.
-            double opacity = forecolor / 500;
+            double opacity = foreHeight / 500;
             (((Application.Current.Resources["AppContentBackColor"]) as SolidColorBrush)).Opacity = opacity;
             // The value is only written into settings here. It is persisted by the Save in
             // OnNavigatedFrom.
