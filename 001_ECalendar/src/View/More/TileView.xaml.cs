@@ -286,15 +286,15 @@ namespace ECalendar.View.More
                         {
                             if (IsolatedStorageSettings.ApplicationSettings.Contains("CurrentCity"))
                             {
-                                string[] temp = IsolatedStorageSettings.ApplicationSettings["CurrentCity"] as string[];
+                                string[] currentCity = IsolatedStorageSettings.ApplicationSettings["CurrentCity"] as string[];
                                 // "CurrentCity" is expected to be a two-element string array whose
                                 // first element is the CityWeathers key. Any other shape leaves
                                 // msg empty instead of failing.
-                                if (temp != null && temp.Length == 2)
+                                if (currentCity != null && currentCity.Length == 2)
                                 {
                                     // This query uses a freshly obtained data context from
                                     // InstanceHelper rather than udContext.
-                                    var weather = InstanceHelper.GetUserDataContext().CityWeathers.FirstOrDefault(w => w.CityKey == temp[0]);
+                                    var weather = InstanceHelper.GetUserDataContext().CityWeathers.FirstOrDefault(w => w.CityKey == currentCity[0]);
                                     if (weather != null && !string.IsNullOrEmpty(weather.WeatherXMLContent))
                                     {
                                         var parsedModel = new XMLParser().ParserWeatherXMLForTile(weather.WeatherXMLContent);
