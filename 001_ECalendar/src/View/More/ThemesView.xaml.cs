@@ -284,7 +284,7 @@ namespace ECalendar.View.More
             }
             // When this flag is set the theme is not applied, so the saved key and the check mark
             // stay on the old theme. That happens while a download is offered or running.
-            bool isPickIS = false;
+            bool isNotApplied = false;
             //应用当前主题
             if (this.currentSkin.type == 0)
             {
@@ -298,7 +298,7 @@ namespace ECalendar.View.More
                 if (this.currentSkin.download == 0)
                 {
                     //询问是否要下载该主题  
-                    isPickIS = true;
+                    isNotApplied = true;
                     DownloadSkinTheme();
                 }
                 else if (this.currentSkin.download == 1)
@@ -309,7 +309,7 @@ namespace ECalendar.View.More
                 else
                 {
                     //正在下载  
-                    isPickIS = true;
+                    isNotApplied = true;
                 }
             }
             else
@@ -317,7 +317,7 @@ namespace ECalendar.View.More
                 (Application.Current.Resources["AppThemeBackground"] as ImageBrush).ImageSource
                                  = ISHelper.GetBitmapImage(this.currentSkin.icon);
             }
-            if (!isPickIS)
+            if (!isNotApplied)
             {
                 // The saved theme key is the theme id, then "Z", then the type. For example,
                 // network theme 3 is stored as "3Z1".

@@ -22,7 +22,7 @@ namespace ECalendar.View.Share
     {
         private NotificationHelper notification;
         private string imgUrl;
-        private BitmapImage tempBit;
+        private BitmapImage shareImage;
         private int sinaFlag;
         private int qqFlag;
         private int renrenFlag;
@@ -79,9 +79,9 @@ namespace ECalendar.View.Share
                         {
                             using (IsolatedStorageFileStream fileStream = storageFile.OpenFile(imgUrl, FileMode.Open))
                             {
-                                tempBit = new BitmapImage();
-                                tempBit.SetSource(fileStream);
-                                this.img_Share.Source = tempBit;
+                                shareImage = new BitmapImage();
+                                shareImage.SetSource(fileStream);
+                                this.img_Share.Source = shareImage;
                             }
                         }
                         else
