@@ -125,8 +125,8 @@ namespace ECalendarClassLibrary.Helper
             int[] nongli = cnlm.calGongliToNongli(date.Year, date.Month, date.Day);
 
             //当天的节日：和首页月历一样，节日事件加上母亲节、父亲节、复活节、感恩节
-            List<string> festivals = new TimerHelper(date.AddDays(1 - date.Day)).HandelOneMonthEvents(2)
-                .Where(e => e.lineType == 2 && e.leftDaysCompare == date.Day).Select(e => e.title).ToList();
+            List<string> festivals = new TimerHelper(date.AddDays(1 - date.Day)).HandelOneMonthEvents((int)ConstBase.ContentType.FESTIVAL)
+                .Where(e => e.lineType == (int)ConstBase.ContentType.FESTIVAL && e.leftDaysCompare == date.Day).Select(e => e.title).ToList();
             EtouchTools tools = new EtouchTools();
             if (tools.GetMotherDay(date.Year, date.Month) == date.Day) festivals.Add("母亲节");
             if (tools.GetFatherDay(date.Year, date.Month) == date.Day) festivals.Add("父亲节");

@@ -86,8 +86,8 @@ namespace ECalendarClassLibrary.Service
                     item = new ContentItem();
                     // Migrated rows get flag 5 and an item time one year in the past, the same
                     // values the note migration uses.
-                    item.flag = 5;
-                    item.lineType = 2;
+                    item.flag = (int)ConstBase.SyncFlag.A;
+                    item.lineType = (int)ConstBase.ContentType.FESTIVAL;
                     item.title = old.festivalName;
                     item.note = old.festivalContent == null ? "" : old.festivalContent;
                     item.isRing = old.isRing ? 1 : 0;
@@ -103,15 +103,15 @@ namespace ECalendarClassLibrary.Service
                     item.cycle = old.cycle;
                     if (old.type == 2)
                     {
-                        item.catId = 1003;
+                        item.catId = ConstBase.CatIdBirthday;
                     }
                     else if (old.type == 3)
                     {
-                        item.catId = 1004;
+                        item.catId = ConstBase.CatIdAnniversary;
                     }
                     else
                     {
-                        item.catId = 1005;
+                        item.catId = ConstBase.CatIdCountdown;
                     }
                     // Bit values per weekday: Sunday 1, then Saturday 2, Friday 4, down to Monday
                     // 64. The full week is 127.
@@ -211,7 +211,7 @@ namespace ECalendarClassLibrary.Service
                 {
                     int temp_id = jishitypecat.id;
                     category = new CategoryItem();
-                    category.flag = 5;
+                    category.flag = (int)ConstBase.SyncFlag.A;
                     category.labelName = jishitypecat.typeName;
                     // Submitted before the notes so category.id holds its generated value when the
                     // notes below reference it.
@@ -223,9 +223,9 @@ namespace ECalendarClassLibrary.Service
                     {
                         item = new ContentItem();
                         item.catId = category.id;
-                        item.flag = 5;
+                        item.flag = (int)ConstBase.SyncFlag.A;
                         item.isNormal = 1;
-                        item.lineType = 1;
+                        item.lineType = (int)ConstBase.ContentType.NOTE;
                         // The note keeps only the first 15 characters of the content, while title
                         // gets all of it. A null content throws.
                         item.note = old.content.Length > 15 ? old.content.Substring(0, 15) : old.content;
@@ -249,9 +249,9 @@ namespace ECalendarClassLibrary.Service
                 {
                     item = new ContentItem();
                     item.catId = 1;
-                    item.flag = 5;
+                    item.flag = (int)ConstBase.SyncFlag.A;
                     item.isNormal = 1;
-                    item.lineType = 1;
+                    item.lineType = (int)ConstBase.ContentType.NOTE;
                     item.note = old.content.Length > 15 ? old.content.Substring(0, 15) : old.content;
                     item.sdate = old.day;
                     item.shour = old.hour;

@@ -593,7 +593,7 @@ namespace ECalendarClassLibrary.Service
                 {
                     // Flag 5 items are collected for the single bulk-add request. A local "Shared"
                     // image is uploaded first so the server receives its URL.
-                    case 5:
+                    case (int)ConstBase.SyncFlag.A:
                         if (!string.IsNullOrEmpty(item.image) && item.image.StartsWith("Shared"))
                         {
                             var file = ISHelper.GetBitmapStream(item.image);
@@ -636,7 +636,7 @@ namespace ECalendarClassLibrary.Service
                         break;
                     // Flag 6 items are edited on the server one by one. SyncSingleCat advances the
                     // index and re-enters, so this case must return rather than break.
-                    case 6:
+                    case (int)ConstBase.SyncFlag.E:
                         if (!string.IsNullOrEmpty(item.image) && item.image.StartsWith("Shared"))
                         {
                             var file = ISHelper.GetBitmapStream(item.image);
@@ -834,7 +834,7 @@ namespace ECalendarClassLibrary.Service
                 var item = list_needSyncContent[index_needSyncContent];
                 // For lineType 1 the local category id is replaced with the category's server id.
                 // If the category is not found, the fixed value below is sent.
-                if (item.lineType == 1)
+                if (item.lineType == (int)ConstBase.ContentType.NOTE)
                 {
                     long csid = -74533;
                     CategoryItem csItem = null;
@@ -851,7 +851,7 @@ namespace ECalendarClassLibrary.Service
                         flag = item.flag,
                         id = item.id,
                         isNormal = 1,
-                        lineType = 1,
+                        lineType = (int)ConstBase.ContentType.NOTE,
                         note = item.note,
                         otherData = item.otherData,
                         sdate = item.sdate,
@@ -1070,7 +1070,7 @@ namespace ECalendarClassLibrary.Service
                                                         conItem.flag = (int)Enum.Parse(typeof(ConstBase.SyncFlag), item.act, true);
                                                         conItem.lineType = (int)Enum.Parse(typeof(ConstBase.ContentType), item.type, true);
                                                         conItem.tx = item.tx;
-                                                        if (conItem.lineType == 1)
+                                                        if (conItem.lineType == (int)ConstBase.ContentType.NOTE)
                                                         {
                                                             // Notes of lineType 1 store the local category id,
                                                             // looked up from the server category id.

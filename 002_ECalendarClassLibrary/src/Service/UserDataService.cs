@@ -36,7 +36,7 @@ namespace ECalendarClassLibrary.Service
             // Lists unsynced notes in batches of at most 20, and only those whose local id is
             // above 53. Callers that want every pending note must keep calling until the list
             // comes back empty.
-            var lsts = (from w in context.Contents where w.isSyn == 0 && w.id > 53 select w).Take(20).ToList();
+            var lsts = (from w in context.Contents where w.isSyn == 0 && w.id > ConstBase.PROSTART select w).Take(20).ToList();
             return lsts;
         }
 
@@ -138,7 +138,7 @@ namespace ECalendarClassLibrary.Service
                 context.SubmitChanges();
 
                 //判断是否是lineType=1的数据，修改磁贴显示内容
-                if (item.lineType == 1)
+                if (item.lineType == (int)ConstBase.ContentType.NOTE)
                 {
                     // Finds the pinned tile by the note's local id at the end of the tile's
                     // navigation URI.
@@ -194,7 +194,7 @@ namespace ECalendarClassLibrary.Service
                 // for finding its tile.
                 context.SubmitChanges();
                 //判断是否是lineType=1的数据，删除对应磁贴
-                if (item.lineType == 1)
+                if (item.lineType == (int)ConstBase.ContentType.NOTE)
                 {
                     ShellTile updateTile = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.OriginalString.EndsWith("View/Note/DetailView.xaml?id=" + item.id));
                     if (updateTile != null)

@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Collections.Generic;
+using ECalendarClassLibrary.Helper;
 
 namespace ECalendarClassLibrary.ViewModel
 {
@@ -95,11 +96,11 @@ namespace ECalendarClassLibrary.ViewModel
                         case 999:
                         case 998:
                             return "#00CFCE";
-                        case 1003:
+                        case ConstBase.CatIdBirthday:
                             return "#ff4dc6";
-                        case 1004:
+                        case ConstBase.CatIdAnniversary:
                             return "#fe6141";
-                        case 1005:
+                        case ConstBase.CatIdCountdown:
                             return "#8cbe00";
                         default:
                             return _MarkColor;

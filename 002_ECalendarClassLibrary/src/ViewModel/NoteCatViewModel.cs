@@ -37,7 +37,7 @@ namespace ECalendarClassLibrary.ViewModel
         {
             get
             {
-                return InstanceHelper.GetUserDataContext().Contents.Count(c => c.catId == Id && c.lineType == 1 && c.flag != 7);
+                return InstanceHelper.GetUserDataContext().Contents.Count(c => c.catId == Id && c.lineType == (int)ConstBase.ContentType.NOTE && c.flag != (int)ConstBase.SyncFlag.D);
             }
         }
 
