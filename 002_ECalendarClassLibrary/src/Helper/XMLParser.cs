@@ -103,8 +103,7 @@ namespace ECalendarClassLibrary.Helper
                 {
                     using (XmlReader reader = XmlReader.Create(stream))
                     {
-                        var scheme = ser.Deserialize(reader);
-                        model = (T)scheme;
+                        model = (T)ser.Deserialize(reader);
                     }
                 }
             }
@@ -433,19 +432,19 @@ namespace ECalendarClassLibrary.Helper
 
                 var data = resp.Element("data");
                 var items = data.Elements("theme");
-                ThemeViewModel themes = null;
+                ThemeViewModel theme = null;
                 foreach (var item in items)
                 {
                     // Each parsed theme is tagged type 1. Every child read below is required, and
                     // themid must parse as Int32.
-                    themes = new ThemeViewModel() { type = 1 };
+                    theme = new ThemeViewModel() { type = 1 };
 
-                    themes.themid = Convert.ToInt32(item.Element("themid").Value);
-                    themes.icon = item.Element("icon").Value;
-                    themes.title = item.Element("title").Value;
-                    themes.background = item.Element("background").Value;
+                    theme.themid = Convert.ToInt32(item.Element("themid").Value);
+                    theme.icon = item.Element("icon").Value;
+                    theme.title = item.Element("title").Value;
+                    theme.background = item.Element("background").Value;
 
-                    model.themes.Add(themes);
+                    model.themes.Add(theme);
                 }
 
                 return model;
@@ -497,20 +496,20 @@ namespace ECalendarClassLibrary.Helper
                     // The part children of every story are flattened into one stories list, so
                     // story boundaries are lost. A story without a for element throws, and the
                     // whole reply becomes status -1.
-                    var annals = item.Element("for").Elements("part");
-                    foreach (var annal in annals)
+                    var parts = item.Element("for").Elements("part");
+                    foreach (var part in parts)
                     {
                         story = new Ad4MydayPartViewModel();
-                        story.id = Convert.ToInt32(annal.Attribute("id").Value);
+                        story.id = Convert.ToInt32(part.Attribute("id").Value);
                         // start and end are attributes holding millisecond counts and are read as
                         // Int64 before conversion. A missing or non-numeric value turns the reply
                         // into status -1.
-                        story.start = EtouchTools.ConvertJavaMiliSecondToDateTime(Convert.ToInt64(annal.Attribute("start").Value));
-                        story.end = EtouchTools.ConvertJavaMiliSecondToDateTime(Convert.ToInt64(annal.Attribute("end").Value));
+                        story.start = EtouchTools.ConvertJavaMiliSecondToDateTime(Convert.ToInt64(part.Attribute("start").Value));
+                        story.end = EtouchTools.ConvertJavaMiliSecondToDateTime(Convert.ToInt64(part.Attribute("end").Value));
 
-                        story.text = annal.Element("text").Value;
-                        story.image = annal.Element("image").Value;
-                        story.url = annal.Element("url").Value;
+                        story.text = part.Element("text").Value;
+                        story.image = part.Element("image").Value;
+                        story.url = part.Element("url").Value;
 
                         model.stories.Add(story);
                     }

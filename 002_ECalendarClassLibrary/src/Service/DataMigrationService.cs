@@ -280,31 +280,31 @@ namespace ECalendarClassLibrary.Service
             {
                 SQLiteCommand cmd = db_systemdb.CreateCommand("select * from MyCities");
                 List<MyCityVO> mycities = cmd.ExecuteQuery<MyCityVO>().ToList();
-                CityWeatherItem to_ = null;
+                CityWeatherItem cityWeather = null;
                 foreach (MyCityVO mc in mycities)
                 {
-                    to_ = new CityWeatherItem();
+                    cityWeather = new CityWeatherItem();
                     // "32/20" gives TempH "32" and TempL "20". A value without "/" gives one part,
                     // and both fall back to "℃".
                     string[] qiwens = mc.qiwen.Split('/');
                     if (qiwens.Count() >= 2)
                     {
-                        to_.TempH = qiwens[0];
-                        to_.TempL = qiwens[1];
+                        cityWeather.TempH = qiwens[0];
+                        cityWeather.TempL = qiwens[1];
                     }
                     else
                     {
-                        to_.TempH = "℃";
-                        to_.TempL = "℃";
+                        cityWeather.TempH = "℃";
+                        cityWeather.TempL = "℃";
                     }
-                    to_.CityKey = mc.cityKey;
-                    to_.CityName = mc.city;
-                    to_.TypeDay = mc.typeDay;
-                    to_.TypeNight = mc.typeNight;
+                    cityWeather.CityKey = mc.cityKey;
+                    cityWeather.CityName = mc.city;
+                    cityWeather.TypeDay = mc.typeDay;
+                    cityWeather.TypeNight = mc.typeNight;
                     // createTime is taken as ticks; a value out of range throws and stops the
                     // remaining cities.
-                    to_.UpdateTime = new DateTime(mc.createTime);
-                    context.CityWeathers.InsertOnSubmit(to_);
+                    cityWeather.UpdateTime = new DateTime(mc.createTime);
+                    context.CityWeathers.InsertOnSubmit(cityWeather);
                     context.SubmitChanges();
                 }
             }

@@ -133,7 +133,6 @@ namespace ECalendarClassLibrary.Service
                 {
                     try
                     {
-                        var httpreq = result1.AsyncState;
                         var httprep = req.EndGetResponse(result1) as HttpWebResponse;
 
                         using (Stream raw_stream = httprep.GetResponseStream())
@@ -373,7 +372,7 @@ namespace ECalendarClassLibrary.Service
             ps.Add("data", JsonConvert.SerializeObject(list));
             ps.Add("up", "WIN7PHONE");
             ps.Add("device", CurrentDevice);
-            ps.Add("full", full); ;
+            ps.Add("full", full);
             return ps;
         }
 

@@ -78,7 +78,7 @@ namespace ECalendarClassLibrary.Service
                 // The closing boundary carries a trailing "--", which marks the end of the form.
                 trailer_builder.Append("--" + boundary + "--");
                 trailer_builder.Append("\r\n");
-                byte[] trailer = System.Text.Encoding.UTF8.GetBytes(trailer_builder.ToString());
+                byte[] trailer = Encoding.UTF8.GetBytes(trailer_builder.ToString());
                 resultStream.Write(trailer, 0, trailer.Length);
                 // The request stream must be closed before BeginGetResponse, or the request body is
                 // not finished.
@@ -143,14 +143,14 @@ namespace ECalendarClassLibrary.Service
             // Decoding must start at the first byte of the JPEG, and this moves the caller's
             // stream position, as the summary warns.
             source.Seek(0, SeekOrigin.Begin);
-            double scale = ((double)percentage) / 100.0;
+            double scale = percentage / 100.0;
             {
 
                 WriteableBitmap writeableBitmap = PictureDecoder.DecodeJpeg(source);
 
 
-                double newwidth = ((double)(writeableBitmap.PixelWidth) *scale);
-                double newheight = ((double)(writeableBitmap.PixelHeight)*scale);
+                double newwidth = writeableBitmap.PixelWidth * scale;
+                double newheight = writeableBitmap.PixelHeight * scale;
 
                 MemoryStream stream = new MemoryStream();
 

@@ -36,8 +36,7 @@ namespace ECalendarClassLibrary.Service
             // Lists unsynced notes in batches of at most 20, and only those whose local id is
             // above 53. Callers that want every pending note must keep calling until the list
             // comes back empty.
-            var lsts = (from w in context.Contents where w.isSyn == 0 && w.id > ConstBase.PROSTART select w).Take(20).ToList();
-            return lsts;
+            return (from w in context.Contents where w.isSyn == 0 && w.id > ConstBase.PROSTART select w).Take(20).ToList();
         }
 
         /// <summary>
@@ -154,16 +153,15 @@ namespace ECalendarClassLibrary.Service
                         viewModel.title = item.title;
                         viewModel.shour = item.shour;
                         viewModel.sminute = item.sminute;
-                        // The tile reference and a snapshot view model are captured locally so the
-                        // queued call does not read the entity later.
-                        Microsoft.Phone.Shell.ShellTile tile1 = updateTile;
+                        // A snapshot view model is captured so the queued call does not read the
+                        // entity later.
 
                         // Tile updates are queued on the UI dispatcher. The method returns true
                         // before the tile is actually refreshed.
                         System.Windows.Deployment.Current.Dispatcher.BeginInvoke(() =>
                         {
                             TileHelper helper = new TileHelper();
-                            helper.UpdateNoteTile(tile1, viewModel);
+                            helper.UpdateNoteTile(updateTile, viewModel);
                         });
                     }
                 }

@@ -206,8 +206,7 @@ namespace ECalendarClassLibrary.Model.OldModels
         public FestivalModel()
         {
             _festivalContent = "";
-            Guid gid = Guid.Empty;
-            _reminderName = gid.ToString();
+            _reminderName = Guid.Empty.ToString();
         }
     }
 }
