@@ -419,7 +419,7 @@ namespace ECalendarClassLibrary.Helper
                 model.status = Convert.ToInt32(head.Element("status").Value);
                 // Any status other than 1000 is returned as is with themes left null. -1 is
                 // reserved for a reply that could not be read at all.
-                if (model.status != 1000)
+                if (model.status != (int)ConstBase.ResponseType.OK)
                 {
                     return model;
                 }
@@ -480,7 +480,7 @@ namespace ECalendarClassLibrary.Helper
                 }
 
                 model.status = Convert.ToInt32(head.Element("status").Value);
-                if (model.status != 1000)
+                if (model.status != (int)ConstBase.ResponseType.OK)
                 {
                     return model;
                 }
@@ -594,7 +594,7 @@ namespace ECalendarClassLibrary.Helper
 
                 model.status = Convert.ToInt32(head.Element("status").Value);
                 model.desc = head.Element("desc").Value;
-                if (model.status != 1000)
+                if (model.status != (int)ConstBase.ResponseType.OK)
                 {
                     return model;
                 }
@@ -675,7 +675,7 @@ namespace ECalendarClassLibrary.Helper
                 model.status = Convert.ToInt32(head.Element("status").Value);
                 model.desc = head.Element("desc").Value;
 
-                if (model.status != 1000)
+                if (model.status != (int)ConstBase.ResponseType.OK)
                 {
                     return model;
                 }
@@ -751,7 +751,7 @@ namespace ECalendarClassLibrary.Helper
                 model.status = Convert.ToInt32(head.Element("status").Value);
                 model.desc = head.Element("desc").Value;
 
-                if (model.status != 1000)
+                if (model.status != (int)ConstBase.ResponseType.OK)
                 {
                     return model;
                 }
@@ -801,7 +801,7 @@ namespace ECalendarClassLibrary.Helper
                 model.status = Convert.ToInt32(head.Element("status").Value);
                 model.desc = head.Element("desc").Value;
 
-                if (model.status != 1000)
+                if (model.status != (int)ConstBase.ResponseType.OK)
                 {
                     return model;
                 }
@@ -836,7 +836,7 @@ namespace ECalendarClassLibrary.Helper
                 model.status = Convert.ToInt32(head.Element("status").Value);
                 model.desc = head.Element("desc").Value;
 
-                if (model.status != 1000)
+                if (model.status != (int)ConstBase.ResponseType.OK)
                 {
                     return model;
                 }

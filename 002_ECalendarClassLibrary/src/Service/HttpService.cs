@@ -204,7 +204,7 @@ namespace ECalendarClassLibrary.Service
                 {
                     XMLParser xp = new XMLParser();
                     JSONSyncZRegisterZlogin s = xp.ParserRegisterLoginXML(e.Result);
-                    if (s.status == 1005)
+                    if (s.status == (int)ConstBase.ResponseType.AccessForbidden)
                     {
                         if (s.desc == "usr-exists")
                         {
@@ -215,7 +215,7 @@ namespace ECalendarClassLibrary.Service
                             args.Message = "此邮箱已被占用，请更换邮箱后重试";
                         }
                     }
-                    else if (s.status == 1000)
+                    else if (s.status == (int)ConstBase.ResponseType.OK)
                     {
                         args.IsSuccess = true;
                         args.CustomParameter = s;
@@ -264,11 +264,11 @@ namespace ECalendarClassLibrary.Service
                 {
                     XMLParser xp = new XMLParser();
                     JSONSyncZRegisterZlogin s = xp.ParserRegisterLoginXML(e.Result);
-                    if (s.status == 1005)
+                    if (s.status == (int)ConstBase.ResponseType.AccessForbidden)
                     {
                         args.Message = "用户名或密码错误！";
                     }
-                    else if (s.status == 1000)
+                    else if (s.status == (int)ConstBase.ResponseType.OK)
                     {
                         args.IsSuccess = true;
                         args.CustomParameter = s;
@@ -319,11 +319,11 @@ namespace ECalendarClassLibrary.Service
                 {
                     XMLParser xp = new XMLParser();
                     JSONSyncZRegisterZlogin s = xp.ParserRegisterLoginXML(e.Result);
-                    if (s.status == 1005)
+                    if (s.status == (int)ConstBase.ResponseType.AccessForbidden)
                     {
                         args.Message = "授权出错！";
                     }
-                    else if (s.status == 1000)
+                    else if (s.status == (int)ConstBase.ResponseType.OK)
                     {
                         args.IsSuccess = true;
                         args.CustomParameter = s;
@@ -463,7 +463,7 @@ namespace ECalendarClassLibrary.Service
                 {
                     XMLParser xp = new XMLParser();
                     JSONSyncResetPWD s = xp.ParserResetPWDXML(e.Result);
-                    if (s.status == 1005)
+                    if (s.status == (int)ConstBase.ResponseType.AccessForbidden)
                     {
                         if (s.desc == "no-user")
                         {
@@ -478,7 +478,7 @@ namespace ECalendarClassLibrary.Service
                             args.Message = "邮箱地址与您注册时绑定的邮箱地址不相同";
                         }
                     }
-                    else if (s.status == 1000)
+                    else if (s.status == (int)ConstBase.ResponseType.OK)
                     {
                         args.IsSuccess = true;
                         args.Message = EtouchTools.TicketSimpleDecode(s.data.sec).Replace("\0", "");
@@ -526,12 +526,12 @@ namespace ECalendarClassLibrary.Service
                 {
                     XMLParser xp = new XMLParser();
                     JSONSyncUGCStats s = xp.ParserUGCXML(e.Result);
-                    if (s.status == 1000)
+                    if (s.status == (int)ConstBase.ResponseType.OK)
                     {
                         args.IsSuccess = true;
                         args.CustomParameter = s;
                     }
-                    else if (s.status == 1004)
+                    else if (s.status == (int)ConstBase.ResponseType.NotLogin)
                     {
                         args.Message = "1004";
                     }
@@ -716,7 +716,7 @@ namespace ECalendarClassLibrary.Service
                         catch
                         { }
 
-                        if (s != null && s.status == 1000)
+                        if (s != null && s.status == (int)ConstBase.ResponseType.OK)
                         {
                             // "add" entries map local ids to the new server ids. "full" entries
                             // are updated by server id.
@@ -733,7 +733,7 @@ namespace ECalendarClassLibrary.Service
                         {
                             if (s != null)
                             {
-                                if (s.status == 1004)
+                                if (s.status == (int)ConstBase.ResponseType.NotLogin)
                                     args.Message = "1004";
                                 else
                                     args.Message = ConstBase.ResponseMessageCN(s.status);
@@ -987,7 +987,7 @@ namespace ECalendarClassLibrary.Service
                         {
                             backContent = null;
                         }
-                        if (backContent != null && backContent.status == 1000)
+                        if (backContent != null && backContent.status == (int)ConstBase.ResponseType.OK)
                         {
                             args.IsSuccess = true;
                             // Status 1000 marks the round successful even when the rest of the

@@ -76,7 +76,7 @@ namespace ECalendarClassLibrary.Service
                         ThemeResponseViewModel themeResponseList = parser.ParserThemeXML(e.Result);
                         // Only status 1000 counts as success; any other status is reported with
                         // the same message as a network error.
-                        if (themeResponseList.status == 1000)
+                        if (themeResponseList.status == (int)Helper.ConstBase.ResponseType.OK)
                         {
                             // Asking for a page past pageTotal, or getting an empty page, is
                             // reported as having no more themes, and IsSuccess stays false.
@@ -138,7 +138,7 @@ namespace ECalendarClassLibrary.Service
                         Helper.XMLParser parser = new ECalendarClassLibrary.Helper.XMLParser();
                         Ad4MydayViewModel responseMydayList = parser.ParserAd4MydayXML(e.Result);
 
-                        if (responseMydayList.status == 1000)
+                        if (responseMydayList.status == (int)Helper.ConstBase.ResponseType.OK)
                         {
                             callEvent.IsSuccess = true;
                             // On success Message holds the raw XML response as well as the parsed
