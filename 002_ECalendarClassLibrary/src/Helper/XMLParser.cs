@@ -551,10 +551,10 @@ namespace ECalendarClassLibrary.Helper
                 }
 
                 var items = softlist.Elements("soft");
-                Ad4CorInsettingViewModel tmpmodel = null;
+                Ad4CorInsettingViewModel ad = null;
                 foreach (var item in items)
                 {
-                    tmpmodel = new Ad4CorInsettingViewModel
+                    ad = new Ad4CorInsettingViewModel
                     {
                         title = item.Element("title").Value,
                         icon = item.Element("icon").Value,
@@ -563,7 +563,7 @@ namespace ECalendarClassLibrary.Helper
                         des = item.Element("des").Value
                     };
 
-                    model.Add(tmpmodel);
+                    model.Add(ad);
                 }
 
                 return model;

@@ -17,7 +17,6 @@ namespace ECalendarClassLibrary.Service
         private string EPID = "YOUR_EPID";
 
         private static string DeviceID;
-        private static PostClient.DownloadStringCompletedHandler dp;
 
         private string RequestWrong = "网络获取失败，您现在看到的是本地已下载的主题";
 
