@@ -73,7 +73,7 @@ namespace ECalendar.Common
                 // or CnDay directly does not change DateTime.
                 var nongliManager = new EtouchFun.CnNongLiManager();
                 int[] cn = nongliManager.calGongliToNongli(_dateTime.Year, _dateTime.Month, _dateTime.Day);
-                _cnyear = Convert.ToInt32(cn[0]);
+                _cnyear = cn[0];
                 _cnday = cn[2];
                 _cnmonth = cn[1];
             }

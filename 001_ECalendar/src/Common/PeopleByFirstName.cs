@@ -22,10 +22,8 @@ namespace ECalendar.Common
         public PeopleByFirstName(List<Person> list)
             : base()
         {
-            var list2 = list;
-            // Sorts the caller's list in place, since list2 is the same reference. Each group
-            // therefore fills in first-name order.
-            list2.Sort(Person.CompareByFirstName);
+            // Sorts the caller's list in place. Each group therefore fills in first-name order.
+            list.Sort(Person.CompareByFirstName);
             Dictionary<string, PeopleInGroup> peopleGroup = new Dictionary<string, PeopleInGroup>();
             // Create the base grouping
             foreach (char groupKey in Groups)
@@ -41,7 +39,7 @@ namespace ECalendar.Common
             peopleGroup[GlobeGroupKey] = globeGroup;
 
             // Add each person to its appropriate group depending on first name letter
-            foreach(var person in list2)
+            foreach(var person in list)
             {
                 // GetFirstNameKey must return one of those 28 keys. Any other key throws
                 // KeyNotFoundException.

@@ -24,9 +24,9 @@ namespace ECalendar.Common
             // -1 removes every reminder. Rebuilding from empty keeps stale alarms from holding
             // slots under the 50-reminder limit.
             RemoveReminders(-1);
-            string r;
-            if (IsolatedStorageSettings.ApplicationSettings.TryGetValue("SystemReminders", out r) &&
-                r.Equals("On"))
+            string systemReminders;
+            if (IsolatedStorageSettings.ApplicationSettings.TryGetValue("SystemReminders", out systemReminders) &&
+                systemReminders.Equals("On"))
             {
                 // System reminders are added before user reminders, so when the limit is reached,
                 // festivals get slots first.
@@ -57,11 +57,11 @@ namespace ECalendar.Common
             }
             // 1003 entries show age in full years and 1004 entries show anniversary years, both
             // taken from jiangeYears.
-            if (model.catId == 1003)
+            if (model.catId == ConstBase.CatIdBirthday)
             {
                 strTitle += "  " + model.jiangeYears + "周岁";
             }
-            else if (model.catId == 1004)
+            else if (model.catId == ConstBase.CatIdAnniversary)
             {
                 strTitle += "  " + model.jiangeYears + "周年";
             }
@@ -145,17 +145,17 @@ namespace ECalendar.Common
         /// </summary>
         public void RemoveReminders(int contentID)
         {
-            var enumerable = ScheduledActionService.GetActions<Reminder>();
+            var reminders = ScheduledActionService.GetActions<Reminder>();
             switch (contentID)
             {
                 case -1:
-                    foreach (var reminder in enumerable)
+                    foreach (var reminder in reminders)
                     {
                         ScheduledActionService.Remove(reminder.Name);
                     }
                     break;
                 case -2:
-                    foreach (var reminder in enumerable)
+                    foreach (var reminder in reminders)
                     {
                         if (!reminder.Name.Contains("W99L"))
                         {
@@ -164,7 +164,7 @@ namespace ECalendar.Common
                     }
                     break;
                 case -3:
-                    foreach (var reminder in enumerable)
+                    foreach (var reminder in reminders)
                     {
                         if (reminder.Name.Contains("W99L"))
                         {
@@ -176,7 +176,7 @@ namespace ECalendar.Common
                     // This is a substring match, so id 1 also matches names such as "Z11W…". The
                     // "W" right after the id keeps "Z1W" from matching "Z12W".
                     string NameBase = "Z" + contentID + "W";
-                    foreach (var reminder in enumerable)
+                    foreach (var reminder in reminders)
                     {
                         if (reminder.Name.Contains(NameBase))
                         {
@@ -239,7 +239,7 @@ namespace ECalendar.Common
                     // Lunar dates are converted to solar dates because the reminder needs a real
                     // calendar time.
                     int[] gongliDate = timerHelper.cnlm.nongliToGongli(model.reachYear, model.reachMonth, model.reachDay, false);
-                    systemRemindTime = new DateTime(Convert.ToInt32(gongliDate[0]), Convert.ToInt32(gongliDate[1]), Convert.ToInt32(gongliDate[2]), item.shour, item.sminute, 0);
+                    systemRemindTime = new DateTime(gongliDate[0], gongliDate[1], gongliDate[2], item.shour, item.sminute, 0);
                 }
                 else
                 {
@@ -302,16 +302,16 @@ namespace ECalendar.Common
         }
         private ContentItem CreateFestivalInstance()
         {
-            ContentItem item2 = new ContentItem();
-            item2.isRing = 1;
+            ContentItem item = new ContentItem();
+            item.isRing = 1;
             // 999 falls outside every query range, but AddSystemReminders rewrites catId to 99
             // anyway.
-            item2.catId = 999L;
-            item2.shour = 10;
-            item2.isNormal = 1;
-            item2.syear = DateTime.Now.Year;
-            item2.lineType = 2;
-            return item2;
+            item.catId = 999L;
+            item.shour = 10;
+            item.isNormal = 1;
+            item.syear = DateTime.Now.Year;
+            item.lineType = (int)ConstBase.ContentType.FESTIVAL;
+            return item;
         }
         private void JudgeXFestival(ContentItem item, List<ContentItem> list)
         {
@@ -334,7 +334,7 @@ namespace ECalendar.Common
             int nextmonth = DateTime.Now.AddMonths(1).Month;
             var ctx = InstanceHelper.GetUserDataContext();
             var query = from c in ctx.Contents
-                        where (c.id > 53 && c.isRing == 1 && (c.catId >= 1000 || c.catId < 0) && ((c.isNormal == 0 && ((c.sdate > nday && c.smonth == nmonth) || c.smonth == nnextmonth)) || (c.isNormal == 1 && ((c.sdate > DateTime.Now.Day && c.smonth == DateTime.Now.Month) || c.smonth == nextmonth))))
+                        where (c.id > ConstBase.PROSTART && c.isRing == 1 && (c.catId >= 1000 || c.catId < 0) && ((c.isNormal == 0 && ((c.sdate > nday && c.smonth == nmonth) || c.smonth == nnextmonth)) || (c.isNormal == 1 && ((c.sdate > DateTime.Now.Day && c.smonth == DateTime.Now.Month) || c.smonth == nextmonth))))
                         select new { c.catId, c.cycle, c.cycleWeek, c.id, c.isNormal, c.isTop, c.syear, c.smonth, c.sdate, c.shour, c.sminute, c.title, c.note, c.advance };
             List<ContentItem> list = (from c in query.ToList()
                                       select new ContentItem
