@@ -113,28 +113,28 @@ namespace ECalendar.Common
         {
             // The title uses a copy with the opposite calendar flag, so it shows the other
             // calendar's form of the selected date.
-            CalendarDateItem item2 = new CalendarDateItem(!item.isNongli);
-            item2.DateTime=item.DateTime;
-            tb_date.ContentTitle = item2.ValueString + " " + item2.DayStr;
+            CalendarDateItem otherItem = new CalendarDateItem(!item.isNongli);
+            otherItem.DateTime=item.DateTime;
+            tb_date.ContentTitle = otherItem.ValueString + " " + otherItem.DayStr;
         }
             
         private void ToggleSwitch_Unchecked(object sender, RoutedEventArgs e)
         {
             toggleSwitch.Content = "公历";
-            CalendarDateItem jz = new CalendarDateItem(false);
+            CalendarDateItem solarItem = new CalendarDateItem(false);
             // Rebuilds a date-only item from the day wheel's current selection, so switching
             // calendars keeps the date and drops the time of day.
-            DateTime temp1 = ((CalendarDateItem)selector_day.DataSource.SelectedItem).DateTime;
-            jz.DateTime = new DateTime(temp1.Year, temp1.Month, temp1.Day);
-            InitDataSource(jz, false);
+            DateTime selectedDate = ((CalendarDateItem)selector_day.DataSource.SelectedItem).DateTime;
+            solarItem.DateTime = new DateTime(selectedDate.Year, selectedDate.Month, selectedDate.Day);
+            InitDataSource(solarItem, false);
         }
         private void ToggleSwitch_Checked(object sender, RoutedEventArgs e)
         {
             toggleSwitch.Content = "农历";
-            CalendarDateItem nl = new CalendarDateItem(true);
-            DateTime temp1 = ((CalendarDateItem)selector_day.DataSource.SelectedItem).DateTime;
-            nl.DateTime = new DateTime(temp1.Year, temp1.Month, temp1.Day);
-            InitDataSource(nl, true);
+            CalendarDateItem lunarItem = new CalendarDateItem(true);
+            DateTime selectedDate = ((CalendarDateItem)selector_day.DataSource.SelectedItem).DateTime;
+            lunarItem.DateTime = new DateTime(selectedDate.Year, selectedDate.Month, selectedDate.Day);
+            InitDataSource(lunarItem, true);
         }
         private void OnDataSourceSelectionChanged(object sender,
             SelectionChangedEventArgs e)

@@ -145,7 +145,7 @@ namespace ECalendar.Common
                 // The false argument is passed for the leap-month flag, so a leap month steps to
                 // the ordinary month of that number.
                 var cn = new EtouchFun.CnNongLiManager().nongliToGongli(cnyear, sel.CnMonth, cnday, false);
-                selectedDate.DateTime = new DateTime(cn[0], Convert.ToInt32(cn[1]), Convert.ToInt32(cn[2]));
+                selectedDate.DateTime = new DateTime(cn[0], cn[1], cn[2]);
                 return selectedDate;
             }
             else

@@ -22,12 +22,12 @@ namespace ECalendar.Common
         protected override object GetRelativeTo(object relativeDate, int delta)
         {
             TimeStr item = relativeDate as TimeStr;
-            int days = 60;
+            int minutes = 60;
             // Minute 0 with -1 gives 59, and 59 with +1 gives 0. The hour is never carried, so
             // wrapping leaves it unchanged.
-            int day = (days + item.Minute + delta) % days;
+            int minute = (minutes + item.Minute + delta) % minutes;
 
-            return new TimeStr(item.Hour,day);
+            return new TimeStr(item.Hour,minute);
         }
     }
 }

@@ -61,10 +61,10 @@ namespace ECalendar.Common
         /// </summary>
         void DataSource_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            LoopingDataSourceBase ldsb = (LoopingDataSourceBase)sender;
+            LoopingDataSourceBase dataSource = (LoopingDataSourceBase)sender;
 
-            ls_HourSelector.DataSource.SelectedItem = ldsb.SelectedItem;
-            ls_MinuteSelector.DataSource.SelectedItem = ldsb.SelectedItem;
+            ls_HourSelector.DataSource.SelectedItem = dataSource.SelectedItem;
+            ls_MinuteSelector.DataSource.SelectedItem = dataSource.SelectedItem;
         }
 
         public int Hour

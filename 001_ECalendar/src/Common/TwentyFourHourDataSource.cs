@@ -26,12 +26,12 @@ namespace ECalendar.Common
         {
             // Expects a TimeStr. Any other item leaves item null.
             TimeStr item = relativeDate as TimeStr;
-            int days = 24;
+            int hours = 24;
             // Adding 24 keeps the sum non-negative: hour 0 with -1 gives 23, and 23 with +1 gives
             // 0. The minute is kept.
-            int day = (days + item.Hour + delta) % days;
+            int hour = (hours + item.Hour + delta) % hours;
 
-            return new TimeStr(day,item.Minute);
+            return new TimeStr(hour,item.Minute);
         }
     }
 }
