@@ -69,8 +69,8 @@ namespace ECalendar
                 // like an expired window: reset, then restamp today.
                 try
                 {
-                    var timeSpan = startTime.Split('-');
-                    time = new DateTime(Convert.ToInt32(timeSpan[0]), Convert.ToInt32(timeSpan[1]), Convert.ToInt32(timeSpan[2]));
+                    var dateParts = startTime.Split('-');
+                    time = new DateTime(Convert.ToInt32(dateParts[0]), Convert.ToInt32(dateParts[1]), Convert.ToInt32(dateParts[2]));
                 }
                 catch
                 {
@@ -208,7 +208,7 @@ namespace ECalendar
         private void InitDefaultThemeOpacity()
         {
             (this.Resources["AppContentBackColor"] as SolidColorBrush).Opacity = 0.3;
-            IsolatedStorageSettings.ApplicationSettings["AppThemeOpacity"] = (double)0.3;
+            IsolatedStorageSettings.ApplicationSettings["AppThemeOpacity"] = 0.3;
             IsolatedStorageSettings.ApplicationSettings.Save();
         }
         #endregion
