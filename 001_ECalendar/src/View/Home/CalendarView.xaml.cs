@@ -63,7 +63,6 @@ namespace ECalendar.View.Home
         public CalendarView()
         {
             InitializeComponent();
-            var list = ShellTile.ActiveTiles.ToList<ShellTile>();
             #region 首次启动加载
             FirstStart();
             #endregion
@@ -239,15 +238,15 @@ namespace ECalendar.View.Home
             var context_user = InstanceHelper.GetUserDataContext();
             // Counts cover only ids above PROSTART that are unsynced (isSyn == 0) and not deleted,
             // one count per line type. A zero count shows an empty badge.
-            var count=context_user.Contents.Count(w => w.id > ConstBase.PROSTART && w.lineType == (int)ConstBase.ContentType.NOTE && w.isSyn == 0 && w.flag!= (int)ConstBase.SyncFlag.D);
+            var noteCount=context_user.Contents.Count(w => w.id > ConstBase.PROSTART && w.lineType == (int)ConstBase.ContentType.NOTE && w.isSyn == 0 && w.flag!= (int)ConstBase.SyncFlag.D);
 
-            var count1=context_user.Contents.Count(w => w.id > ConstBase.PROSTART && w.lineType == (int)ConstBase.ContentType.FESTIVAL && w.isSyn == 0 && w.flag != (int)ConstBase.SyncFlag.D);
+            var festivalCount=context_user.Contents.Count(w => w.id > ConstBase.PROSTART && w.lineType == (int)ConstBase.ContentType.FESTIVAL && w.isSyn == 0 && w.flag != (int)ConstBase.SyncFlag.D);
             
-            var count2=context_user.Contents.Count(w => w.id > ConstBase.PROSTART && w.lineType == (int)ConstBase.ContentType.EVENT && w.isSyn == 0 && w.flag != (int)ConstBase.SyncFlag.D);
+            var eventCount=context_user.Contents.Count(w => w.id > ConstBase.PROSTART && w.lineType == (int)ConstBase.ContentType.EVENT && w.isSyn == 0 && w.flag != (int)ConstBase.SyncFlag.D);
             
-            txt_unSynNoteNum.Text = count > 0 ? count.ToString() : "";
-            txt_unSynFestNum.Text = count1 > 0 ? count1.ToString() : "";
-            txt_unSynScheNum.Text = count2 > 0 ? count2.ToString() : "";
+            txt_unSynNoteNum.Text = noteCount > 0 ? noteCount.ToString() : "";
+            txt_unSynFestNum.Text = festivalCount > 0 ? festivalCount.ToString() : "";
+            txt_unSynScheNum.Text = eventCount > 0 ? eventCount.ToString() : "";
         }
         private void InitWeather()
         {
@@ -372,9 +371,9 @@ namespace ECalendar.View.Home
                                     var tile = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.OriginalString.Contains("View/Weather/WeatherView.xaml?citykey="+city.CityKey));
                                     if (tile != null)
                                     {
-                                        var u = new XMLParser().ParserWeatherXMLForTile(e.Message);
-                                        TileHelper h = new TileHelper();
-                                        h.UpdateWeatherTile(tile, u);
+                                        var tileWeather = new XMLParser().ParserWeatherXMLForTile(e.Message);
+                                        TileHelper tileHelper = new TileHelper();
+                                        tileHelper.UpdateWeatherTile(tile, tileWeather);
                                     }
                                 });
                             }
@@ -401,14 +400,13 @@ namespace ECalendar.View.Home
         {
             progress_weather.Visibility = Visibility.Collapsed;
             var etouchTools=new EtouchTools();
-            var temp= etouchTools.GetNumbersFromString(weatherViewModel.fengli);
+            var fengli= etouchTools.GetNumbersFromString(weatherViewModel.fengli);
             // 1000 is the value used for missing data. Wind shows 0 and temperature shows blank in
             // that case.
-            txt_fengli.Text = (temp == 1000 ? 0 : temp) + "mph";
+            txt_fengli.Text = (fengli == 1000 ? 0 : fengli) + "mph";
             txt_shidu.Text = weatherViewModel.shidu;
             txt_wendu.Text =  weatherViewModel.wendu==1000?"":weatherViewModel.wendu.ToString();
-            DateTime dt1 = DateTime.Now;
-            DateTime currentTime = new DateTime(dt1.Year, DateTime.Now.Month, DateTime.Now.Day);
+            DateTime currentTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day);
             // The forecast is padded to 5 entries with placeholder days (high and low 1000),
             // because the code below reads indexes 0 through 4. A placeholder's date is today plus
             // i - 1.
@@ -418,7 +416,7 @@ namespace ECalendar.View.Home
                 {
                     DateTime date = currentTime.AddDays(i - 1);
                     var day = new ECalendarClassLibrary.ViewModel.Weather();
-                    day.date = string.Format("{0}日{1}",date.Day,ConstBase.WEEKDAYSINCH[(int)date.DayOfWeek]); ;
+                    day.date = string.Format("{0}日{1}",date.Day,ConstBase.WEEKDAYSINCH[(int)date.DayOfWeek]);
                     day.high = 1000;
                     day.low = 1000;
                     weatherViewModel.forecast.Add(day);
@@ -600,9 +598,9 @@ namespace ECalendar.View.Home
                 }
                 else
                 {
-                    contentvm = dayEvent.Where(w => w.lineType == 2).FirstOrDefault();
+                    contentvm = dayEvent.Where(w => w.lineType == (int)ConstBase.ContentType.FESTIVAL).FirstOrDefault();
                 }
-                scheduleCount = dayEvent.Where(w => w.lineType == 3).Count();
+                scheduleCount = dayEvent.Where(w => w.lineType == (int)ConstBase.ContentType.EVENT).Count();
                 if (scheduleCount > 0)
                 {
                     var border = new Border();
@@ -625,12 +623,12 @@ namespace ECalendar.View.Home
                 // Titles are cut to 4 characters to fit the day cell.
                 title2.Text = contentvm.title.Length > 4 ? contentvm.title.Substring(0, 4) : contentvm.title;
                 
-                if (contentvm.catId == 1005L)
+                if (contentvm.catId == ConstBase.CatIdCountdown)
                 {
                     title2.Style = this.Resources["DaoshuriStyle"] as Style;
                 }
                 //人物生日
-                else if (contentvm.catId == 1004L || contentvm.catId == 1003L)
+                else if (contentvm.catId == ConstBase.CatIdAnniversary || contentvm.catId == ConstBase.CatIdBirthday)
                 {
                     title2.Style = this.Resources["ShengriStyle"] as Style;
                 }
@@ -731,7 +729,7 @@ namespace ECalendar.View.Home
                 {
                     id = -2,
                     catId = 999L,
-                    lineType = 2,
+                    lineType = (int)ConstBase.ContentType.FESTIVAL,
                     leftDaysCompare = motherDay,
                     title = "母亲节",
                     time = EtouchTools.ConverDateTimeToJavaMilliSecond(DateTime.Now),
@@ -746,7 +744,7 @@ namespace ECalendar.View.Home
                     id = -3,
                     catId = 999L,
                     title = "父亲节",
-                    lineType = 2,
+                    lineType = (int)ConstBase.ContentType.FESTIVAL,
                     leftDaysCompare = fatherDay,
                     time = EtouchTools.ConverDateTimeToJavaMilliSecond(DateTime.Now),
                     cycleDisplay = fatherDay.ToString()
@@ -760,7 +758,7 @@ namespace ECalendar.View.Home
                     id = -1,
                     catId = 999L,
                     title = "复活节",
-                    lineType = 2,
+                    lineType = (int)ConstBase.ContentType.FESTIVAL,
                     leftDaysCompare = easterDay,
                     time = EtouchTools.ConverDateTimeToJavaMilliSecond(DateTime.Now),
                     cycleDisplay = easterDay.ToString()
@@ -774,7 +772,7 @@ namespace ECalendar.View.Home
                     id = -4,
                     catId = 999L,
                     title = "感恩节",
-                    lineType = 2,
+                    lineType = (int)ConstBase.ContentType.FESTIVAL,
                     leftDaysCompare = thanksDay,
                     time = EtouchTools.ConverDateTimeToJavaMilliSecond(DateTime.Now),
                     cycleDisplay = thanksDay.ToString()
@@ -953,12 +951,12 @@ namespace ECalendar.View.Home
             {
 
                 SetOneMonthView();
-                ReminderHelper r = new ReminderHelper();
+                ReminderHelper reminderHelper = new ReminderHelper();
                 // After a successful sync the month is redrawn and reminders are rebuilt.
                 // Reminders of type -2 are removed first, then non-system reminders are added
                 // back.
-                r.RemoveReminders(-2);
-                r.AddRemindersExceptSys();
+                reminderHelper.RemoveReminders(-2);
+                reminderHelper.AddRemindersExceptSys();
             }
             InitDataNum();
 

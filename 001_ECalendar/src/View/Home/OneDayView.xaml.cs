@@ -78,7 +78,7 @@ namespace ECalendar.View.Home
                     jieqi),
                 JiaVisible = holiday == 2 ? 1 : 0,
                 BanVisible = holiday == 1 ? 1 : 0,
-                ScheduleVisible = events.Any(w => w.lineType == 3) ? 1 : 0
+                ScheduleVisible = events.Any(w => w.lineType == (int)ConstBase.ContentType.EVENT) ? 1 : 0
             };
             txt_top_yearAndMonth.Text = currentDate.ToString("yyyy年MM月");
             sp_DayHeader.DataContext = day;
@@ -91,7 +91,7 @@ namespace ECalendar.View.Home
             // The ids are the ones Festival/DetailView and ReminderHelper give these festivals.
             if (day == currentDate.Day)
             {
-                events.Add(new ContentViewModel() { id = id, catId = 999L, lineType = 2, title = title, reachHour = 10 });
+                events.Add(new ContentViewModel() { id = id, catId = 999L, lineType = (int)ConstBase.ContentType.FESTIVAL, title = title, reachHour = 10 });
             }
         }
 
@@ -101,7 +101,7 @@ namespace ECalendar.View.Home
             if (item != null)
             {
                 // Schedules open their own detail page; every other item the festival one.
-                string page = item.lineType == 3 ? "/View/Schedule/DetailView.xaml?id=" : "/View/Festival/DetailView.xaml?id=";
+                string page = item.lineType == (int)ConstBase.ContentType.EVENT ? "/View/Schedule/DetailView.xaml?id=" : "/View/Festival/DetailView.xaml?id=";
                 NavigationService.Navigate(new Uri(page + item.id, UriKind.Relative));
             }
         }
