@@ -52,7 +52,7 @@ namespace ECalendar.View.Schedule
                 // unsynced instead of just saved; local-only rows are saved as is.
                 if (currentSchedule.sid != 0)//更改同步字段
                 {
-                    currentSchedule.flag = 6;
+                    currentSchedule.flag = (int)ConstBase.SyncFlag.E;
                     currentSchedule.isSyn = 0;
                 }
                 // Saved before the reminder is touched, so the stored isRing matches what the
@@ -68,8 +68,8 @@ namespace ECalendar.View.Schedule
                 {
                     // Today at midnight is passed as the reference date, so the reach time is
                     // worked out from the start of the current day.
-                    TimerHelper t = new TimerHelper(new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day));
-                    rmhelper.AddSingleReminder(t.CaculateReachTime(currentSchedule), "", currentSchedule.isNormal, currentSchedule.shour, currentSchedule.sminute);
+                    TimerHelper timerHelper = new TimerHelper(new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day));
+                    rmhelper.AddSingleReminder(timerHelper.CaculateReachTime(currentSchedule), "", currentSchedule.isNormal, currentSchedule.shour, currentSchedule.sminute);
                 }
             }
 
@@ -99,8 +99,7 @@ namespace ECalendar.View.Schedule
                 // month list and the reminders read it.
                 int[] rs1 = cnobj.nongliToGongli(currentSchedule.syear, currentSchedule.smonth, currentSchedule.sdate,
                      false);
-                int[] rs1_s1 = new int[] { rs1[0], rs1[1], rs1[2] };
-                DateTime ds1 = new DateTime(rs1_s1[0], rs1_s1[1], rs1_s1[2], currentSchedule.shour, currentSchedule.sminute, 0);
+                DateTime ds1 = new DateTime(rs1[0], rs1[1], rs1[2], currentSchedule.shour, currentSchedule.sminute, 0);
                 CalendarDateItem cdItem1 = new CalendarDateItem(true);
                 cdItem1.DateTime = ds1;
                 tb_Start.Text = string.Format("开始 {0} {1} {2}", cdItem1.ValueString, ConstBase.WEEKDAYSINCH[(int)cdItem1.DateTime.DayOfWeek], cdItem1.DateTime.ToString("HH:mm"));
@@ -108,8 +107,7 @@ namespace ECalendar.View.Schedule
                 // The end date is not a column; it comes from the JSON in data, so a row whose
                 // data lacks nDate fails here.
                 int[] rs2 = cnobj.nongliToGongli(sd.nDate.year, sd.nDate.month, sd.nDate.date, false);
-                int[] rs1_s2 = new int[] { rs2[0], rs2[1], rs2[2] };
-                DateTime ds2 = new DateTime(rs1_s2[0], rs1_s2[1], rs1_s2[2], sd.nDate.hour, sd.nDate.minute, 0);
+                DateTime ds2 = new DateTime(rs2[0], rs2[1], rs2[2], sd.nDate.hour, sd.nDate.minute, 0);
                 // The same item is reused, so the end text is built only after the start text has
                 // been read out.
                 cdItem1.DateTime = ds2;
@@ -157,7 +155,7 @@ namespace ECalendar.View.Schedule
                 // the deletion can still be synced; only local-only rows are deleted outright.
                 if (currentSchedule.sid != 0)
                 {
-                    currentSchedule.flag = 7;
+                    currentSchedule.flag = (int)ConstBase.SyncFlag.D;
                     currentSchedule.isSyn = 0;
                 }
                 else

@@ -149,9 +149,9 @@ namespace ECalendar.View.Schedule {
                     {
                         catId = 1000,
                         cycle = 1,
-                        flag = 5,
+                        flag = (int)ECalendarClassLibrary.Helper.ConstBase.SyncFlag.A,
                         isNormal = 1,
-                        lineType = 3,
+                        lineType = (int)ECalendarClassLibrary.Helper.ConstBase.ContentType.EVENT,
                         isRing = 1,
                         syear = ds.Year,
                         sdate = ds.Day,
@@ -428,8 +428,8 @@ namespace ECalendar.View.Schedule {
                 this.editScheduleModel.smonth = datePickerStart.CalendarDate.DateTime.Month;
                 this.editScheduleModel.sdate = datePickerStart.CalendarDate.DateTime.Day;
             }
-            this.editScheduleModel.shour = (int)this.timePickerStart.Value.Value.Hour;
-            this.editScheduleModel.sminute = (int)this.timePickerStart.Value.Value.Minute;
+            this.editScheduleModel.shour = this.timePickerStart.Value.Value.Hour;
+            this.editScheduleModel.sminute = this.timePickerStart.Value.Value.Minute;
             
             SetIsRingAdvance();
             ECalendarClassLibrary.Model.ScheduleData sd = new ECalendarClassLibrary.Model.ScheduleData()
@@ -486,7 +486,7 @@ namespace ECalendar.View.Schedule {
             {
                 if (editScheduleModel.sid != 0)
                 {
-                    editScheduleModel.flag = 6;
+                    editScheduleModel.flag = (int)ECalendarClassLibrary.Helper.ConstBase.SyncFlag.E;
                     editScheduleModel.isSyn = 0;
                 }
             }
@@ -606,8 +606,8 @@ namespace ECalendar.View.Schedule {
         }
         private void ToggleSwitch_Toggle(object sender, System.Windows.RoutedEventArgs e)
         {
-            bool b = Convert.ToBoolean((sender as Microsoft.Phone.Controls.ToggleSwitch).IsChecked);
-            this.cb1.IsChecked = this.cb2.IsChecked = this.cb3.IsChecked = this.cb4.IsChecked = this.cb5.IsChecked = this.cb6.IsChecked = this.cb7.IsChecked = b;
+            bool isChecked = Convert.ToBoolean((sender as Microsoft.Phone.Controls.ToggleSwitch).IsChecked);
+            this.cb1.IsChecked = this.cb2.IsChecked = this.cb3.IsChecked = this.cb4.IsChecked = this.cb5.IsChecked = this.cb6.IsChecked = this.cb7.IsChecked = isChecked;
         }
         private void AppBar_Click_OK(object sender, EventArgs e)
         {

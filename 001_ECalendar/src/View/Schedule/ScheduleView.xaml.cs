@@ -161,7 +161,7 @@ namespace ECalendar.View.Schedule
                 {
                     if (item.sid != 0)
                     {
-                        item.flag = 7;
+                        item.flag = (int)ConstBase.SyncFlag.D;
                         item.isSyn = 0;
                     }
                     else
@@ -220,7 +220,7 @@ namespace ECalendar.View.Schedule
             currentSelector = sender as LongListSelector;
             IEasingFunction ease = new QuadraticEase { EasingMode = EasingMode.EaseOut };
 
-            Storyboard _swivelHide = new Storyboard();
+            Storyboard _swivelShow = new Storyboard();
             var _list = e.ItemsControl;
             foreach (var item in _list.Items)
             {
@@ -237,12 +237,12 @@ namespace ECalendar.View.Schedule
                         animation.KeyFrames.Add(new EasingDoubleKeyFrame { KeyTime = TimeSpan.FromMilliseconds(85), Value = 0, EasingFunction = ease });
                         Storyboard.SetTargetProperty(animation, new PropertyPath(PlaneProjection.RotationXProperty));
                         Storyboard.SetTarget(animation, border.Projection);
-                        _swivelHide.Children.Add(animation);
+                        _swivelShow.Children.Add(animation);
                     }
 
                 }
             }
-            _swivelHide.Begin();
+            _swivelShow.Begin();
         }
 
         private void GroupViewClosing(object sender, GroupViewClosingEventArgs e)
