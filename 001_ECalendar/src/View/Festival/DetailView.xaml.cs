@@ -33,8 +33,8 @@ namespace ECalendar.View.Festival
         private bool isUpdateLeftTimeSync;
         private int isRing_old;
         private string txtRemind_old;
-        private bool isRemindChanged = false;
-        private bool isTopChanged = false;
+        private bool isRemind_old = false;
+        private bool isTop_old = false;
 
         private int leftDays;
         private int leftHours;
@@ -68,14 +68,14 @@ namespace ECalendar.View.Festival
             // Compares the toggles against their values at load (InitPage); the entry is saved
             // only when a switch moved, and isTop was already written to currentFestival by the
             // toggle handler.
-            if (toggle_Remind.IsChecked != isRemindChanged || toggle_SetTop.IsChecked != isTopChanged)
+            if (toggle_Remind.IsChecked != isRemind_old || toggle_SetTop.IsChecked != isTop_old)
             {
                 // Built-in computed festivals (catId 999) and entries never synced (sid 0) are not
                 // marked for sync; others get flag 6 with isSyn 0 so a later sync sends the
                 // change.
                 if (currentFestival.catId != 999 && currentFestival.sid != 0)
                 {
-                    currentFestival.flag = 6;
+                    currentFestival.flag = (int)ConstBase.SyncFlag.E;
                     currentFestival.isSyn = 0;
                 }
 
@@ -86,16 +86,16 @@ namespace ECalendar.View.Festival
             // recorded at page load, so flipping the switch off and on again leaves it untouched.
             if (isRing_old != currentFestival.isRing)
             {
-                ReminderHelper reminder = new ReminderHelper();
+                ReminderHelper reminderHelper = new ReminderHelper();
                 if (currentFestival.isRing == 0)
                 {
-                    reminder.RemoveReminders(currentFestival.id);
+                    reminderHelper.RemoveReminders(currentFestival.id);
                 }
                 else
                 {
                     // Uses viewModel from CaculateReachTime, so the reminder targets the next
                     // computed occurrence.
-                    reminder.AddSingleReminder(viewModel, currentFestival.note, currentFestival.isNormal, currentFestival.shour, currentFestival.sminute);
+                    reminderHelper.AddSingleReminder(viewModel, currentFestival.note, currentFestival.isNormal, currentFestival.shour, currentFestival.sminute);
                 }
             }
 
@@ -112,8 +112,8 @@ namespace ECalendar.View.Festival
 
             // The values at load: OnNavigatedFrom compares the switches with them.
             isRing_old = currentFestival.isRing;
-            isRemindChanged = currentFestival.isRing == 1;
-            isTopChanged = currentFestival.isTop;
+            isRemind_old = currentFestival.isRing == 1;
+            isTop_old = currentFestival.isTop;
             // The lead-time label follows the entry's list: countdowns use the schedule names.
             txtRemind_old = currentFestival.catId >= ConstBase.CatIdCountdown
                 ? Enum.GetName(typeof(ConstBase.RemindeAdvanceC), currentFestival.advance)
@@ -160,7 +160,7 @@ namespace ECalendar.View.Festival
                 currentFestival.syear = DateTime.Now.Year;
                 currentFestival.isNormal = 1;
                 currentFestival.isRing = 1;
-                currentFestival.lineType = 2;
+                currentFestival.lineType = (int)ConstBase.ContentType.FESTIVAL;
                 currentFestival.shour = 10;
 
                 EtouchTools tools = new EtouchTools();
@@ -435,7 +435,7 @@ namespace ECalendar.View.Festival
                 // server; entries never synced are removed from the local database directly.
                 if (currentFestival.sid != 0)
                 {
-                    currentFestival.flag = 7;
+                    currentFestival.flag = (int)ConstBase.SyncFlag.D;
                     currentFestival.isSyn = 0;
                 }
                 else
@@ -454,8 +454,8 @@ namespace ECalendar.View.Festival
                     rHelper.RemoveReminders(currentFestival.id);
                 }
                 isRing_old = currentFestival.isRing;
-                isRemindChanged = toggle_Remind.IsChecked == true;
-                isTopChanged = toggle_SetTop.IsChecked == true;
+                isRemind_old = toggle_Remind.IsChecked == true;
+                isTop_old = toggle_SetTop.IsChecked == true;
 
                 NavigationService.GoBack();
             }

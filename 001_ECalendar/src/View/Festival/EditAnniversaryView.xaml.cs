@@ -112,15 +112,15 @@ namespace ECalendar.View.Festival
                 if (currentId == 0 || editFestModel == null)
                     editFestModel = new ContentItem
                     {
-                        catId = 1004,
+                        catId = ConstBase.CatIdAnniversary,
                         syear = DateTime.Now.Year,
                         sdate = DateTime.Now.Day,
                         smonth = DateTime.Now.Month,
                         shour = 10,
                         cycle = 1,
-                        flag = 5,
+                        flag = (int)ConstBase.SyncFlag.A,
                         isNormal = 1,
-                        lineType = 2,
+                        lineType = (int)ConstBase.ContentType.FESTIVAL,
                         isRing = 1
                     };
             }
@@ -147,7 +147,7 @@ namespace ECalendar.View.Festival
                     // The stored lunar month carries no leap flag, so it is the ordinary month,
                     // as TimerHelper reads it.
                     int[] ss = cn.nongliToGongli(editFestModel.syear, editFestModel.smonth, editFestModel.sdate, false);
-                    cdi.DateTime = new DateTime(Convert.ToInt32(ss[0]), Convert.ToInt32(ss[1]), Convert.ToInt32(ss[2]), editFestModel.shour, editFestModel.sminute, 0);
+                    cdi.DateTime = new DateTime(ss[0], ss[1], ss[2], editFestModel.shour, editFestModel.sminute, 0);
                 }
                 else
                 {
@@ -308,14 +308,14 @@ namespace ECalendar.View.Festival
             string cycleBinary = Convert.ToString(cycleWeek, 2);//convert to binary string
             while (cycleBinary.Length < 7)
                 cycleBinary = "0" + cycleBinary;
-            char[] cycle = cycleBinary.ToCharArray();
-            cb1.IsChecked = cycle[0] == '1';
-            cb2.IsChecked = cycle[1] == '1';
-            cb3.IsChecked = cycle[2] == '1';
-            cb4.IsChecked = cycle[3] == '1';
-            cb5.IsChecked = cycle[4] == '1';
-            cb6.IsChecked = cycle[5] == '1';
-            cb7.IsChecked = cycle[6] == '1';
+            char[] weekDays = cycleBinary.ToCharArray();
+            cb1.IsChecked = weekDays[0] == '1';
+            cb2.IsChecked = weekDays[1] == '1';
+            cb3.IsChecked = weekDays[2] == '1';
+            cb4.IsChecked = weekDays[3] == '1';
+            cb5.IsChecked = weekDays[4] == '1';
+            cb6.IsChecked = weekDays[5] == '1';
+            cb7.IsChecked = weekDays[6] == '1';
         }
 
         /// <summary>
@@ -403,7 +403,7 @@ namespace ECalendar.View.Festival
                 //if this item is synchoronized
                 if (editFestModel.sid != 0)
                 {
-                    editFestModel.flag = 6;
+                    editFestModel.flag = (int)ConstBase.SyncFlag.E;
                     editFestModel.isSyn = 0;
                 }
             }
@@ -417,9 +417,9 @@ namespace ECalendar.View.Festival
             // off be removed, while entries that never rang are left alone.
             if (editFestModel.isRing == 1)
             {
-                TimerHelper time = new TimerHelper(new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day));
+                TimerHelper timerHelper = new TimerHelper(new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day));
                 ReminderHelper rh = new ReminderHelper();
-                rh.AddSingleReminder(time.CaculateReachTime(editFestModel), "", editFestModel.isNormal,
+                rh.AddSingleReminder(timerHelper.CaculateReachTime(editFestModel), "", editFestModel.isNormal,
                     editFestModel.shour, editFestModel.sminute);
             }
             else if (isRing_old == 1)

@@ -97,11 +97,11 @@ namespace ECalendar.View.Festival
             {
                 editFestModel = new ContentItem()
                 {
-                    catId = 1003,
+                    catId = ConstBase.CatIdBirthday,
                     cycle = 1,
-                    flag = 5,
+                    flag = (int)ConstBase.SyncFlag.A,
                     isNormal = 1,
-                    lineType = 2,
+                    lineType = (int)ConstBase.ContentType.FESTIVAL,
                     isRing = 1,
                     syear = System.DateTime.Now.Year,
                     sdate = System.DateTime.Now.Day,
@@ -233,7 +233,7 @@ namespace ECalendar.View.Festival
                 //update云账户数据条目修改标志
                 if (editFestModel.sid != 0)
                 {
-                    editFestModel.flag = 6;
+                    editFestModel.flag = (int)ConstBase.SyncFlag.E;
                     editFestModel.isSyn = 0;
                 }
             }
@@ -242,10 +242,9 @@ namespace ECalendar.View.Festival
             udContext.SubmitChanges();
             if (editFestModel.isRing == 1)
             {
-                DateTime todayBir = DateTime.Now;
                 // The base date is today at midnight. The next occurrence of the birthday is
                 // computed from it.
-                TimerHelper th = new TimerHelper(new DateTime(todayBir.Year, DateTime.Now.Month, DateTime.Now.Day));
+                TimerHelper th = new TimerHelper(new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day));
                 ReminderHelper rh = new ReminderHelper();
                 rh.AddSingleReminder(th.CaculateReachTime(editFestModel), "", editFestModel.isNormal, editFestModel.shour, editFestModel.sminute);
             }

@@ -113,13 +113,13 @@ namespace ECalendar.View.Festival
             {
                 editFestModel = new ContentItem()
                 {
-                    catId = 1005,//倒数日分类
+                    catId = ConstBase.CatIdCountdown,//倒数日分类
 
                     cycle = 1,
 
-                    flag = 5,
+                    flag = (int)ConstBase.SyncFlag.A,
                     isNormal = 1,
-                    lineType = 2,
+                    lineType = (int)ConstBase.ContentType.FESTIVAL,
                     isRing = 1,
 
                     syear = DateTime.Now.Year,
@@ -158,7 +158,7 @@ namespace ECalendar.View.Festival
                     // picker; the stored month carries no leap flag, so it is the ordinary month,
                     // as TimerHelper reads it.
                     int[] dtr = cnNongli.nongliToGongli(editFestModel.syear, editFestModel.smonth, editFestModel.sdate, false);
-                    cdi.DateTime = new DateTime(dtr[0], Convert.ToInt32(dtr[1]), Convert.ToInt32(dtr[2]));
+                    cdi.DateTime = new DateTime(dtr[0], dtr[1], dtr[2]);
 
                 }
                 else if (editFestModel.isNormal == 1)
@@ -386,7 +386,7 @@ namespace ECalendar.View.Festival
                 // uploads the change; rows never synced keep their flag.
                 if (editFestModel.sid != 0)
                 {
-                    editFestModel.flag = 6;
+                    editFestModel.flag = (int)ConstBase.SyncFlag.E;
                     editFestModel.isSyn = 0;
                 }
             }
@@ -395,9 +395,8 @@ namespace ECalendar.View.Festival
             udContext.SubmitChanges();
             if (editFestModel.isRing == 1)
             {
-                DateTime now = DateTime.Now;
                 // The reach time is measured from the start of today, not the current moment.
-                TimerHelper th = new TimerHelper(new DateTime(now.Year, DateTime.Now.Month, DateTime.Now.Day));
+                TimerHelper th = new TimerHelper(new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day));
                 ReminderHelper reminder = new ReminderHelper();
                 reminder.AddSingleReminder(th.CaculateReachTime(editFestModel), "", editFestModel.isNormal, editFestModel.shour, editFestModel.sminute);
             }
@@ -481,8 +480,8 @@ namespace ECalendar.View.Festival
         private void ToggleSwitch_Toggle(object sender, RoutedEventArgs e)
         {
             // An indeterminate toggle counts as off.
-            bool flag = ((ToggleSwitch)sender).IsChecked ?? false;
-            this.cb1.IsChecked = this.cb2.IsChecked = this.cb3.IsChecked = this.cb4.IsChecked = this.cb5.IsChecked = this.cb6.IsChecked = this.cb7.IsChecked = flag;
+            bool isChecked = ((ToggleSwitch)sender).IsChecked ?? false;
+            this.cb1.IsChecked = this.cb2.IsChecked = this.cb3.IsChecked = this.cb4.IsChecked = this.cb5.IsChecked = this.cb6.IsChecked = this.cb7.IsChecked = isChecked;
         }
         //确定
         private void AppBar_Click_OK(object sender, EventArgs e)

@@ -104,7 +104,7 @@ namespace ECalendar.View.Festival
         {
             // Only user entries are listed: category ids above 999, lineType 2, and not flagged 7,
             // since flag 7 marks a deletion that is still waiting to sync.
-            contentList = udContext.Contents.Where(c => (c.catId > 999 && c.lineType == 2 && c.flag != 7)).Select(c => new
+            contentList = udContext.Contents.Where(c => (c.catId > 999 && c.lineType == (int)ConstBase.ContentType.FESTIVAL && c.flag != (int)ConstBase.SyncFlag.D)).Select(c => new
             {
                 catId = c.catId,
                 cycle = c.cycle,
@@ -142,9 +142,9 @@ namespace ECalendar.View.Festival
             lb_AllFestival.ItemsSource = festList;
             // These lists are lazy Where queries over festList, so each one keeps the order of the
             // combined list, pinned items first.
-            lb_Birthday.ItemsSource = festList.Where(w => w.catId == 1003);
-            lb_Anniversary.ItemsSource = festList.Where(w => w.catId == 1004);
-            lb_Countdown.ItemsSource = festList.Where(w => w.catId == 1005);
+            lb_Birthday.ItemsSource = festList.Where(w => w.catId == ConstBase.CatIdBirthday);
+            lb_Anniversary.ItemsSource = festList.Where(w => w.catId == ConstBase.CatIdAnniversary);
+            lb_Countdown.ItemsSource = festList.Where(w => w.catId == ConstBase.CatIdCountdown);
 
             SetHeaderDataContext();
         }
@@ -201,21 +201,21 @@ namespace ECalendar.View.Festival
             long catId = festivalItem.catId;
 
             //生日
-            if (catId == 1003)
+            if (catId == ConstBase.CatIdBirthday)
             {
                 NavigationService.Navigate(new Uri("/View/Festival/EditBirthdayView.xaml?id=" + id, UriKind.Relative));
                 return;
             }
 
             //纪念日
-            if (catId == 1004)
+            if (catId == ConstBase.CatIdAnniversary)
             {
                 NavigationService.Navigate(new Uri("/View/Festival/EditAnniversaryView.xaml?id=" + id, UriKind.Relative));
                 return;
             }
 
             //自定义节日
-            if (catId == 1005)
+            if (catId == ConstBase.CatIdCountdown)
             {
                 NavigationService.Navigate(new Uri("/View/Festival/EditCountdownView.xaml?id=" + id, UriKind.Relative));
                 return;
@@ -236,7 +236,7 @@ namespace ECalendar.View.Festival
                 // can be synced later; an entry without one is deleted outright.
                 if (festivalItem.sid != 0)
                 {
-                    festivalItem.flag = 7;
+                    festivalItem.flag = (int)ConstBase.SyncFlag.D;
                     festivalItem.isSyn = 0;
                 }
                 else
