@@ -60,18 +60,18 @@ namespace ECalendar.Common
 
             if (PhoneApplicationService.Current.State.ContainsKey(stateIgnoreYear))
             {
-                Visibility item = (Visibility)PhoneApplicationService.Current.State[stateIgnoreYear];
-                toggleSwitchYear.Visibility = item; 
+                Visibility visibility = (Visibility)PhoneApplicationService.Current.State[stateIgnoreYear];
+                toggleSwitchYear.Visibility = visibility; 
             }
             if (PhoneApplicationService.Current.State.ContainsKey(stateOnlyGL))
             {
-                Visibility item = (Visibility)PhoneApplicationService.Current.State[stateOnlyGL];
-                toggleSwitch.Visibility = item;
+                Visibility visibility = (Visibility)PhoneApplicationService.Current.State[stateOnlyGL];
+                toggleSwitch.Visibility = visibility;
             }
             if (PhoneApplicationService.Current.State.ContainsKey(stateHideDay))
             {
-                Boolean item = (Boolean)PhoneApplicationService.Current.State[stateHideDay];
-                if (item)
+                Boolean hideDay = (Boolean)PhoneApplicationService.Current.State[stateHideDay];
+                if (hideDay)
                 {
                     // Hides the day wheel by giving its column zero width. The wheel itself still
                     // holds a selection.
