@@ -1,5 +1,3 @@
-#pragma warning disable 1591
-
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,30 +31,6 @@ namespace ECalendar.View.Schedule {
         private int cycle;
         // 重复周期设置
         private int cycleWeek;
-        internal System.Windows.Media.Animation.Storyboard ShowWeekDaysSB;
-        internal System.Windows.Media.Animation.Storyboard HideWeekDaysSB;
-        internal System.Windows.Controls.TextBox txt_Content;
-        internal System.Windows.Controls.TextBlock txt_contentHint;
-        internal ECalendar.Common.DateButton datePickerStart;
-        internal Microsoft.Phone.Controls.TimePicker timePickerStart;
-        internal ECalendar.Common.DateButton datePickerEnd;
-        internal Microsoft.Phone.Controls.TimePicker timePickerEnd;
-        internal Microsoft.Phone.Controls.ListPicker lp_Reminder;
-        internal System.Windows.Controls.TextBlock tb_Cycle;
-        internal Microsoft.Phone.Controls.PhoneTextBox ptb_Address;
-        internal System.Windows.Controls.TextBlock txt_peoples;
-        internal System.Windows.Controls.Image img_colorCheck;
-        internal Microsoft.Phone.Controls.ListPicker lp_Cycle;
-        internal System.Windows.Controls.Primitives.Popup popup_WeekDays;
-        internal Microsoft.Phone.Controls.ToggleSwitch toggle_all;
-        internal System.Windows.Controls.CheckBox cb1;
-        internal System.Windows.Controls.CheckBox cb2;
-        internal System.Windows.Controls.CheckBox cb3;
-        internal System.Windows.Controls.CheckBox cb4;
-        internal System.Windows.Controls.CheckBox cb5;
-        internal System.Windows.Controls.CheckBox cb6;
-        internal System.Windows.Controls.CheckBox cb7;
-        private bool _contentLoaded;
         #endregion
         
         #region 页面控制
@@ -735,43 +709,6 @@ namespace ECalendar.View.Schedule {
             }
         }
         #endregion
-
-        /// <summary>
-        /// InitializeComponent
-        /// </summary>
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Windows.Markup.XamlParser.PhoneClassGenerator", "5.0.0.0")]
-        public void InitializeComponent() {
-            if (_contentLoaded) {
-                return;
-            }
-            _contentLoaded = true;
-            System.Windows.Application.LoadComponent(this, new System.Uri("/ECalendar;component/View/Schedule/EditView.xaml", System.UriKind.Relative));
-            this.ShowWeekDaysSB = ((System.Windows.Media.Animation.Storyboard)(this.FindName("ShowWeekDaysSB")));
-            this.HideWeekDaysSB = ((System.Windows.Media.Animation.Storyboard)(this.FindName("HideWeekDaysSB")));
-            this.txt_Content = ((System.Windows.Controls.TextBox)(this.FindName("txt_Content")));
-            this.txt_contentHint = ((System.Windows.Controls.TextBlock)(this.FindName("txt_contentHint")));
-            this.datePickerStart = ((ECalendar.Common.DateButton)(this.FindName("datePickerStart")));
-            this.timePickerStart = ((Microsoft.Phone.Controls.TimePicker)(this.FindName("timePickerStart")));
-            this.datePickerEnd = ((ECalendar.Common.DateButton)(this.FindName("datePickerEnd")));
-            this.timePickerEnd = ((Microsoft.Phone.Controls.TimePicker)(this.FindName("timePickerEnd")));
-            this.lp_Reminder = ((Microsoft.Phone.Controls.ListPicker)(this.FindName("lp_Reminder")));
-            this.tb_Cycle = ((System.Windows.Controls.TextBlock)(this.FindName("tb_Cycle")));
-            this.ptb_Address = ((Microsoft.Phone.Controls.PhoneTextBox)(this.FindName("ptb_Address")));
-            this.txt_peoples = ((System.Windows.Controls.TextBlock)(this.FindName("txt_peoples")));
-            this.img_colorCheck = ((System.Windows.Controls.Image)(this.FindName("img_colorCheck")));
-            this.lp_Cycle = ((Microsoft.Phone.Controls.ListPicker)(this.FindName("lp_Cycle")));
-            this.popup_WeekDays = ((System.Windows.Controls.Primitives.Popup)(this.FindName("popup_WeekDays")));
-            this.toggle_all = ((Microsoft.Phone.Controls.ToggleSwitch)(this.FindName("toggle_all")));
-            this.cb1 = ((System.Windows.Controls.CheckBox)(this.FindName("cb1")));
-            this.cb2 = ((System.Windows.Controls.CheckBox)(this.FindName("cb2")));
-            this.cb3 = ((System.Windows.Controls.CheckBox)(this.FindName("cb3")));
-            this.cb4 = ((System.Windows.Controls.CheckBox)(this.FindName("cb4")));
-            this.cb5 = ((System.Windows.Controls.CheckBox)(this.FindName("cb5")));
-            this.cb6 = ((System.Windows.Controls.CheckBox)(this.FindName("cb6")));
-            this.cb7 = ((System.Windows.Controls.CheckBox)(this.FindName("cb7")));
-        }
     }
 }
 
-#pragma warning restore 1591
